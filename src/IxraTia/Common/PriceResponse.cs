@@ -1,0 +1,10 @@
+namespace IxraTia.Common
+{
+    /// <summary>
+    /// Response from the pricing service.
+    /// </summary>
+    public class PriceResponse
+    {
+        public PriceResponseDocument Document { get; set; }
+    }
+}
