@@ -13,7 +13,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Net.Http;
 using Newtonsoft.Json;
-using ExportObjects;
+using static IxraTia.DataProviders.ExportObjects;
 using PX.Objects.AR;
 using PX.Objects.CS;
 using Currency = PX.Objects.CM.Currency;

@@ -3,6 +3,7 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using PX.Data;
+using PX.Common;
 using PX.Data.BQL.Fluent;
 using PX.Objects.AR;
 using PX.Objects.Common.Discount;

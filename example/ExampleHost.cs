@@ -1,0 +1,162 @@
+// The example host: plays the host ERP's part for the package (log in, load data, publish, open screens,
+// type values, press buttons, answer dialogs, save, show rows). Tests drive the package through it too.
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using Newtonsoft.Json.Linq;
+using PX.Data;
+
+namespace Example
+{
+    public class ExampleHost
+    {
+        public TextWriter Out = Console.Out;
+        public PXGraph Graph;
+
+        public void Login(int? branchID, DateTime businessDate) => PXHost.Login(branchID, businessDate);
+
+        /// <summary>Stores host rows: { "DacName": [ { "Field": value, ... }, ... ], ... }.</summary>
+        public void LoadData(JObject data)
+        {
+            foreach (var table in data.Properties())
+            {
+                Type dac = PXHost.FindType(table.Name) ?? throw new ArgumentException("Unknown DAC " + table.Name);
+                foreach (JObject row in table.Value)
+                    PXHost.LoadRow(dac, row.Properties().ToDictionary(p => p.Name, p => (object)((JValue)p.Value).Value));
+            }
+        }
+
+        public PXGraph Open(string graphName)
+        {
+            Type type = PXHost.FindType(graphName) ?? throw new ArgumentException("Unknown screen " + graphName);
+            Graph = PXHost.CreateGraph(type);
+            Out.WriteLine($"== {type.Name}");
+            return Graph;
+        }
+
+        /// <summary>Inserts a row into a view and types its values one by one, as the UI does.</summary>
+        public object Insert(string view, IDictionary<string, object> values)
+        {
+            PXCache cache = Graph.Views[view].Cache;
+            object row = cache.Insert(Activator.CreateInstance(cache.GetItemType()));
+            cache.Current = row;
+            return Type(cache, row, values);
+        }
+
+        /// <summary>Types values into the view's row matching the keys (or its current row).</summary>
+        public object Update(string view, IDictionary<string, object> values, IDictionary<string, object> keys = null)
+        {
+            PXCache cache = Graph.Views[view].Cache;
+            object row = keys == null ? cache.Current : Find(view, keys);
+            if (row == null) throw new PXException("No row to update in " + view);
+            cache.Current = row;
+            return Type(cache, row, values);
+        }
+
+        object Type(PXCache cache, object row, IDictionary<string, object> values)
+        {
+            foreach (var v in values ?? new Dictionary<string, object>())
+                cache.SetValueExt(row, v.Key, v.Value);
+            row = cache.Update(row) ?? row;
+            cache.Current = row;
+            return row;
+        }
+
+        public object Select(string view, IDictionary<string, object> keys)
+        {
+            object row = Find(view, keys) ?? throw new PXException("No row found in " + view);
+            Graph.Views[view].Cache.Current = row;
+            return row;
+        }
+
+        public void Delete(string view, IDictionary<string, object> keys)
+        {
+            PXCache cache = Graph.Views[view].Cache;
+            cache.Delete(keys == null ? cache.Current : Find(view, keys));
+        }
+
+        public object Find(string view, IDictionary<string, object> keys)
+        {
+            PXView v = Graph.Views[view];
+            return Rows(view).FirstOrDefault(r => keys.All(k =>
+                string.Equals(Convert.ToString(v.Cache.GetValue(r, k.Key)), Convert.ToString(k.Value), StringComparison.OrdinalIgnoreCase)));
+        }
+
+        public List<object> Rows(string view) =>
+            Graph.Views[view].SelectMulti().Select(r => r is PXResult res ? res[0] : r).ToList();
+
+        /// <summary>Presses an action, answering each dialog it raises with the next answer and pressing again.</summary>
+        public void Press(string action, params string[] answers)
+        {
+            var queue = new Queue<string>(answers ?? new string[0]);
+            PXProcessing.Results.Clear();
+            for (int attempt = 0; attempt < 10; attempt++)
+            {
+                try
+                {
+                    Graph.Actions[action].Press();
+                    Out.WriteLine($"[{action}] done");
+                    break;
+                }
+                catch (PXDialogRequiredException e)
+                {
+                    Out.WriteLine($"[{action}] dialog \"{e.Header}\": {e.Message?.Trim()} ({e.Buttons})");
+                    if (queue.Count == 0) break;
+                    string answer = queue.Dequeue();
+                    Out.WriteLine($"  answer {answer}");
+                    Graph.Views[e.ViewName].Answer = (WebDialogResult)Enum.Parse(typeof(WebDialogResult), answer, true);
+                }
+                catch (PXRedirectRequiredException e)
+                {
+                    Out.WriteLine($"[{action}] redirect to {e.Graph?.GetType().Name}: {e.Message}");
+                    ShowGraph(e.Graph);
+                    break;
+                }
+                catch (Exception e)
+                {
+                    Out.WriteLine($"[{action}] error: {(e.InnerException ?? e).Message}");
+                    break;
+                }
+            }
+            foreach (var r in PXProcessing.Results)
+                Out.WriteLine($"  {Describe(r.Row)}: {(r.IsError ? "error " : "")}{r.Message}");
+        }
+
+        public void ShowGraph(PXGraph graph)
+        {
+            if (graph == null) return;
+            PXGraph saved = Graph;
+            Graph = graph;
+            foreach (string view in graph.Views.Keys.ToList())
+                if (Rows(view).Count > 0) Show(view, null);
+            Graph = saved;
+        }
+
+        /// <summary>Prints the view's rows with the chosen fields (all set fields when none), and their errors and warnings.</summary>
+        public void Show(string view, IList<string> fields)
+        {
+            PXCache cache = Graph.Views[view].Cache;
+            Out.WriteLine($"-- {view}");
+            foreach (object row in Rows(view))
+            {
+                var names = fields ?? cache.Fields.Where(f => cache.GetValue(row, f) != null && !Audit(f)).ToList();
+                Out.WriteLine("  " + string.Join(", ", names.Select(f => $"{f}={Format(cache.GetValue(row, f))}")));
+                foreach (var m in cache.GetFieldMessages(row))
+                    Out.WriteLine($"    {m.Value.Level} on {m.Key}: {m.Value.Message}");
+            }
+        }
+
+        static bool Audit(string f) => f == "Tstamp" || f.StartsWith("Created") || f.StartsWith("LastModified");
+
+        static string Format(object v) => v is decimal d ? d.ToString("0.####") : v is DateTime t ? t.ToString("yyyy-MM-dd") : Convert.ToString(v);
+
+        string Describe(object row)
+        {
+            if (row == null) return "";
+            PXCache cache = Graph.Caches[row.GetType()];
+            return string.Join(" ", cache.Keys.Select(k => Format(cache.GetValue(row, k))));
+        }
+    }
+}

@@ -1,0 +1,67 @@
+// The example host's script runner: `dotnet run --project example -- example/script.json`.
+// A script: { "login": { "branch": 1, "date": "2026-12-01" }, "data": "data.json", "steps": [ ... ] }
+// Steps: { "publish": true } | { "open": "Graph" } | { "insert": "View", "values": {..} }
+//  | { "update": "View", "values": {..}, "row": {keys} } | { "select": "View", "row": {keys} }
+//  | { "delete": "View", "row": {keys} } | { "press": "Action", "answers": ["OK"] } | { "save": true }
+//  | { "show": "View", "fields": [..] } | { "echo": "text" }
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using Newtonsoft.Json.Linq;
+
+namespace Example
+{
+    public static class Program
+    {
+        public static int Main(string[] args)
+        {
+            string path = args.Length > 0 ? args[0] : Path.Combine(AppContext.BaseDirectory, "script.json");
+            new ScriptRunner(new ExampleHost()).Run(JObject.Parse(File.ReadAllText(path)), Path.GetDirectoryName(Path.GetFullPath(path)));
+            return 0;
+        }
+    }
+
+    public class ScriptRunner
+    {
+        readonly ExampleHost host;
+        public ScriptRunner(ExampleHost host) { this.host = host; }
+
+        public void Run(JObject script, string folder)
+        {
+            System.Reflection.Assembly.Load("IxraTia");
+            if (script["login"] is JObject login)
+                host.Login((int?)login["branch"], (DateTime)login["date"]);
+            if (script["data"] != null)
+                host.LoadData(JObject.Parse(File.ReadAllText(Path.Combine(folder, (string)script["data"]))));
+            foreach (JObject step in script["steps"])
+            {
+                try { Step(step); }
+                catch (Exception e) { host.Out.WriteLine($"error: {(e.InnerException ?? e).Message}"); }
+            }
+        }
+
+        static IDictionary<string, object> Values(JToken t) =>
+            (t as JObject)?.Properties().ToDictionary(p => p.Name, p => (object)((JValue)p.Value).Value);
+
+        void Step(JObject s)
+        {
+            if (s["echo"] != null) host.Out.WriteLine("# " + s["echo"]);
+            else if (s["publish"] != null) Publish();
+            else if (s["open"] != null) host.Open((string)s["open"]);
+            else if (s["insert"] != null) host.Insert((string)s["insert"], Values(s["values"]));
+            else if (s["update"] != null) host.Update((string)s["update"], Values(s["values"]), Values(s["row"]));
+            else if (s["select"] != null) host.Select((string)s["select"], Values(s["row"]));
+            else if (s["delete"] != null) host.Delete((string)s["delete"], Values(s["row"]));
+            else if (s["press"] != null) host.Press((string)s["press"], s["answers"]?.Select(a => (string)a).ToArray());
+            else if (s["save"] != null) host.Press("Save");
+            else if (s["show"] != null) host.Show((string)s["show"], s["fields"]?.Select(f => (string)f).ToList());
+            else throw new ArgumentException("Unknown step " + s.ToString(Newtonsoft.Json.Formatting.None));
+        }
+
+        void Publish()
+        {
+            host.Out.WriteLine("== publish");
+        }
+    }
+}
