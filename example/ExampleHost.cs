@@ -5,7 +5,11 @@ using System.Collections;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using Customization;
 using Newtonsoft.Json.Linq;
+using PX.Api;
+using PX.BusinessProcess.DAC;
+using PX.BusinessProcess.UI;
 using PX.Data;
 
 namespace Example
@@ -96,7 +100,7 @@ namespace Example
             {
                 try
                 {
-                    Graph.Actions[action].Press();
+                    (Graph.Actions[action] ?? throw new PXException("No action " + action)).Press();
                     Out.WriteLine($"[{action}] done");
                     break;
                 }
@@ -157,6 +161,71 @@ namespace Example
             if (row == null) return "";
             PXCache cache = Graph.Caches[row.GetType()];
             return string.Join(" ", cache.Keys.Select(k => Format(cache.GetValue(row, k))));
+        }
+    
+        /// <summary>Publishing: runs every customization plug-in's UpdateDatabase and prints its log.</summary>
+        public void Publish()
+        {
+            Out.WriteLine("== publish");
+            foreach (Type t in AppDomain.CurrentDomain.GetAssemblies().SelectMany(a => a.GetTypes())
+                .Where(t => t.IsSubclassOf(typeof(CustomizationPlugin)) && !t.IsAbstract))
+            {
+                var plugin = (CustomizationPlugin)Activator.CreateInstance(t);
+                plugin.UpdateDatabase();
+                foreach (string line in plugin.Log) Out.WriteLine("  " + line);
+            }
+        }
+
+        /// <summary>Lists every business event subscriber type with its handlers.</summary>
+        public void ShowHandlers()
+        {
+            foreach (var factory in BusinessEvents.FindFactories())
+            {
+                Out.WriteLine($"-- subscriber type {factory.Type} \"{factory.TypeName}\"");
+                foreach (BPHandler h in BusinessEvents.GetHandlers(factory)) Out.WriteLine($"  {h.Id} {h.Name}");
+            }
+        }
+
+        /// <summary>Fires a business event for a subscriber of the given type with the matched rows' field values.</summary>
+        public void RaiseEvent(string subscriberType, Guid handlerID, IEnumerable<IDictionary<string, object>> rows)
+        {
+            Out.WriteLine($"[event {subscriberType} {handlerID}]");
+            BusinessEvents.RaiseEvent(subscriberType, handlerID,
+                rows.Select(r => r.Select(v => new KeyValuePair<string, object>(v.Key, v.Value is long l ? (object)(int)l : v.Value))));
+        }
+
+        /// <summary>Opens the business event screen on a new event of the screen and presses the subscriber type's create button.</summary>
+        public void CreateSubscriber(string subscriberType, string eventName, string screenID)
+        {
+            var graph = PXGraph.CreateInstance<BusinessProcessEventMaint>();
+            graph.Events.Current = graph.Events.Insert(new BPEvent { Name = eventName, ScreenID = screenID });
+            Graph = graph;
+            try { BusinessEvents.PressCreateAction(graph, subscriberType); }
+            catch (PXRedirectRequiredException e)
+            {
+                Out.WriteLine($"[create {subscriberType}] popup {e.Graph.GetType().Name}");
+                e.Graph.Persist();
+                ShowGraph(e.Graph);
+            }
+        }
+
+        /// <summary>Runs an export scenario of the provider's object over the given rows and prints each row's result.</summary>
+        public void Export(IPXSYProvider provider, string objectName, IList<string> columns, IEnumerable<IList<string>> rows, bool breakOnError)
+        {
+            Out.WriteLine($"[export {objectName}]");
+            try
+            {
+                foreach (var r in ExportScenario.Export(provider, objectName, columns, rows, breakOnError))
+                    Out.WriteLine($"  row {r.RowNumber}: {(r.IsProcessed ? "processed" : "not processed")}{(r.Reported ? ", reported" : "")}");
+            }
+            catch (Exception e) { Out.WriteLine("  error: " + (e.InnerException ?? e).Message); }
+        }
+
+        /// <summary>Lists the provider's objects and their fields.</summary>
+        public void ShowObjects(IPXSYProvider provider)
+        {
+            foreach (string obj in ExportScenario.GetObjects(provider))
+                Out.WriteLine($"  {obj}: {string.Join(", ", ExportScenario.GetFields(provider, obj).Select(f => f.Name))}");
         }
     }
 }

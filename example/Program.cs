@@ -3,12 +3,18 @@
 // Steps: { "publish": true } | { "open": "Graph" } | { "insert": "View", "values": {..} }
 //  | { "update": "View", "values": {..}, "row": {keys} } | { "select": "View", "row": {keys} }
 //  | { "delete": "View", "row": {keys} } | { "press": "Action", "answers": ["OK"] } | { "save": true }
-//  | { "show": "View", "fields": [..] } | { "echo": "text" }
+//  | { "show": "View", "fields": [..] } | { "echo": "text" } | { "handlers": true }
+//  | { "event": "RPMS", "subscriber": "Currency Sync", "rows": [ { "Currency_curyID": "USD" } ] }
+//  | { "createSubscriber": "RPMS", "event": "Name", "screen": "CM202000" }
+//  | { "objects": true } | { "export": "RPMCustomer", "columns": [..], "rows": [[..]], "breakOnError": true }
 using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using IxraTia.DACs;
+using IxraTia.DataProviders;
 using Newtonsoft.Json.Linq;
+using PX.Data;
 
 namespace Example
 {
@@ -47,7 +53,13 @@ namespace Example
         void Step(JObject s)
         {
             if (s["echo"] != null) host.Out.WriteLine("# " + s["echo"]);
-            else if (s["publish"] != null) Publish();
+            else if (s["publish"] != null) host.Publish();
+            else if (s["handlers"] != null) host.ShowHandlers();
+            else if (s["event"] != null) host.RaiseEvent((string)s["event"], SubscriberID((string)s["subscriber"]), s["rows"].Select(Values));
+            else if (s["createSubscriber"] != null) host.CreateSubscriber((string)s["createSubscriber"], (string)s["event"], (string)s["screen"]);
+            else if (s["objects"] != null) host.ShowObjects(new RPMExportProvider());
+            else if (s["export"] != null) host.Export(new RPMExportProvider(), (string)s["export"], s["columns"].Select(c => (string)c).ToList(),
+                s["rows"].Select(r => (IList<string>)r.Select(c => (string)c).ToList()), (bool?)s["breakOnError"] ?? true);
             else if (s["open"] != null) host.Open((string)s["open"]);
             else if (s["insert"] != null) host.Insert((string)s["insert"], Values(s["values"]));
             else if (s["update"] != null) host.Update((string)s["update"], Values(s["values"]), Values(s["row"]));
@@ -59,9 +71,9 @@ namespace Example
             else throw new ArgumentException("Unknown step " + s.ToString(Newtonsoft.Json.Formatting.None));
         }
 
-        void Publish()
-        {
-            host.Out.WriteLine("== publish");
-        }
+        /// <summary>The note ID (handler ID) of the sync subscriber with that name.</summary>
+        static Guid SubscriberID(string name) =>
+            ((RPMSyncSubscriber)PXSelect<RPMSyncSubscriber, Where<RPMSyncSubscriber.name, Equal<Required<RPMSyncSubscriber.name>>>>
+                .Select(PXGraph.CreateInstance<PXGraph>(), name)).Noteid.Value;
     }
 }

@@ -44,9 +44,27 @@ namespace PX.Data
 
         public virtual object Current
         {
-            get => current;
+            get
+            {
+                if (current == null && IsFilter && !creatingFilter)
+                {
+                    creatingFilter = true;
+                    try
+                    {
+                        object row = Insert(CreateInstance());
+                        MarkFilterRow(row);
+                        current = row;
+                    }
+                    finally { creatingFilter = false; }
+                }
+                return current;
+            }
             set => current = value;
         }
+
+        /// <summary>A filter cache (PXFilter): Current is never null, its row is never saved.</summary>
+        internal bool IsFilter { get; set; }
+        private bool creatingFilter;
 
         public bool IsDirty
         {
@@ -542,6 +560,7 @@ namespace PX.Data
         {
             filterRows.Clear();
             items.Clear();
+            placeholder = int.MinValue;
             status.Clear();
             byKey.Clear();
             current = null;

@@ -103,7 +103,12 @@ namespace PX.Data
 
         static DacInfo()
         {
-            AppDomain.CurrentDomain.AssemblyLoad += (s, e) => { lock (infos) infos.Clear(); TypeScan.Reset(); };
+            AppDomain.CurrentDomain.AssemblyLoad += (s, e) =>
+            {
+                if (e.LoadedAssembly.IsDynamic || TypeScan.IsFramework(e.LoadedAssembly.GetName().Name)) return;
+                lock (infos) infos.Clear();
+                TypeScan.Reset();
+            };
         }
 
         public static DacInfo Of(Type t)
@@ -293,7 +298,7 @@ namespace PX.Data
             }
         }
 
-        private static bool IsFramework(string name) =>
+        internal static bool IsFramework(string name) =>
             name.StartsWith("System", StringComparison.Ordinal) || name.StartsWith("Microsoft", StringComparison.Ordinal) ||
             name == "mscorlib" || name == "netstandard" || name.StartsWith("xunit", StringComparison.Ordinal) ||
             name.StartsWith("Newtonsoft", StringComparison.Ordinal) || name.StartsWith("testhost", StringComparison.Ordinal);

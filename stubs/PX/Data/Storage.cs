@@ -365,13 +365,28 @@ namespace PX.Data
             foreach (Type childType in ChildTypes(parentType))
             {
                 PXCache cc = graph.Caches[childType];
+                List<PXParentAttribute> links = cc.Info.Fields.SelectMany(f => f.Attributes.OfType<PXParentAttribute>())
+                    .Where(p => !p.LeaveChildren && SafeParentType(p) == parentType).ToList();
                 foreach (object child in cc.SelectRows())
                 {
-                    object parent = cc.SelectParentRow(child, parentType);
-                    if (parent == null || !cache.Info.SameKeys(parent, row)) continue;
+                    if (!links.Any(p => IsChildOf(graph, child, p, row))) continue;
                     if (cc.Delete(child) != null) Cascade(graph, cc, child, depth + 1);
                 }
             }
+        }
+
+        /// <summary>Whether the parent select of the child finds this parent row.</summary>
+        private static bool IsChildOf(PXGraph graph, object child, PXParentAttribute p, object parent)
+        {
+            QueryDef q = BqlCommand.DefOf(p.ParentSelect);
+            BqlContext ctx = new BqlContext { Graph = graph, Parameters = new object[0], Currents = new Dictionary<Type, object> { { child.GetType(), child } } };
+            ctx.Rows.Add(parent);
+            foreach (Type w in q.Wheres)
+            {
+                ctx.ParamIndex = 0;
+                if (!BqlEval.Cond(w, ctx)) return false;
+            }
+            return true;
         }
 
         /// <summary>Writes one row: re-keys from parents, checks defaults, gives identities and audit values, stores, raises events.</summary>
@@ -386,8 +401,8 @@ namespace PX.Data
                 graph.Events.Raise("RowPersisted", c, null, new PXRowPersistedEventArgs(row, op, PXTranStatus.Open, null));
                 return;
             }
-            ReKey(c, row);
             object before = info.Copy(row);
+            ReKey(c, row);
             graph.Events.Raise("RowPersisting", c, null, new PXRowPersistingEventArgs(op, row));
             foreach (DacField f in info.Fields.Where(x => x.IsDBField))
             {

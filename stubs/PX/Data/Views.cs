@@ -93,7 +93,11 @@ namespace PX.Data
                 int savedStart = StartRow, savedMax = PXView.maximumRows;
                 PXView.startRow = startRow;
                 PXView.maximumRows = maximumRows;
-                try { rows = RunDelegate(parameters); }
+                try
+                {
+                    rows = RunDelegate(parameters);
+                    startRow = PXView.startRow;
+                }
                 finally { PXView.startRow = savedStart; PXView.maximumRows = savedMax; }
             }
             else
@@ -120,7 +124,18 @@ namespace PX.Data
             if (handler != null) result = handler.DynamicInvoke(ArgsFor(handler.Method, parameters));
             else result = Reflect.Invoke(delegateMethod, delegateTarget, ArgsFor(delegateMethod, parameters));
             List<object> rows = new List<object>();
-            if (result is IEnumerable e) foreach (object o in e) if (o != null) rows.Add(o);
+            PXCache cache = Cache;
+            if (result is IEnumerable e)
+            {
+                foreach (object o in e)
+                {
+                    if (o == null) continue;
+                    if (o is PXResult || !cache.GetItemType().IsInstanceOfType(o)) { rows.Add(o); continue; }
+                    object located = cache.Locate(o);
+                    if (located == null) { cache.Hold(o); located = o; }
+                    rows.Add(located);
+                }
+            }
             return rows;
         }
 
@@ -422,23 +437,8 @@ namespace PX.Data
     /// <summary>A one-row filter view whose Current is never null (not saved).</summary>
     public class PXFilter<Table> : PXSelectBase<Table> where Table : class, IBqlTable, new()
     {
-        public PXFilter(PXGraph graph) : base(graph, new Select<Table>(), null) { }
-        public PXFilter(PXGraph graph, Delegate handler) : base(graph, new Select<Table>(), handler) { }
-
-        public override Table Current
-        {
-            get
-            {
-                if (Cache.Current == null)
-                {
-                    Table row = (Table)Cache.Insert(new Table());
-                    Cache.MarkFilterRow(row);
-                    Cache.Current = row;
-                }
-                return (Table)Cache.Current;
-            }
-            set => Cache.Current = value;
-        }
+        public PXFilter(PXGraph graph) : base(graph, new Select<Table>(), null) { Cache.IsFilter = true; }
+        public PXFilter(PXGraph graph, Delegate handler) : base(graph, new Select<Table>(), handler) { Cache.IsFilter = true; }
     }
 
     /// <summary>Settings view (one row of a setup table).</summary>
@@ -491,9 +491,26 @@ namespace PX.Data
         private ProcessListDelegate process;
         private Type selectedField;
 
-        public PXProcessing(PXGraph graph) : base(graph, new Select<Table>(), null) { }
-        public PXProcessing(PXGraph graph, Delegate handler) : base(graph, new Select<Table>(), handler) { }
-        protected PXProcessing(PXGraph graph, BqlCommand command, Delegate handler) : base(graph, command, handler) { }
+        public PXProcessing(PXGraph graph) : this(graph, new Select<Table>(), null) { }
+        public PXProcessing(PXGraph graph, Delegate handler) : this(graph, new Select<Table>(), handler) { }
+        protected PXProcessing(PXGraph graph, BqlCommand command, Delegate handler) : base(graph, command, handler)
+        {
+            graph.Actions.Add("Process", new ProcessAction(graph, "Process", this, false));
+            graph.Actions.Add("ProcessAll", new ProcessAction(graph, "ProcessAll", this, true));
+        }
+
+        /// <summary>The Process / Process All buttons of a processing screen.</summary>
+        private sealed class ProcessAction : PXAction<Table>
+        {
+            private readonly PXProcessing<Table> view;
+            private readonly bool all;
+            public ProcessAction(PXGraph graph, string name, PXProcessing<Table> view, bool all) : base(graph, name) { this.view = view; this.all = all; }
+            internal override IEnumerable Builtin(PXAdapter adapter)
+            {
+                view.Process(all);
+                return adapter.Get();
+            }
+        }
 
         public void SetProcessDelegate(ProcessListDelegate handler) { process = handler; }
         public void SetSelected<TField>() where TField : IBqlField { selectedField = typeof(TField); }

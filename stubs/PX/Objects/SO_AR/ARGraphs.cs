@@ -201,17 +201,27 @@ namespace PX.Objects.AR
             e.NewValue = ARSalesPriceMaint.DefaultUnitPrice(sender, doc?.CustomerID ?? line.CustomerID, line.InventoryID, line.SiteID, doc?.CuryID, line.Qty, line.UOM, date);
         }
 
+        protected virtual void ARTran_UOM_FieldDefaulting(PXCache sender, PXFieldDefaultingEventArgs e)
+        {
+            e.NewValue = BaseUnitOf(((ARTran)e.Row).InventoryID);
+        }
+
         protected virtual void ARTran_InventoryID_FieldUpdated(PXCache sender, PXFieldUpdatedEventArgs e)
         {
             ARTran line = (ARTran)e.Row;
-            InventoryItem item = PXSelect<InventoryItem, Where<InventoryItem.inventoryID, Equal<Required<InventoryItem.inventoryID>>>>.Select(this, line.InventoryID);
-            sender.SetValue<ARTran.uOM>(line, item?.BaseUnit);
+            sender.SetValue<ARTran.uOM>(line, BaseUnitOf(line.InventoryID));
             RedefaultPrice(sender, line);
         }
 
         protected virtual void ARTran_Qty_FieldUpdated(PXCache sender, PXFieldUpdatedEventArgs e) => RedefaultPrice(sender, (ARTran)e.Row);
 
         protected virtual void ARTran_UOM_FieldUpdated(PXCache sender, PXFieldUpdatedEventArgs e) => RedefaultPrice(sender, (ARTran)e.Row);
+
+        private string BaseUnitOf(int? inventoryID)
+        {
+            InventoryItem item = PXSelect<InventoryItem, Where<InventoryItem.inventoryID, Equal<Required<InventoryItem.inventoryID>>>>.Select(this, inventoryID);
+            return item?.BaseUnit;
+        }
 
         private static void RedefaultPrice(PXCache sender, ARTran line)
         {

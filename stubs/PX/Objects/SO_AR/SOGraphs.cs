@@ -171,11 +171,15 @@ namespace PX.Objects.SO
             e.NewValue = ARSalesPriceMaint.DefaultUnitPrice(sender, order?.CustomerID ?? line.CustomerID, line.InventoryID, line.SiteID, order?.CuryID, line.OrderQty, line.UOM, date);
         }
 
+        protected virtual void SOLine_UOM_FieldDefaulting(PXCache sender, PXFieldDefaultingEventArgs e)
+        {
+            e.NewValue = BaseUnitOf(((SOLine)e.Row).InventoryID);
+        }
+
         protected virtual void SOLine_InventoryID_FieldUpdated(PXCache sender, PXFieldUpdatedEventArgs e)
         {
             SOLine line = (SOLine)e.Row;
-            InventoryItem item = PXSelect<InventoryItem, Where<InventoryItem.inventoryID, Equal<Required<InventoryItem.inventoryID>>>>.Select(this, line.InventoryID);
-            sender.SetValue<SOLine.uOM>(line, item?.BaseUnit);
+            sender.SetValue<SOLine.uOM>(line, BaseUnitOf(line.InventoryID));
             RedefaultPrice(sender, line);
         }
 
@@ -184,6 +188,12 @@ namespace PX.Objects.SO
         protected virtual void SOLine_Qty_FieldUpdated(PXCache sender, PXFieldUpdatedEventArgs e) => RedefaultPrice(sender, (SOLine)e.Row);
 
         protected virtual void SOLine_UOM_FieldUpdated(PXCache sender, PXFieldUpdatedEventArgs e) => RedefaultPrice(sender, (SOLine)e.Row);
+
+        private string BaseUnitOf(int? inventoryID)
+        {
+            InventoryItem item = PXSelect<InventoryItem, Where<InventoryItem.inventoryID, Equal<Required<InventoryItem.inventoryID>>>>.Select(this, inventoryID);
+            return item?.BaseUnit;
+        }
 
         private static void RedefaultPrice(PXCache sender, SOLine line)
         {

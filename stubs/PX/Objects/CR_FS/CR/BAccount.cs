@@ -13,16 +13,6 @@ namespace PX.Objects.CR
         public virtual int? BAccountID { get; set; }
         public abstract class bAccountID : PX.Data.BQL.BqlInt.Field<bAccountID> { }
 
-        [PXDBString(30, IsUnicode = true)]
-        [PXUIField(DisplayName = "Account")]
-        public virtual string AcctCD { get; set; }
-        public abstract class acctCD : PX.Data.BQL.BqlString.Field<acctCD> { }
-
-        [PXDBString(60, IsUnicode = true)]
-        [PXUIField(DisplayName = "Account Name")]
-        public virtual string AcctName { get; set; }
-        public abstract class acctName : PX.Data.BQL.BqlString.Field<acctName> { }
-
         [PXDBString(2, IsFixed = true)]
         [PXUIField(DisplayName = "Type")]
         public virtual string Type { get; set; }

@@ -8,9 +8,8 @@ namespace PX.Objects.CR
     [PXCacheName("Opportunity")]
     public class CROpportunity : PXBqlTable, IBqlTable
     {
-        /// <summary>"&lt;NEW&gt;" until the opportunity is saved, then numbered (OpportunityMaint).</summary>
+        /// <summary>A temporary number until the opportunity is saved, then numbered (OpportunityMaint).</summary>
         [PXDBString(15, IsKey = true, IsUnicode = true)]
-        [PXDefault(CRNumbering.NewNumber)]
         [PXUIField(DisplayName = "Opportunity ID")]
         public virtual string OpportunityID { get; set; }
         public abstract class opportunityID : PX.Data.BQL.BqlString.Field<opportunityID> { }
@@ -25,11 +24,6 @@ namespace PX.Objects.CR
         [PXUIField(DisplayName = "Quote Type")]
         public virtual string PrimaryQuoteType { get; set; }
         public abstract class primaryQuoteType : PX.Data.BQL.BqlString.Field<primaryQuoteType> { }
-
-        [PXDBString(255, IsUnicode = true)]
-        [PXUIField(DisplayName = "Subject")]
-        public virtual string Subject { get; set; }
-        public abstract class subject : PX.Data.BQL.BqlString.Field<subject> { }
 
         [PXDBInt]
         [PXUIField(DisplayName = "Business Account")]
@@ -63,9 +57,8 @@ namespace PX.Objects.CR
     [PXCacheName("Quote")]
     public class CRQuote : PXBqlTable, IBqlTable
     {
-        /// <summary>"&lt;NEW&gt;" until the quote is saved, then numbered (QuoteMaint).</summary>
+        /// <summary>A temporary number until the quote is saved, then numbered (QuoteMaint).</summary>
         [PXDBString(15, IsKey = true, IsUnicode = true)]
-        [PXDefault(CRNumbering.NewNumber)]
         [PXUIField(DisplayName = "Quote Nbr.")]
         public virtual string QuoteNbr { get; set; }
         public abstract class quoteNbr : PX.Data.BQL.BqlString.Field<quoteNbr> { }
@@ -85,11 +78,6 @@ namespace PX.Objects.CR
         [PXUIField(DisplayName = "Opportunity ID")]
         public virtual string OpportunityID { get; set; }
         public abstract class opportunityID : PX.Data.BQL.BqlString.Field<opportunityID> { }
-
-        [PXDBString(255, IsUnicode = true)]
-        [PXUIField(DisplayName = "Subject")]
-        public virtual string Subject { get; set; }
-        public abstract class subject : PX.Data.BQL.BqlString.Field<subject> { }
 
         [PXDBInt]
         [PXUIField(DisplayName = "Business Account")]
@@ -120,7 +108,7 @@ namespace PX.Objects.CR
     }
 
     /// <summary>Values of CRQuote.QuoteType.</summary>
-    public static class CRQuoteType
+    internal static class CRQuoteType
     {
         public const string Distribution = "D";
     }

@@ -19,9 +19,9 @@ namespace PX.Objects.CR
         public virtual Guid? QuoteID { get; set; }
         public abstract class quoteID : PX.Data.BQL.BqlGuid.Field<quoteID> { }
 
+        /// <summary>Numbered from the quote's counter (an opportunity's products: from the opportunity's, by OpportunityMaint).</summary>
         [PXDBInt(IsKey = true)]
         [PXLineNbr(typeof(CRQuote.productCntr))]
-        [PXLineNbr(typeof(CROpportunity.productCntr))]
         [PXUIField(DisplayName = "Line Nbr.")]
         public virtual int? LineNbr { get; set; }
         public abstract class lineNbr : PX.Data.BQL.BqlInt.Field<lineNbr> { }
@@ -86,7 +86,7 @@ namespace PX.Objects.CR
     }
 
     /// <summary>Values of CROpportunityProducts.LineType.</summary>
-    public static class CRProductLineType
+    internal static class CRProductLineType
     {
         public const string Inventory = "IN";
     }

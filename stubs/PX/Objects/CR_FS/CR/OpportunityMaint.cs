@@ -3,6 +3,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using PX.Data;
+using PX.Objects.Common;
 using PX.Objects.Common.Discount;
 using SalesOrderCreation = PX.Objects.CR.Extensions.CRCreateSalesOrder;
 using InvoiceCreation = PX.Objects.CR.Extensions.CRCreateInvoice;
@@ -44,11 +45,31 @@ namespace PX.Objects.CR
             e.NewValue = Guid.NewGuid();
         }
 
+        protected virtual void CROpportunity_OpportunityID_FieldDefaulting(PXCache sender, PXFieldDefaultingEventArgs e)
+        {
+            e.NewValue = DocumentNumbering.NewTemporaryNumber();
+        }
+
+        /// <summary>Gives a new opportunity its number ("OP000001"...) at its first save.</summary>
         protected virtual void CROpportunity_RowPersisting(PXCache sender, PXRowPersistingEventArgs e)
         {
             CROpportunity opportunity = (CROpportunity)e.Row;
-            if (e.Operation == PXDBOperation.Insert && opportunity.OpportunityID == CRNumbering.NewNumber)
-                opportunity.OpportunityID = CRNumbering.Next<CROpportunity>(this, o => o.OpportunityID, "OP");
+            if (e.Operation == PXDBOperation.Insert && DocumentNumbering.IsTemporary(opportunity.OpportunityID))
+            {
+                List<string> used = new List<string>();
+                foreach (CROpportunity other in PXSelect<CROpportunity>.Select(DocumentNumbering.StoredRowsReader())) used.Add(other.OpportunityID);
+                opportunity.OpportunityID = DocumentNumbering.Next("OP", used);
+            }
+        }
+
+        /// <summary>The opportunity's products are numbered from its own counter (the DAC's PXLineNbr counts a quote's products).</summary>
+        protected virtual void CROpportunityProducts_LineNbr_FieldDefaulting(PXCache sender, PXFieldDefaultingEventArgs e)
+        {
+            CROpportunity opportunity = Opportunity.Current;
+            if (opportunity == null) return;
+            opportunity.ProductCntr = (opportunity.ProductCntr ?? 0) + 1;
+            Opportunity.Cache.Update(opportunity);
+            e.NewValue = opportunity.ProductCntr;
         }
 
         protected virtual void CROpportunityProducts_CustomerID_FieldDefaulting(PXCache sender, PXFieldDefaultingEventArgs e)
@@ -102,7 +123,6 @@ namespace PX.Objects.CR
                     QuoteMaint graph = PXGraph.CreateInstance<QuoteMaint>();
                     CRQuote quote = new CRQuote();
                     quote.OpportunityID = source.OpportunityID;
-                    quote.Subject = source.Subject;
                     quote.BAccountID = source.BAccountID;
                     quote.LocationID = source.LocationID;
                     quote.CuryID = source.CuryID;
@@ -117,7 +137,12 @@ namespace PX.Objects.CR
                         line.SiteID = product.SiteID;
                         line.UOM = product.UOM;
                         line.Quantity = product.Quantity;
-                        if (!recalculate)
+                        if (recalculate)
+                        {
+                            // Priced once inserted, so that the price sees what the line's RowInserting handlers set.
+                            line.ManualPrice = true;
+                        }
+                        else
                         {
                             line.CuryUnitPrice = product.CuryUnitPrice;
                             line.ManualPrice = product.ManualPrice;
@@ -127,7 +152,12 @@ namespace PX.Objects.CR
                         PXResult<CROpportunityProducts>.Current = new PXResult<CROpportunityProducts>(product);
                         try
                         {
-                            graph.Products.Insert(line);
+                            CROpportunityProducts inserted = graph.Products.Insert(line);
+                            if (recalculate && inserted != null)
+                            {
+                                graph.Products.Cache.SetValue<CROpportunityProducts.manualPrice>(inserted, false);
+                                graph.Products.Cache.SetDefaultExt<CROpportunityProducts.curyUnitPrice>(inserted);
+                            }
                         }
                         finally
                         {
@@ -149,7 +179,7 @@ namespace PX.Objects.CR
                 CROpportunityProducts line = e.Row as CROpportunityProducts;
                 CROpportunity opportunity = Base.Opportunity.Current;
                 if (line == null || opportunity == null) return;
-                e.NewValue = CRPricing.DefaultUnitPrice(sender, line.ManualPrice, line.CuryUnitPrice, opportunity.BAccountID, opportunity.LocationID,
+                e.NewValue = CRPricing.DefaultUnitPrice(sender, line.ManualPrice, line.CuryUnitPrice, opportunity.BAccountID,
                     line.InventoryID, line.SiteID, opportunity.CuryID, line.Quantity, line.UOM, opportunity.CloseDate);
             }
 

@@ -3,6 +3,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using PX.Data;
+using PX.Objects.Common;
 using PX.Objects.Common.Discount;
 using SalesOrderCreation = PX.Objects.CR.Extensions.CRCreateSalesOrder;
 using InvoiceCreation = PX.Objects.CR.Extensions.CRCreateInvoice;
@@ -26,11 +27,21 @@ namespace PX.Objects.CR
             e.NewValue = Guid.NewGuid();
         }
 
+        protected virtual void CRQuote_QuoteNbr_FieldDefaulting(PXCache sender, PXFieldDefaultingEventArgs e)
+        {
+            e.NewValue = DocumentNumbering.NewTemporaryNumber();
+        }
+
+        /// <summary>Gives a new quote its number ("QT000001"...) at its first save.</summary>
         protected virtual void CRQuote_RowPersisting(PXCache sender, PXRowPersistingEventArgs e)
         {
             CRQuote quote = (CRQuote)e.Row;
-            if (e.Operation == PXDBOperation.Insert && quote.QuoteNbr == CRNumbering.NewNumber)
-                quote.QuoteNbr = CRNumbering.Next<CRQuote>(this, q => q.QuoteNbr, "QT");
+            if (e.Operation == PXDBOperation.Insert && DocumentNumbering.IsTemporary(quote.QuoteNbr))
+            {
+                List<string> used = new List<string>();
+                foreach (CRQuote other in PXSelect<CRQuote>.Select(DocumentNumbering.StoredRowsReader())) used.Add(other.QuoteNbr);
+                quote.QuoteNbr = DocumentNumbering.Next("QT", used);
+            }
         }
 
         protected virtual void CROpportunityProducts_CustomerID_FieldDefaulting(PXCache sender, PXFieldDefaultingEventArgs e)
@@ -58,7 +69,7 @@ namespace PX.Objects.CR
                 CROpportunityProducts line = e.Row as CROpportunityProducts;
                 CRQuote quote = Base.Quote.Current;
                 if (line == null || quote == null) return;
-                e.NewValue = CRPricing.DefaultUnitPrice(sender, line.ManualPrice, line.CuryUnitPrice, quote.BAccountID, quote.LocationID,
+                e.NewValue = CRPricing.DefaultUnitPrice(sender, line.ManualPrice, line.CuryUnitPrice, quote.BAccountID,
                     line.InventoryID, line.SiteID, quote.CuryID, line.Quantity, line.UOM, quote.DocumentDate);
             }
 

@@ -1,6 +1,8 @@
 // Stand-in of the host ERP framework (plain, in memory), written from this package's calls: the appointment screen.
 using System;
+using System.Collections.Generic;
 using PX.Data;
+using PX.Objects.Common;
 using PX.Objects.CR;
 
 namespace PX.Objects.FS
@@ -23,18 +25,27 @@ namespace PX.Objects.FS
         public PXSelect<FSServiceOrder, Where<FSServiceOrder.srvOrdType, Equal<Current<FSAppointment.srvOrdType>>,
             And<FSServiceOrder.refNbr, Equal<Current<FSAppointment.sORefNbr>>>>> ServiceOrderRelated;
 
-        /// <summary>Makes the appointment's service order the Current of ServiceOrderRelated and returns it.</summary>
-        private FSServiceOrder SelectServiceOrderRelated()
+        /// <summary>Makes the appointment's service order the Current of ServiceOrderRelated.</summary>
+        private void SelectServiceOrderRelated()
         {
             ServiceOrderRelated.Current = ServiceOrderRelated.Select();
-            return ServiceOrderRelated.Current;
         }
 
+        protected virtual void FSAppointment_RefNbr_FieldDefaulting(PXCache sender, PXFieldDefaultingEventArgs e)
+        {
+            e.NewValue = DocumentNumbering.NewTemporaryNumber();
+        }
+
+        /// <summary>Gives a new appointment its number ("AP000001"...) at its first save.</summary>
         protected virtual void FSAppointment_RowPersisting(PXCache sender, PXRowPersistingEventArgs e)
         {
             FSAppointment appointment = (FSAppointment)e.Row;
-            if (e.Operation == PXDBOperation.Insert && appointment.RefNbr == CRNumbering.NewNumber)
-                appointment.RefNbr = CRNumbering.Next<FSAppointment>(this, a => a.RefNbr, "AP");
+            if (e.Operation == PXDBOperation.Insert && DocumentNumbering.IsTemporary(appointment.RefNbr))
+            {
+                List<string> used = new List<string>();
+                foreach (FSAppointment other in PXSelect<FSAppointment>.Select(DocumentNumbering.StoredRowsReader())) used.Add(other.RefNbr);
+                appointment.RefNbr = DocumentNumbering.Next("AP", used);
+            }
         }
 
         protected virtual void FSAppointment_CustomerID_FieldDefaulting(PXCache sender, PXFieldDefaultingEventArgs e)
@@ -64,8 +75,7 @@ namespace PX.Objects.FS
             FSAppointmentDet line = e.Row as FSAppointmentDet;
             FSAppointment appointment = AppointmentRecords.Current;
             if (line == null || appointment == null) return;
-            FSServiceOrder order = SelectServiceOrderRelated();
-            e.NewValue = CRPricing.DefaultUnitPrice(sender, line.ManualPrice, line.CuryUnitPrice, appointment.CustomerID, order?.LocationID,
+            e.NewValue = CRPricing.DefaultUnitPrice(sender, line.ManualPrice, line.CuryUnitPrice, appointment.CustomerID,
                 line.InventoryID, line.SiteID, appointment.CuryID, line.EstimatedQty, line.UOM, appointment.ScheduledDateTimeBegin);
         }
 

@@ -14,9 +14,8 @@ namespace PX.Objects.FS
         public virtual string SrvOrdType { get; set; }
         public abstract class srvOrdType : PX.Data.BQL.BqlString.Field<srvOrdType> { }
 
-        /// <summary>"&lt;NEW&gt;" until the appointment is saved, then numbered (AppointmentEntry).</summary>
+        /// <summary>A temporary number until the appointment is saved, then numbered (AppointmentEntry).</summary>
         [PXDBString(15, IsKey = true, IsUnicode = true)]
-        [PXDefault(PX.Objects.CR.CRNumbering.NewNumber)]
         [PXUIField(DisplayName = "Appointment Nbr.")]
         public virtual string RefNbr { get; set; }
         public abstract class refNbr : PX.Data.BQL.BqlString.Field<refNbr> { }

@@ -14,9 +14,8 @@ namespace PX.Objects.FS
         public virtual string SrvOrdType { get; set; }
         public abstract class srvOrdType : PX.Data.BQL.BqlString.Field<srvOrdType> { }
 
-        /// <summary>"&lt;NEW&gt;" until the order is saved, then numbered (ServiceOrderEntry).</summary>
+        /// <summary>A temporary number until the order is saved, then numbered (ServiceOrderEntry).</summary>
         [PXDBString(15, IsKey = true, IsUnicode = true)]
-        [PXDefault(PX.Objects.CR.CRNumbering.NewNumber)]
         [PXUIField(DisplayName = "Service Order Nbr.")]
         public virtual string RefNbr { get; set; }
         public abstract class refNbr : PX.Data.BQL.BqlString.Field<refNbr> { }
@@ -137,7 +136,7 @@ namespace PX.Objects.FS
     }
 
     /// <summary>Values of FSServiceOrder.SrvOrdType.</summary>
-    public static class FSOrderType
+    internal static class FSOrderType
     {
         public const string Service = "SRV";
     }

@@ -1,6 +1,8 @@
 // Stand-in of the host ERP framework (plain, in memory), written from this package's calls: the service order screen.
 using System;
+using System.Collections.Generic;
 using PX.Data;
+using PX.Objects.Common;
 using PX.Objects.CR;
 
 namespace PX.Objects.FS
@@ -22,11 +24,21 @@ namespace PX.Objects.FS
         public PXSelect<FSSODet, Where<FSSODet.srvOrdType, Equal<Current<FSServiceOrder.srvOrdType>>,
             And<FSSODet.refNbr, Equal<Current<FSServiceOrder.refNbr>>>>, OrderBy<Asc<FSSODet.lineNbr>>> ServiceOrderDetails;
 
+        protected virtual void FSServiceOrder_RefNbr_FieldDefaulting(PXCache sender, PXFieldDefaultingEventArgs e)
+        {
+            e.NewValue = DocumentNumbering.NewTemporaryNumber();
+        }
+
+        /// <summary>Gives a new order its number ("SV000001"...) at its first save.</summary>
         protected virtual void FSServiceOrder_RowPersisting(PXCache sender, PXRowPersistingEventArgs e)
         {
             FSServiceOrder order = (FSServiceOrder)e.Row;
-            if (e.Operation == PXDBOperation.Insert && order.RefNbr == CRNumbering.NewNumber)
-                order.RefNbr = CRNumbering.Next<FSServiceOrder>(this, o => o.RefNbr, "SV");
+            if (e.Operation == PXDBOperation.Insert && DocumentNumbering.IsTemporary(order.RefNbr))
+            {
+                List<string> used = new List<string>();
+                foreach (FSServiceOrder other in PXSelect<FSServiceOrder>.Select(DocumentNumbering.StoredRowsReader())) used.Add(other.RefNbr);
+                order.RefNbr = DocumentNumbering.Next("SV", used);
+            }
         }
 
         protected virtual void FSSODet_CuryUnitPrice_FieldDefaulting(PXCache sender, PXFieldDefaultingEventArgs e)
@@ -34,7 +46,7 @@ namespace PX.Objects.FS
             FSSODet line = e.Row as FSSODet;
             FSServiceOrder order = CurrentServiceOrder.Current;
             if (line == null || order == null) return;
-            e.NewValue = CRPricing.DefaultUnitPrice(sender, line.ManualPrice, line.CuryUnitPrice, order.CustomerID, order.LocationID,
+            e.NewValue = CRPricing.DefaultUnitPrice(sender, line.ManualPrice, line.CuryUnitPrice, order.CustomerID,
                 line.InventoryID, line.SiteID, order.CuryID, line.EstimatedQty, line.UOM, order.OrderDate);
         }
 

@@ -102,7 +102,12 @@ namespace PX.Objects.CR.Extensions.CRCreateInvoice
                         tran.SiteID = product.SiteID;
                         tran.UOM = product.UOM;
                         tran.Qty = product.Quantity;
-                        if (!recalculate)
+                        if (recalculate)
+                        {
+                            // Priced once inserted, so that the price sees what the line's RowInserting handlers set.
+                            tran.ManualPrice = true;
+                        }
+                        else
                         {
                             tran.CuryUnitPrice = product.CuryUnitPrice;
                             tran.ManualPrice = product.ManualPrice;
@@ -112,7 +117,12 @@ namespace PX.Objects.CR.Extensions.CRCreateInvoice
                         PXResult<CROpportunityProducts>.Current = new PXResult<CROpportunityProducts>(product);
                         try
                         {
-                            graph.Transactions.Insert(tran);
+                            ARTran inserted = graph.Transactions.Insert(tran);
+                            if (recalculate && inserted != null)
+                            {
+                                graph.Transactions.Cache.SetValue<ARTran.manualPrice>(inserted, false);
+                                graph.Transactions.Cache.SetDefaultExt<ARTran.curyUnitPrice>(inserted);
+                            }
                         }
                         finally
                         {

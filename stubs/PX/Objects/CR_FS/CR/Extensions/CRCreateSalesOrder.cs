@@ -102,7 +102,12 @@ namespace PX.Objects.CR.Extensions.CRCreateSalesOrder
                         line.SiteID = product.SiteID;
                         line.UOM = product.UOM;
                         line.Qty = product.Quantity;
-                        if (!recalculate)
+                        if (recalculate)
+                        {
+                            // Priced once inserted, so that the price sees what the line's RowInserting handlers set.
+                            line.ManualPrice = true;
+                        }
+                        else
                         {
                             line.CuryUnitPrice = product.CuryUnitPrice;
                             line.ManualPrice = product.ManualPrice;
@@ -112,7 +117,12 @@ namespace PX.Objects.CR.Extensions.CRCreateSalesOrder
                         PXResult<CROpportunityProducts>.Current = new PXResult<CROpportunityProducts>(product);
                         try
                         {
-                            graph.Transactions.Insert(line);
+                            SOLine inserted = graph.Transactions.Insert(line);
+                            if (recalculate && inserted != null)
+                            {
+                                graph.Transactions.Cache.SetValue<SOLine.manualPrice>(inserted, false);
+                                graph.Transactions.Cache.SetDefaultExt<SOLine.curyUnitPrice>(inserted);
+                            }
                         }
                         finally
                         {
