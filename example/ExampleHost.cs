@@ -18,6 +18,8 @@ namespace Example
     {
         public TextWriter Out = Console.Out;
         public PXGraph Graph;
+        /// <summary>The graph the last redirect opened.</summary>
+        public PXGraph Redirected;
 
         public void Login(int? branchID, DateTime businessDate) => PXHost.Login(branchID, businessDate);
 
@@ -53,7 +55,7 @@ namespace Example
         public object Update(string view, IDictionary<string, object> values, IDictionary<string, object> keys = null)
         {
             PXCache cache = Graph.Views[view].Cache;
-            object row = keys == null ? cache.Current : Find(view, keys);
+            object row = keys == null ? cache.Current ?? Rows(view).FirstOrDefault() : Find(view, keys);
             if (row == null) throw new PXException("No row to update in " + view);
             cache.Current = row;
             return Type(cache, row, values);
@@ -92,7 +94,11 @@ namespace Example
             Graph.Views[view].SelectMulti().Select(r => r is PXResult res ? res[0] : r).ToList();
 
         /// <summary>Presses an action, answering each dialog it raises with the next answer and pressing again.</summary>
-        public void Press(string action, params string[] answers)
+        public void Press(string action, params string[] answers) =>
+            Run(action, () => (Graph.Actions[action] ?? throw new PXException("No action " + action)).Press(), answers);
+
+        /// <summary>Runs a user step; a dialog it raises is printed, answered with the next answer and the step repeated.</summary>
+        public void Run(string step, Action act, params string[] answers)
         {
             var queue = new Queue<string>(answers ?? new string[0]);
             PXProcessing.Results.Clear();
@@ -100,13 +106,13 @@ namespace Example
             {
                 try
                 {
-                    (Graph.Actions[action] ?? throw new PXException("No action " + action)).Press();
-                    Out.WriteLine($"[{action}] done");
+                    act();
+                    Out.WriteLine($"[{step}] done");
                     break;
                 }
                 catch (PXDialogRequiredException e)
                 {
-                    Out.WriteLine($"[{action}] dialog \"{e.Header}\": {e.Message?.Trim()} ({e.Buttons})");
+                    Out.WriteLine($"[{step}] dialog \"{e.Header}\": {e.Message?.Trim()} ({e.Buttons})");
                     if (queue.Count == 0) break;
                     string answer = queue.Dequeue();
                     Out.WriteLine($"  answer {answer}");
@@ -114,13 +120,14 @@ namespace Example
                 }
                 catch (PXRedirectRequiredException e)
                 {
-                    Out.WriteLine($"[{action}] redirect to {e.Graph?.GetType().Name}: {e.Message}");
+                    Out.WriteLine($"[{step}] redirect to {e.Graph?.GetType().Name}: {e.Message}");
+                    Redirected = e.Graph;
                     ShowGraph(e.Graph);
                     break;
                 }
                 catch (Exception e)
                 {
-                    Out.WriteLine($"[{action}] error: {(e.InnerException ?? e).Message}");
+                    Out.WriteLine($"[{step}] error: {(e.InnerException ?? e).Message}");
                     break;
                 }
             }

@@ -1,7 +1,7 @@
 // The example host's script runner: `dotnet run --project example -- example/script.json`.
 // A script: { "login": { "branch": 1, "date": "2026-12-01" }, "data": "data.json", "steps": [ ... ] }
 // Steps: { "publish": true } | { "open": "Graph" } | { "insert": "View", "values": {..} }
-//  | { "update": "View", "values": {..}, "row": {keys} } | { "select": "View", "row": {keys} }
+//  | { "update": "View", "values": {..}, "row": {keys}, "answers": [..] } | { "select": "View", "row": {keys} }
 //  | { "delete": "View", "row": {keys} } | { "press": "Action", "answers": ["OK"] } | { "save": true }
 //  | { "show": "View", "fields": [..] } | { "echo": "text" } | { "handlers": true }
 //  | { "event": "RPMS", "subscriber": "Currency Sync", "rows": [ { "Currency_curyID": "USD" } ] }
@@ -47,6 +47,8 @@ namespace Example
             }
         }
 
+        static string[] Answers(JObject s) => s["answers"]?.Select(a => (string)a).ToArray();
+
         static IDictionary<string, object> Values(JToken t) =>
             (t as JObject)?.Properties().ToDictionary(p => p.Name, p => (object)((JValue)p.Value).Value);
 
@@ -62,10 +64,12 @@ namespace Example
                 s["rows"].Select(r => (IList<string>)r.Select(c => (string)c).ToList()), (bool?)s["breakOnError"] ?? true);
             else if (s["open"] != null) host.Open((string)s["open"]);
             else if (s["insert"] != null) host.Insert((string)s["insert"], Values(s["values"]));
+            else if (s["update"] != null && s["answers"] != null)
+                host.Run("update", () => host.Update((string)s["update"], Values(s["values"]), Values(s["row"])), Answers(s));
             else if (s["update"] != null) host.Update((string)s["update"], Values(s["values"]), Values(s["row"]));
             else if (s["select"] != null) host.Select((string)s["select"], Values(s["row"]));
             else if (s["delete"] != null) host.Delete((string)s["delete"], Values(s["row"]));
-            else if (s["press"] != null) host.Press((string)s["press"], s["answers"]?.Select(a => (string)a).ToArray());
+            else if (s["press"] != null) host.Press((string)s["press"], Answers(s));
             else if (s["save"] != null) host.Press("Save");
             else if (s["show"] != null) host.Show((string)s["show"], s["fields"]?.Select(f => (string)f).ToList());
             else throw new ArgumentException("Unknown step " + s.ToString(Newtonsoft.Json.Formatting.None));

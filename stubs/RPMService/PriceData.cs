@@ -125,6 +125,7 @@ namespace RPMService
         public decimal Quantity;
         public DateTime Date;
         public decimal OriginatingUnitPrice;
+        public List<string> Attributes = new List<string>();
     }
 
     /// <summary>The price one schedule gives one line.</summary>

@@ -45,6 +45,9 @@ namespace RPMService
         public static readonly ConcurrentDictionary<string, ConcurrentDictionary<string, List<JToken>>> Replicated =
             new ConcurrentDictionary<string, ConcurrentDictionary<string, List<JToken>>>(StringComparer.OrdinalIgnoreCase);
 
+        /// <summary>Every call as its console line logs it (without the time), for the process lifetime.</summary>
+        public static readonly List<string> Calls = new List<string>();
+
         private static readonly ConcurrentDictionary<int, JObject> Runs = new ConcurrentDictionary<int, JObject>();
         private static int _lastRunID;
 
@@ -72,8 +75,9 @@ namespace RPMService
                     await WriteError(ctx, StatusCodes.Status401Unauthorized, $"Unknown company '{company}'.");
                 else
                     await next();
-                Console.WriteLine($"[RPMService] {DateTime.Now:HH:mm:ss} {ctx.Request.Method} {ctx.Request.Path}{ctx.Request.QueryString} "
-                                  + $"CompanyID={company} -> {ctx.Response.StatusCode} {ctx.Items["note"]}");
+                string call = $"{ctx.Request.Method} {ctx.Request.Path}{ctx.Request.QueryString} CompanyID={company} -> {ctx.Response.StatusCode} {ctx.Items["note"]}";
+                lock (Calls) Calls.Add(call);
+                Console.WriteLine($"[RPMService] {DateTime.Now:HH:mm:ss} {call}");
             });
 
             app.MapGet("/api/RPMPing", (RequestDelegate)(ctx => ctx.Response.WriteAsync("OK")));
@@ -198,6 +202,8 @@ namespace RPMService
                 OriginatingUnitPrice = ParseDecimal(Value("OriginatingUnitPrice", "OriginatingUnitPrice")),
                 Date = ParseDate(Value("Date", "Date"))
             };
+            foreach (XElement attribute in element.Descendants("DocumentAttribute"))
+                line.Attributes.Add($"Document attribute '{(string)attribute.Attribute("name")}' = '{attribute.Value}'.");
             line.Customer = data.FindCustomer(line.CustomerText);
             line.Unit = data.UnitName(line.Item, Value("UofMID", "UofMName"));
             return line;
@@ -232,6 +238,7 @@ namespace RPMService
             DateTime now = DateTime.Now;
             List<string> data = new List<string>(trace);
             data.AddRange(Pricer.Describe(line, quote));
+            data.AddRange(line.Attributes);
             string summary = quote == null
                 ? $"Line {line.LineID}: no price found for {line.Item} {line.Unit} {line.Currency}."
                 : $"Line {line.LineID}: {line.Item} {line.Unit} x {Pricer.Num(line.Quantity)} priced {Pricer.Num(quote.UnitPrice)} {line.Currency} by schedule {quote.Schedule.ID}.";

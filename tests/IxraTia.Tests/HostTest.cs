@@ -3,7 +3,9 @@ using System.Collections.Generic;
 using System.IO;
 using Example;
 using IxraTia;
+using System.Linq;
 using IxraTia.DACs;
+using PX.Objects.SO;
 using Newtonsoft.Json.Linq;
 using PX.Data;
 using RPMService;
@@ -56,5 +58,29 @@ namespace IxraTia.Tests
                 "WebServiceURL", url ?? Url, "PricingModeID", pricingMode, "UsrGetPriceOption", priceOption));
             Host.Press("Save");
         }
+    
+        /// <summary>Opens a new sales order of customer C001 with lines of (item, quantity).</summary>
+        protected void Order(params int[] itemQty)
+        {
+            Host.Open(nameof(SOOrderEntry));
+            Host.Insert("Document", V("CustomerID", 1));
+            for (int i = 0; i < itemQty.Length; i += 2)
+                Host.Insert("Transactions", V("InventoryID", itemQty[i], "OrderQty", itemQty[i + 1]));
+        }
+
+        /// <summary>The current screen's line of that number (view "Transactions" unless named).</summary>
+        protected T Line<T>(int lineNbr, string view = "Transactions") =>
+            Host.Rows(view).Cast<T>().Single(l => (int?)Host.Graph.Views[view].Cache.GetValue(l, "LineNbr") == lineNbr);
+
+        /// <summary>The adjustments of a line, through the screen's RPMLineAdjustments view.</summary>
+        protected List<RPMLineAdjustment> Adjustments(int lineNbr, string view = "Transactions")
+        {
+            Host.Select(view, V("LineNbr", lineNbr));
+            return Host.Rows("RPMLineAdjustments").Cast<RPMLineAdjustment>().OrderBy(a => a.Name).ToList();
+        }
+
+        /// <summary>The messages (errors and warnings) on a row's fields.</summary>
+        protected string Messages(object row, string view = "Transactions") =>
+            string.Join("; ", Host.Graph.Views[view].Cache.GetFieldMessages(row).Select(m => $"{m.Value.Level} {m.Key}: {m.Value.Message}"));
     }
 }

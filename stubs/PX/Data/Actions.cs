@@ -72,12 +72,30 @@ namespace PX.Data
 
         public void Press() => Press(new PXAdapter(PrimaryView())).Cast<object>().ToList();
 
+        [ThreadStatic] private static int pressDepth;
+
         public IEnumerable Press(PXAdapter adapter)
         {
-            IEnumerable result = Run(adapter);
-            List<object> list = new List<object>();
-            if (result != null) foreach (object o in result) list.Add(o);
-            return list;
+            pressDepth++;
+            bool dialog = false;
+            try
+            {
+                IEnumerable result = Run(adapter);
+                List<object> list = new List<object>();
+                if (result != null) foreach (object o in result) list.Add(o);
+                return list;
+            }
+            catch (PXDialogRequiredException)
+            {
+                dialog = true;
+                throw;
+            }
+            finally
+            {
+                pressDepth--;
+                if (pressDepth == 0 && !dialog)
+                    foreach (string key in Graph.Views.Keys) Graph.Views[key].EndDialogRound();
+            }
         }
 
         /// <summary>The handler found by name, else the built-in behaviour.</summary>

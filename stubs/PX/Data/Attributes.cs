@@ -63,7 +63,13 @@ namespace PX.Data
     public class PXBoolAttribute : PXFieldAttributeBase { }
     public class PXDBDateAttribute : PXDBFieldAttributeBase { public bool PreserveTime { get; set; } }
     public class PXDateAttribute : PXFieldAttributeBase { }
-    public class PXDBGuidAttribute : PXDBFieldAttributeBase { }
+    public class PXDBGuidAttribute : PXDBFieldAttributeBase
+    {
+        public PXDBGuidAttribute() { }
+        /// <summary>withDefaulting: a new row gets a new Guid.</summary>
+        public PXDBGuidAttribute(bool withDefaulting) { WithDefaulting = withDefaulting; }
+        public bool WithDefaulting { get; }
+    }
     public class PXGuidAttribute : PXFieldAttributeBase { }
     public class PXDBIdentityAttribute : PXDBFieldAttributeBase { }
     public class PXDBLongIdentityAttribute : PXDBFieldAttributeBase { }

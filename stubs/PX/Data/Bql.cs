@@ -68,7 +68,7 @@ namespace PX.Data
 
         public static object Node(Type t) => nodes.GetOrAdd(t, x => Activator.CreateInstance(x));
 
-        public static bool IsField(Type t) => typeof(IBqlField).IsAssignableFrom(t) && t.IsAbstract && t.DeclaringType != null;
+        public static bool IsField(Type t) => typeof(IBqlField).IsAssignableFrom(t) && !typeof(IBqlValue).IsAssignableFrom(t) && t.DeclaringType != null;
 
         public static object Value(Type t, BqlContext ctx)
         {

@@ -216,6 +216,10 @@ namespace PX.Data
                     }
                 }
             }
+            else if (!IsVirtual)
+            {
+                foreach (object s in PXDatabase.Rows(itemType)) result.Add(Info.Copy(s));
+            }
             foreach (object row in items.ToList())
             {
                 if (taken.Contains(row)) continue;
@@ -451,7 +455,7 @@ namespace PX.Data
                     continue;
                 }
                 if (v != null) continue;
-                if (f.Attr<PXNoteAttribute>() != null) { f.Set(row, Guid.NewGuid()); continue; }
+                if (f.Attr<PXNoteAttribute>() != null || f.Attr<PXDBGuidAttribute>()?.WithDefaulting == true) { f.Set(row, Guid.NewGuid()); continue; }
                 object d = RaiseFieldDefaulting(row, f);
                 if (d != null) f.Set(row, d);
             }

@@ -339,8 +339,8 @@ namespace PX.Data
                     if (f.GetCustomAttribute<PXVirtualDACAttribute>() != null) view.View.Cache.IsVirtual = true;
                     if (view.View.Delegate == null)
                     {
-                        MethodInfo m = FindMethod(graph, owner, f.Name, mi => typeof(IEnumerable).IsAssignableFrom(mi.ReturnType)
-                            && !mi.GetParameters().Any(p => p.ParameterType == typeof(PXAdapter)), out object target);
+                        MethodInfo m = FindMethod(graph, null, f.Name, mi => typeof(IEnumerable).IsAssignableFrom(mi.ReturnType)
+                            && !mi.GetParameters().Any(p => p.ParameterType == typeof(PXAdapter) || typeof(Delegate).IsAssignableFrom(p.ParameterType)), out object target);
                         if (m != null) view.View.SetDelegate(target, m);
                     }
                     graph.Views.Add(f.Name, view.View);
@@ -365,10 +365,11 @@ namespace PX.Data
             }
         }
 
-        /// <summary>A method named like the member with the other first-letter case: on the owner first, then the highest extension down to the graph.</summary>
+        /// <summary>A method named like the member with the other first-letter case: on the owner first (when given), then the highest extension down to the graph.</summary>
         private static MethodInfo FindMethod(PXGraph graph, object owner, string member, Func<MethodInfo, bool> fits, out object target)
         {
-            List<object> order = new List<object> { owner };
+            List<object> order = new List<object>();
+            if (owner != null) order.Add(owner);
             order.AddRange(graph.Extensions.AsEnumerable().Reverse().Cast<object>());
             order.Add(graph);
             foreach (object o in order)

@@ -14,7 +14,7 @@ namespace PX.Data
         internal static int? BranchID { get; private set; }
         internal static DateTime BusinessDate { get; private set; } = DateTime.Today;
         internal static Guid UserID => DefaultUserID;
-        internal static string CompanyName { get; set; } = "Company";
+        internal static string CompanyName { get; set; }
         internal static readonly Dictionary<int, string> BranchCDs = new Dictionary<int, string>();
         internal static DateTime Now => DateTime.Now;
 
@@ -26,6 +26,17 @@ namespace PX.Data
         }
 
         public static void SetCompanyName(string name) { CompanyName = name; }
+
+        /// <summary>A field of the first stored row of a DAC (optionally where another field has a value).</summary>
+        internal static object StoredValue(string dacName, string field, string whereField, object whereValue)
+        {
+            Type t = TypeScan.AllTypes().FirstOrDefault(x => x.FullName == dacName);
+            if (t == null) return null;
+            DacInfo info = DacInfo.Of(t);
+            foreach (object row in PXDatabase.Rows(t))
+                if (whereField == null || BqlEval.ValuesEqual(info.Field(whereField)?.Get(row), whereValue)) return info.Field(field)?.Get(row);
+            return null;
+        }
         public static void SetBranchCD(int branchID, string branchCD) { BranchCDs[branchID] = branchCD; }
 
         internal static AccessInfo NewAccessInfo() => new AccessInfo
@@ -51,6 +62,11 @@ namespace PX.Data
                 DacField f = info.Field(kv.Key);
                 if (f == null) throw new PXException("Unknown field " + dacType.Name + "." + kv.Key);
                 f.Set(row, ToPlain(kv.Value, f.FieldType));
+            }
+            foreach (DacField f in info.Fields)
+            {
+                PXDefaultAttribute d = f.Attributes.OfType<PXDefaultAttribute>().FirstOrDefault(a => !(a is PXDBDefaultAttribute) && !(a is PXUnboundDefaultAttribute));
+                if (d != null && d.Constant != null && f.Get(row) == null) f.Set(row, d.Constant);
             }
             DacField id = info.Identity;
             if (id != null && id.Get(row) == null) id.Set(row, PXDatabase.NextIdentity(dacType));

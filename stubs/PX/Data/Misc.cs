@@ -72,7 +72,7 @@ namespace PX.Data
     /// <summary>Thrown by Ask/AskExt when the host has not answered yet (host-side API).</summary>
     public class PXDialogRequiredException : PXException
     {
-        public PXDialogRequiredException(string viewName, string header, string message, MessageButtons buttons) : base(message)
+        public PXDialogRequiredException(string viewName, string header, string message, MessageButtons buttons) : base(message ?? header ?? "")
         {
             ViewName = viewName; Header = header; DialogMessage = message; Buttons = buttons;
         }
@@ -114,9 +114,15 @@ namespace PX.Data
     public static class PXAccess
     {
         public static bool FeatureInstalled<TFeature>() where TFeature : IBqlField => true;
-        public static string GetCompanyName() => PXHost.CompanyName;
+        /// <summary>The name the host set, else the code of the first stored company row.</summary>
+        public static string GetCompanyName() => PXHost.CompanyName ?? PXHost.StoredValue("PX.Objects.GL.Company", "CompanyCD", null, null) as string;
         public static int? GetBranchID() => PXHost.BranchID;
-        public static string GetBranchCD(int? branchID) => branchID == null ? null : (PXHost.BranchCDs.TryGetValue(branchID.Value, out string cd) ? cd : branchID.Value.ToString());
+        public static string GetBranchCD(int? branchID)
+        {
+            if (branchID == null) return null;
+            if (PXHost.BranchCDs.TryGetValue(branchID.Value, out string cd)) return cd;
+            return PXHost.StoredValue("PX.Objects.GL.Branch", "BranchCD", "BranchID", branchID) as string ?? branchID.Value.ToString();
+        }
         public static string GetBranchCD() => GetBranchCD(PXHost.BranchID);
         public static Guid GetUserID() => PXHost.UserID;
         public static string GetUserName() => "admin";

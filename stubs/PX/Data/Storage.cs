@@ -271,6 +271,7 @@ namespace PX.Data
                     Cascade(graph, c, kv.Key, 0);
             caches = graph.Caches.Values.Where(c => c.IsPersistable && c.GetItemType() != typeof(AccessInfo) && c.Changed().Count > 0).ToList();
             caches = Order(caches);
+            Dictionary<string, object> outerMap = keyMap;
             keyMap = new Dictionary<string, object>();
             Dictionary<PXCache, List<object>> saved = new Dictionary<PXCache, List<object>>();
             Dictionary<PXCache, List<object>> removed = new Dictionary<PXCache, List<object>>();
@@ -301,7 +302,7 @@ namespace PX.Data
             }
             finally
             {
-                keyMap = null;
+                keyMap = outerMap;
             }
             foreach (PXCache c in caches)
                 c.AfterSave(saved.TryGetValue(c, out List<object> s) ? s : new List<object>(), removed.TryGetValue(c, out List<object> r) ? r : new List<object>());

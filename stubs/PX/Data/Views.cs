@@ -152,13 +152,21 @@ namespace PX.Data
         public void RequestRefresh() { }
         public void ClearDialog() { Answer = WebDialogResult.None; }
 
+        /// <summary>Dialogs answered during the current action round (an action pressed again after a dialog replays them).</summary>
+        private readonly Dictionary<string, WebDialogResult> answered = new Dictionary<string, WebDialogResult>();
+
+        internal void EndDialogRound() => answered.Clear();
+
         /// <summary>Returns the host's answer (resetting it) or asks the host for one.</summary>
         public WebDialogResult Ask(object row, string header, string message, MessageButtons buttons, MessageIcon icon)
         {
+            string key = header + "\u0001" + message + "\u0001" + buttons;
+            if (answered.TryGetValue(key, out WebDialogResult earlier)) return earlier;
             if (Answer != WebDialogResult.None)
             {
                 WebDialogResult a = Answer;
                 Answer = WebDialogResult.None;
+                answered[key] = a;
                 return a;
             }
             throw new PXDialogRequiredException(Name, header, message, buttons);

@@ -1,0 +1,200 @@
+using System.Linq;
+using IxraTia.DACs;
+using PX.Data;
+using PX.Objects.SO;
+using RPMService;
+using Xunit;
+
+namespace IxraTia.Tests
+{
+    /// <summary>Sales orders priced by RPM (SOOrderEntry with the package's extensions).</summary>
+    public class SalesOrderTests : HostTest
+    {
+        public SalesOrderTests(ServiceFixture fixture) : base(fixture) { }
+
+        static RPMSOLineExtension Ext(SOLine line) => line.GetExtension<RPMSOLineExtension>();
+
+        [Theory]
+        [InlineData(0)]
+        [InlineData(1)]
+        public void LineIsPricedFromRpmWithItsFieldsAndAdjustments(int priceOption)
+        {
+            Settings(priceOption: priceOption);
+            Order(1, 12);
+            SOLine line = Line<SOLine>(1);
+            Assert.Equal(10.75m, line.CuryUnitPrice);
+            Assert.Equal(10.75m, Ext(line).UsrRPMModifiedUnitPrice);
+            Assert.Equal("RETAIL", Ext(line).UsrRPMCustomerPriceClassID);
+            Assert.True(Ext(line).UsrRPMIsPriceFound);
+            Assert.NotNull(Ext(line).UsrRPMDiagnosticsID);
+            Assert.Equal(10.25m, Ext(line).UsrRPMUnitPriceMarginCalculation);
+            Assert.Equal(6m, Ext(line).UsrRPMItemCost);
+            Assert.Equal(new[] { "Freight 1.25", "Rebate Accrual 0.50" }, Adjustments(1).Select(a => $"{a.Name} {a.AdjustmentAmount:0.00}"));
+        }
+
+        [Fact]
+        public void PriceNotFoundWarnsOnTheLine()
+        {
+            Settings();
+            Host.Open(nameof(SOOrderEntry));
+            Host.Insert("Document", V("CustomerID", 1, "OrderDate", "2027-01-05"));
+            Host.Insert("Transactions", V("InventoryID", 1, "OrderQty", 1));
+            Assert.Contains("Warning UsrRPMIsPriceFound: RPM was unable to find a price", Messages(Line<SOLine>(1)));
+        }
+
+        [Fact]
+        public void StaticModeWithoutPriceClassWarns()
+        {
+            Settings(pricingMode: 1);
+            Order(1, 1);
+            Assert.Contains("a Customer Price Class is required", Messages(Line<SOLine>(1)));
+        }
+
+        [Fact]
+        public void ServiceErrorShowsOnThePriceClassField()
+        {
+            Settings(company: "NOPE");
+            Order(1, 1);
+            Assert.Contains("UsrRPMCustomerPriceClassID: Unknown company 'NOPE'.", Messages(Line<SOLine>(1)));
+        }
+
+        [Fact]
+        public void MappedDocumentAttributesGoWithTheRequest()
+        {
+            Settings();
+            Host.Open(nameof(RPMDocumentAttributeMaint));
+            Host.Insert("RPMDocumentAttributes", V("ScreenID", "Order", "DataClass", "SOOrder", "DataField", "OrderDesc", "DocumentAttributeName", "Purpose", "Active", true));
+            Host.Press("Save");
+            Host.Open(nameof(SOOrderEntry));
+            Host.Insert("Document", V("CustomerID", 1, "OrderDesc", "Rush"));
+            Host.Insert("Transactions", V("InventoryID", 1, "OrderQty", 1));
+            Host.Press("RPMViewDiagnostics");
+            Assert.Contains("Document attribute 'Purpose' = 'Rush'.", Output);
+        }
+
+        [Fact]
+        public void HybridModeNewLineTakesTheLocationPriceClass()
+        {
+            Settings(pricingMode: 2);
+            Order(1, 12);
+            Assert.Equal("WHOLESALE", Ext(Line<SOLine>(1)).UsrRPMCustomerPriceClassID);
+            Assert.Equal(8m, Line<SOLine>(1).CuryUnitPrice);
+        }
+
+        [Fact]
+        public void RecalculateAllPricesEveryLineInOneRequest()
+        {
+            Settings();
+            Order(1, 12, 2, 1);
+            int calls = ServiceHost.Calls.Count;
+            Host.Press("recalculateDiscountsAction");
+            Assert.Equal(new[] { "POST /api/RPMPrice CompanyID=IXR1 -> 200 2 line(s) in, 2 out" }, ServiceHost.Calls.Skip(calls));
+            Assert.Equal(26.25m, Line<SOLine>(2).CuryUnitPrice);
+        }
+
+        [Theory]
+        [InlineData("OK", "RETAIL", 10.75)]
+        [InlineData("Cancel", "WHOLESALE", 8.0)]
+        public void HybridRecalculateAsksWhetherToClearThePriceClasses(string answer, string priceClass, double price)
+        {
+            Settings(pricingMode: 2);
+            Order(1, 12, 2, 1);
+            Host.Press("recalculateDiscountsAction", answer);
+            Assert.Contains("[recalculateDiscountsAction] dialog", Output);
+            Assert.Equal(priceClass, Ext(Line<SOLine>(1)).UsrRPMCustomerPriceClassID);
+            Assert.Equal((decimal)price, Line<SOLine>(1).CuryUnitPrice);
+        }
+
+        [Fact]
+        public void ChangingTheDiscountCodeRepricesTheLine()
+        {
+            Settings();
+            Order(1, 12);
+            int? before = Ext(Line<SOLine>(1)).UsrRPMDiagnosticsID;
+            Host.Update("Transactions", V("DiscountID", "VOL"));
+            Assert.NotEqual(before, Ext(Line<SOLine>(1)).UsrRPMDiagnosticsID);
+        }
+
+        [Fact]
+        public void EditingAnAdjustmentAsksThenMovesPriceAndMargin()
+        {
+            Settings();
+            Order(1, 12);
+            Adjustments(1);
+            Host.Run("edit", () => Host.Update("RPMLineAdjustments", V("AdjustmentAmount", 2.25m), V("Name", "Freight")), "Yes");
+            SOLine line = Line<SOLine>(1);
+            Assert.Equal(11.75m, line.CuryUnitPrice);
+            Assert.True(line.ManualPrice);
+            Assert.Equal(11.25m, Ext(line).UsrRPMUnitPriceMarginCalculation);
+            Assert.Equal(2.25m, Adjustments(1).First().AdjustmentAmount);
+        }
+
+        [Theory]
+        [InlineData(5.0, "No")]
+        [InlineData(null, null)]
+        public void RefusedAdjustmentEditsKeepTheOldAmount(double? amount, string answer)
+        {
+            Settings();
+            Order(1, 12);
+            Adjustments(1);
+            Host.Run("edit", () => Host.Update("RPMLineAdjustments", V("AdjustmentAmount", (decimal?)amount), V("Name", "Freight")), answer);
+            Assert.Equal(1.25m, Adjustments(1).First().AdjustmentAmount);
+            Assert.Equal(10.75m, Line<SOLine>(1).CuryUnitPrice);
+        }
+
+        [Fact]
+        public void RevertPricePutsTheAdjustmentsBack()
+        {
+            Settings();
+            Order(1, 12);
+            Adjustments(1);
+            Host.Run("edit", () => Host.Update("RPMLineAdjustments", V("AdjustmentAmount", 3m), V("Name", "Freight")), "Yes");
+            Host.Press("Save");
+            Host.Press("RPMRevertLinePrice");
+            Assert.Equal(10.75m, Line<SOLine>(1).CuryUnitPrice);
+            Assert.Equal(1.25m, Adjustments(1).First().AdjustmentAmount);
+        }
+
+        [Fact]
+        public void PricePreviewShowsTheCandidatesAndTheirDiagnostics()
+        {
+            Settings();
+            Order(1, 12);
+            Host.Press("RPMPricePreview");
+            var lines = Host.Redirected.Views["RPMDocumentLines"].SelectMulti().Cast<RPMDocumentLine>().ToList();
+            Assert.Equal(new[] { "Retail 10.75 True", "Wholesale 8.00 False" },
+                lines.Select(l => $"{l.PriceScheduleName} {l.ModifiedUnitPrice:0.00} {l.DynamicChoice}").OrderBy(s => s));
+            Host.Graph = Host.Redirected;
+            Host.Select("RPMDocumentLines", V("PriceScheduleName", "Wholesale"));
+            Assert.Equal("Rebate Accrual", Assert.Single(Host.Rows("RPMLineAdjustments").Cast<RPMLineAdjustment>()).Name);
+            Host.Press("RPMViewDiagnostics");
+            Assert.Contains("redirect to RPMPricingDiagnosticsInq", Output);
+        }
+
+        [Fact]
+        public void ViewDiagnosticsShowsTheRunOrWarnsWithoutOne()
+        {
+            Settings();
+            Order(1, 12);
+            Host.Press("RPMViewDiagnostics");
+            Assert.Contains("priced 10.75 USD by schedule RETAIL", Output);
+            Host.Update("Transactions", V("UsrRPMDiagnosticsID", null));
+            Host.Press("RPMViewDiagnostics");
+            Assert.Contains("Diagnostics are not available for the line selected.", Output);
+        }
+
+        [Fact]
+        public void SaveKeepsTheOrderLinesAndAdjustmentsUnderItsNumber()
+        {
+            Settings();
+            Order(1, 12, 2, 1);
+            Host.Press("Save");
+            Host.Open(nameof(SOOrderEntry));
+            Host.Select("Document", V("OrderNbr", "SO000001"));
+            Assert.Equal(26.25m, Line<SOLine>(2).CuryUnitPrice);
+            Assert.Equal("RETAIL", Ext(Line<SOLine>(2)).UsrRPMCustomerPriceClassID);
+            Assert.All(Adjustments(2), a => Assert.Equal("SO000001", a.RefNbr));
+            Assert.Equal(2, Adjustments(2).Count);
+        }
+    }
+}
