@@ -43,23 +43,30 @@ namespace Example
         }
 
         /// <summary>Inserts a row into a view and types its values one by one, as the UI does.</summary>
-        public object Insert(string view, IDictionary<string, object> values)
+        public object Insert(string view, IDictionary<string, object> values) => Request(() =>
         {
             PXCache cache = Graph.Views[view].Cache;
             object row = cache.Insert(Activator.CreateInstance(cache.GetItemType()));
             cache.Current = row;
             return Type(cache, row, values);
+        });
+
+        /// <summary>One user request: the request's slots end with it.</summary>
+        static T Request<T>(Func<T> act)
+        {
+            try { return act(); }
+            finally { PXHost.EndRequest(); }
         }
 
         /// <summary>Types values into the view's row matching the keys (or its current row).</summary>
-        public object Update(string view, IDictionary<string, object> values, IDictionary<string, object> keys = null)
+        public object Update(string view, IDictionary<string, object> values, IDictionary<string, object> keys = null) => Request(() =>
         {
             PXCache cache = Graph.Views[view].Cache;
             object row = keys == null ? cache.Current ?? Rows(view).FirstOrDefault() : Find(view, keys);
             if (row == null) throw new PXException("No row to update in " + view);
             cache.Current = row;
             return Type(cache, row, values);
-        }
+        });
 
         object Type(PXCache cache, object row, IDictionary<string, object> values)
         {
@@ -70,18 +77,18 @@ namespace Example
             return row;
         }
 
-        public object Select(string view, IDictionary<string, object> keys)
+        public object Select(string view, IDictionary<string, object> keys) => Request(() =>
         {
             object row = Find(view, keys) ?? throw new PXException("No row found in " + view);
             Graph.Views[view].Cache.Current = row;
             return row;
-        }
+        });
 
-        public void Delete(string view, IDictionary<string, object> keys)
+        public object Delete(string view, IDictionary<string, object> keys) => Request(() =>
         {
             PXCache cache = Graph.Views[view].Cache;
-            cache.Delete(keys == null ? cache.Current : Find(view, keys));
-        }
+            return cache.Delete(keys == null ? cache.Current : Find(view, keys));
+        });
 
         public object Find(string view, IDictionary<string, object> keys)
         {
@@ -130,7 +137,9 @@ namespace Example
                     Out.WriteLine($"[{step}] error: {(e.InnerException ?? e).Message}");
                     break;
                 }
+                finally { PXHost.EndRequest(); }
             }
+            if (Graph != null) PXHost.EndDialogRound(Graph);
             foreach (var r in PXProcessing.Results)
                 Out.WriteLine($"  {Describe(r.Row)}: {(r.IsError ? "error " : "")}{r.Message}");
         }
@@ -199,6 +208,20 @@ namespace Example
             Out.WriteLine($"[event {subscriberType} {handlerID}]");
             BusinessEvents.RaiseEvent(subscriberType, handlerID,
                 rows.Select(r => r.Select(v => new KeyValuePair<string, object>(v.Key, v.Value is long l ? (object)(int)l : v.Value))));
+        }
+
+        /// <summary>Opens a handler of the subscriber type (the business event screen's link) and shows the screen's current row.</summary>
+        public void OpenHandler(string subscriberType, Guid handlerID)
+        {
+            Redirected = null;
+            Run($"open handler {subscriberType} {handlerID}", () => BusinessEvents.OpenHandler(subscriberType, handlerID));
+            foreach (string view in Redirected?.Views.Keys.ToList() ?? new List<string>())
+            {
+                PXCache cache = Redirected.Views[view].Cache;
+                if (cache.Current != null)
+                    Out.WriteLine($"  current {view}: " + string.Join(", ", cache.Fields
+                        .Where(f => cache.GetValue(cache.Current, f) != null && !Audit(f)).Select(f => $"{f}={Format(cache.GetValue(cache.Current, f))}")));
+            }
         }
 
         /// <summary>Opens the business event screen on a new event of the screen and presses the subscriber type's create button.</summary>

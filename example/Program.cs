@@ -5,7 +5,7 @@
 //  | { "delete": "View", "row": {keys} } | { "press": "Action", "answers": ["OK"] } | { "save": true }
 //  | { "show": "View", "fields": [..] } | { "echo": "text" } | { "handlers": true }
 //  | { "event": "RPMS", "subscriber": "Currency Sync", "rows": [ { "Currency_curyID": "USD" } ] }
-//  | { "createSubscriber": "RPMS", "event": "Name", "screen": "CM202000" }
+//  | { "createSubscriber": "RPMS", "event": "Name", "screen": "CM202000" } | { "openHandler": "RPMS", "subscriber": "Item Sync" }
 //  | { "objects": true } | { "export": "RPMCustomer", "columns": [..], "rows": [[..]], "breakOnError": true }
 using System;
 using System.Collections.Generic;
@@ -57,8 +57,9 @@ namespace Example
             if (s["echo"] != null) host.Out.WriteLine("# " + s["echo"]);
             else if (s["publish"] != null) host.Publish();
             else if (s["handlers"] != null) host.ShowHandlers();
-            else if (s["event"] != null) host.RaiseEvent((string)s["event"], SubscriberID((string)s["subscriber"]), s["rows"].Select(Values));
             else if (s["createSubscriber"] != null) host.CreateSubscriber((string)s["createSubscriber"], (string)s["event"], (string)s["screen"]);
+            else if (s["openHandler"] != null) host.OpenHandler((string)s["openHandler"], SubscriberID((string)s["subscriber"]));
+            else if (s["event"] != null) host.RaiseEvent((string)s["event"], SubscriberID((string)s["subscriber"]), s["rows"].Select(Values));
             else if (s["objects"] != null) host.ShowObjects(new RPMExportProvider());
             else if (s["export"] != null) host.Export(new RPMExportProvider(), (string)s["export"], s["columns"].Select(c => (string)c).ToList(),
                 s["rows"].Select(r => (IList<string>)r.Select(c => (string)c).ToList()), (bool?)s["breakOnError"] ?? true);

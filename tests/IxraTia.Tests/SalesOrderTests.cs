@@ -68,6 +68,7 @@ namespace IxraTia.Tests
             Host.Open(nameof(SOOrderEntry));
             Host.Insert("Document", V("CustomerID", 1, "OrderDesc", "Rush"));
             Host.Insert("Transactions", V("InventoryID", 1, "OrderQty", 1));
+            Host.Press("recalculateDiscountsAction");
             Host.Press("RPMViewDiagnostics");
             Assert.Contains("Document attribute 'Purpose' = 'Rush'.", Output);
         }

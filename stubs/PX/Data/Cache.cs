@@ -260,7 +260,8 @@ namespace PX.Data
             return null;
         }
 
-        public object GetValue(object data, string fieldName) => data == null ? null : FieldOf(fieldName)?.Get(data);
+        /// <summary>The field's value; null for a row of another DAC.</summary>
+        public object GetValue(object data, string fieldName) => data == null || !itemType.IsInstanceOfType(data) ? null : FieldOf(fieldName)?.Get(data);
         public object GetValue<TField>(object data) where TField : IBqlField => GetValue(data, typeof(TField).Name);
         public object GetValueExt(object data, string fieldName) => GetValue(data, fieldName);
         public object GetValueExt<TField>(object data) where TField : IBqlField => GetValue(data, typeof(TField).Name);
@@ -277,7 +278,8 @@ namespace PX.Data
         public void SetValue(object data, string fieldName, object value)
         {
             if (data == null) return;
-            FieldOf(fieldName)?.Set(data, value);
+            DacField f = itemType.IsInstanceOfType(data) ? FieldOf(fieldName) : DacInfo.Of(data.GetType()).Field(fieldName);
+            f?.Set(data, value);
         }
 
         public void SetValue<TField>(object data, object value) where TField : IBqlField => SetValue(data, typeof(TField).Name, value);
@@ -286,6 +288,11 @@ namespace PX.Data
         public void SetValueExt(object data, string fieldName, object value)
         {
             if (data == null) return;
+            if (!itemType.IsInstanceOfType(data))
+            {
+                if (data is IBqlTable) Graph.Caches[data.GetType()].SetValueExt(data, fieldName, value);
+                return;
+            }
             DacField f = FieldOf(fieldName);
             if (f == null) return;
             object newValue = ConvertValue(value, f);
@@ -323,6 +330,11 @@ namespace PX.Data
         public void SetDefaultExt(object data, string fieldName)
         {
             if (data == null) return;
+            if (!itemType.IsInstanceOfType(data))
+            {
+                if (data is IBqlTable) Graph.Caches[data.GetType()].SetDefaultExt(data, fieldName);
+                return;
+            }
             DacField f = FieldOf(fieldName);
             if (f == null) return;
             object old = f.Get(data);
@@ -544,7 +556,7 @@ namespace PX.Data
         public bool Persist(object row, PXDBOperation operation)
         {
             object located = Locate(row) ?? row;
-            PXPersister.PersistRow(this, located, operation, null);
+            PXPersister.PersistRow(this, located, operation);
             if (status.ContainsKey(located))
             {
                 if (operation == PXDBOperation.Delete) RemoveItem(located);
@@ -604,6 +616,11 @@ namespace PX.Data
         internal void SetFieldMessage(object row, string field, PXErrorLevel level, string message)
         {
             if (row == null) return;
+            if (!itemType.IsInstanceOfType(row))
+            {
+                if (row is IBqlTable) Graph.Caches[row.GetType()].SetFieldMessage(row, field, level, message);
+                return;
+            }
             DacField f = FieldOf(field);
             string name = f?.Name ?? field;
             Dictionary<string, (PXErrorLevel Level, string Message)> map = messages.GetValue(row, r => new Dictionary<string, (PXErrorLevel, string)>(StringComparer.OrdinalIgnoreCase));
@@ -619,6 +636,7 @@ namespace PX.Data
         /// <summary>Errors and warnings per field of a row (host-side).</summary>
         public IDictionary<string, (PXErrorLevel Level, string Message)> GetFieldMessages(object row)
         {
+            if (row != null && !itemType.IsInstanceOfType(row) && row is IBqlTable) return Graph.Caches[row.GetType()].GetFieldMessages(row);
             Dictionary<string, (PXErrorLevel Level, string Message)> result = new Dictionary<string, (PXErrorLevel Level, string Message)>(StringComparer.OrdinalIgnoreCase);
             if (row != null && messages.TryGetValue(row, out Dictionary<string, (PXErrorLevel Level, string Message)> map))
                 foreach (KeyValuePair<string, (PXErrorLevel Level, string Message)> kv in map) result[kv.Key] = kv.Value;

@@ -555,7 +555,6 @@ namespace PX.Data
                         bool classic = ps.Length >= 2 && ps[0].ParameterType == typeof(PXCache) && typeof(PXEventArgsBase).IsAssignableFrom(ps[1].ParameterType);
                         bool generic = m.Name == "_" && ps[0].ParameterType.DeclaringType == typeof(Events) && ps.Length <= 2;
                         if (!classic && !generic) continue;
-                        MethodInfo baseDef = m.GetBaseDefinition();
                         string sig = m.Name + "(" + string.Join(",", ps.Select(p => p.ParameterType.FullName)) + ")";
                         if (!seen.Add(sig)) continue;
                         list.Insert(0, m);

@@ -52,6 +52,15 @@ namespace PX.Data
             lock (PXProcessing.Results) PXProcessing.Results.Clear();
         }
 
+        /// <summary>Ends a user step of the graph: the answers given to its dialogs are forgotten.</summary>
+        public static void EndDialogRound(PXGraph graph)
+        {
+            foreach (string key in graph.Views.Keys) graph.Views[key].EndDialogRound();
+        }
+
+        /// <summary>Ends one user request (a step of the host): the request's slots go with it.</summary>
+        public static void EndRequest() => PXContext.ClearAll();
+
         /// <summary>Stores a row from loose values (JSON strings, numbers, bools), extension fields by name; returns the stored copy.</summary>
         public static object LoadRow(Type dacType, IDictionary<string, object> values)
         {

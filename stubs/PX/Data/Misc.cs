@@ -256,7 +256,7 @@ namespace PX.Data
 
 namespace PX.Common
 {
-    /// <summary>Slots (per process; the host clears them with PXHost.Reset).</summary>
+    /// <summary>Slots of the current request (the host clears them at the end of each request, PXHost.EndRequest).</summary>
     public static class PXContext
     {
         private static readonly Dictionary<string, object> slots = new Dictionary<string, object>();

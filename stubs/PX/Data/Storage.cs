@@ -283,7 +283,7 @@ namespace PX.Data
                     removed[c] = new List<object>();
                     foreach (KeyValuePair<object, PXEntryStatus> kv in c.Changed().Where(x => x.Value == PXEntryStatus.Deleted))
                     {
-                        PersistRow(c, kv.Key, PXDBOperation.Delete, null);
+                        PersistRow(c, kv.Key, PXDBOperation.Delete);
                         removed[c].Add(kv.Key);
                         done.Add(Tuple.Create(c, kv.Key, PXDBOperation.Delete));
                     }
@@ -294,7 +294,7 @@ namespace PX.Data
                     foreach (KeyValuePair<object, PXEntryStatus> kv in c.Changed().Where(x => x.Value != PXEntryStatus.Deleted))
                     {
                         PXDBOperation op = kv.Value == PXEntryStatus.Inserted ? PXDBOperation.Insert : PXDBOperation.Update;
-                        PersistRow(c, kv.Key, op, null);
+                        PersistRow(c, kv.Key, op);
                         saved[c].Add(kv.Key);
                         done.Add(Tuple.Create(c, kv.Key, op));
                     }
@@ -391,20 +391,24 @@ namespace PX.Data
         }
 
         /// <summary>Writes one row: re-keys from parents, checks defaults, gives identities and audit values, stores, raises events.</summary>
-        public static void PersistRow(PXCache c, object row, PXDBOperation op, object unused)
+        public static void PersistRow(PXCache c, object row, PXDBOperation op)
         {
             DacInfo info = c.Info;
             PXGraph graph = c.Graph;
             if (op == PXDBOperation.Delete)
             {
-                graph.Events.Raise("RowPersisting", c, null, new PXRowPersistingEventArgs(op, row));
+                PXRowPersistingEventArgs ed = new PXRowPersistingEventArgs(op, row);
+                graph.Events.Raise("RowPersisting", c, null, ed);
+                if (ed.Cancel) return;
                 PXDatabase.Remove(row);
                 graph.Events.Raise("RowPersisted", c, null, new PXRowPersistedEventArgs(row, op, PXTranStatus.Open, null));
                 return;
             }
             object before = info.Copy(row);
             ReKey(c, row);
-            graph.Events.Raise("RowPersisting", c, null, new PXRowPersistingEventArgs(op, row));
+            PXRowPersistingEventArgs ep = new PXRowPersistingEventArgs(op, row);
+            graph.Events.Raise("RowPersisting", c, null, ep);
+            if (ep.Cancel) return;
             foreach (DacField f in info.Fields.Where(x => x.IsDBField))
             {
                 PXDefaultAttribute d = f.Attr<PXDefaultAttribute>();

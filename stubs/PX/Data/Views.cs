@@ -344,7 +344,6 @@ namespace PX.Data
         public virtual Table Update(Table item) => (Table)Cache.Update(item);
         public virtual Table Delete(Table item) => (Table)Cache.Delete(item);
         public virtual Table Locate(Table item) => (Table)Cache.Locate(item);
-        public Table Extend<Parent>(Parent item) where Parent : class, IBqlTable => Insert();
 
         public void UpdateCurrent() { if (Current != null) Cache.Update(Current); }
         public void ClearDialog() => View.ClearDialog();

@@ -68,6 +68,12 @@ namespace PX.BusinessProcess.UI
             return action;
         }
 
+        /// <summary>Opens a handler of the subscriber type, as the business event screen's link does; the redirect reaches the caller.</summary>
+        public static void OpenHandler(string subscriberType, Guid? handlerId)
+        {
+            FindFactory(subscriberType).RedirectToHandler(handlerId);
+        }
+
         /// <summary>
         /// Presses the create button of the subscriber type on the business event screen (the event the
         /// screen shows is Events.Current). A redirect the button raises reaches the caller.

@@ -103,7 +103,8 @@ namespace PX.BusinessProcess.DAC
     [PXCacheName("Business Event")]
     public class BPEvent : PXBqlTable, IBqlTable
     {
-        [PXDBGuid(IsKey = true)]
+        // A new event gets a new Guid, which its subscriber rows default from.
+        [PXDBGuid(true, IsKey = true)]
         public virtual Guid? EventID { get; set; }
         public abstract class eventID : PX.Data.BQL.BqlGuid.Field<eventID> { }
 

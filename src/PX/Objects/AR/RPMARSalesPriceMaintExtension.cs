@@ -926,9 +926,7 @@ namespace PX.Objects.AR
                     }
                     else
                     {
-                        // Unlike the other builders, this one has no fallback to the cache's
-                        // Current record; a null line value sends nothing.
-                        var val = dataClassCache.GetValue(documentLine, dataField);
+                        var val = dataClassCache.GetValue(documentLine, dataField) ?? dataClassCache.GetValue(dataClassCache.Current, dataField);
                         var cur = dataClassCache.GetValue(dataClassCache.Current, dataField);
                         if (val != null)
                         {

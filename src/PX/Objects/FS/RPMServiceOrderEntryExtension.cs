@@ -278,7 +278,7 @@ namespace PX.Objects.FS
             // revert.
             if (currentLine.GetExtension<RPMFSSODetExtension>().UsrRPMDiagnosticsID != null) {
                 PXCache FSSODetCache = Base.ServiceOrderDetails.Cache;
-                IEnumerable lineAdjustments = PXSelect<RPMLineAdjustment, Where<RPMLineAdjustment.refNbr, Equal<Required<FSServiceOrder.refNbr>>,
+                PXResultset<RPMLineAdjustment> lineAdjustments = PXSelect<RPMLineAdjustment, Where<RPMLineAdjustment.refNbr, Equal<Required<FSServiceOrder.refNbr>>,
                     And<RPMLineAdjustment.lineNbr, Equal<Required<FSSODet.lineNbr>>>>>.Select(Base, currentLine.RefNbr, currentLine.LineNbr);
                 foreach (RPMLineAdjustment adjustment in lineAdjustments)
                 {

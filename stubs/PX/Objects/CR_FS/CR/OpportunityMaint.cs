@@ -157,6 +157,7 @@ namespace PX.Objects.CR
                             {
                                 graph.Products.Cache.SetValue<CROpportunityProducts.manualPrice>(inserted, false);
                                 graph.Products.Cache.SetDefaultExt<CROpportunityProducts.curyUnitPrice>(inserted);
+                                graph.Products.Update(inserted);
                             }
                         }
                         finally

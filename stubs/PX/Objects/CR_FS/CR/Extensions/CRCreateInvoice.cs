@@ -122,6 +122,7 @@ namespace PX.Objects.CR.Extensions.CRCreateInvoice
                             {
                                 graph.Transactions.Cache.SetValue<ARTran.manualPrice>(inserted, false);
                                 graph.Transactions.Cache.SetDefaultExt<ARTran.curyUnitPrice>(inserted);
+                                graph.Transactions.Update(inserted);
                             }
                         }
                         finally

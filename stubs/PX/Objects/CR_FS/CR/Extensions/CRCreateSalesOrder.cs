@@ -122,6 +122,7 @@ namespace PX.Objects.CR.Extensions.CRCreateSalesOrder
                             {
                                 graph.Transactions.Cache.SetValue<SOLine.manualPrice>(inserted, false);
                                 graph.Transactions.Cache.SetDefaultExt<SOLine.curyUnitPrice>(inserted);
+                                graph.Transactions.Update(inserted);
                             }
                         }
                         finally
