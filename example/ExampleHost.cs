@@ -154,7 +154,7 @@ namespace Example
             Graph = saved;
         }
 
-        /// <summary>Prints the view's rows with the chosen fields (all set fields when none), and their errors and warnings.</summary>
+        /// <summary>Prints the view's rows (the current one marked *) with the chosen fields (all set fields when none), and their errors and warnings.</summary>
         public void Show(string view, IList<string> fields)
         {
             PXCache cache = Graph.Views[view].Cache;
@@ -162,7 +162,7 @@ namespace Example
             foreach (object row in Rows(view))
             {
                 var names = fields ?? cache.Fields.Where(f => cache.GetValue(row, f) != null && !Audit(f)).ToList();
-                Out.WriteLine("  " + string.Join(", ", names.Select(f => $"{f}={Format(cache.GetValue(row, f))}")));
+                Out.WriteLine((ReferenceEquals(row, cache.Current) ? "* " : "  ") + string.Join(", ", names.Select(f => $"{f}={Format(cache.GetValue(row, f))}")));
                 foreach (var m in cache.GetFieldMessages(row))
                     Out.WriteLine($"    {m.Value.Level} on {m.Key}: {m.Value.Message}");
             }

@@ -63,8 +63,7 @@ namespace IxraTia.Tests
                 Host.Update("Documents", V("Selected", true), V("RefNbr", "SO000002"));
             int calls = ServiceHost.Calls.Count;
             Host.Press(action);
-            System.IO.File.WriteAllText("/tmp/inv-out.txt", Output);
-            //TMP Assert.Contains("SO SO SO000002: Recalculated Successful", Output);
+            Assert.Contains("SO SO SO000002: Recalculated Successful", Output);
             Assert.Equal(action == "Process" ? 1 : 2, ServiceHost.Calls.Count - calls);
             Host.Open(nameof(SOOrderEntry));
             Host.Select("Document", V("OrderNbr", "SO000002"));
@@ -87,7 +86,6 @@ namespace IxraTia.Tests
             Host.Press("Save");
             Listed("DocumentType", "SO", "BranchID", null);
             Host.Press("ProcessAll");
-            System.IO.File.WriteAllText("/tmp/inv-out2.txt", Output);
             Assert.Contains("SO SO SO000001: Recalculated Successful", Output);
             Assert.Contains("SO SO SO000002: error ", Output);
         }

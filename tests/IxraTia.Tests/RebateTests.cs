@@ -146,7 +146,6 @@ namespace IxraTia.Tests
             if (linked) Tick(2);
             Host.Press("Save");
             Host.Press("Delete");
-            Host.Press("Save");
             Assert.Equal(linked, Output.Contains("Please Disassociate or remove any Associated Line Adjustments before deleting"));
             Assert.Equal(left, Stored<RPMRebateBatch>().Count);
         }

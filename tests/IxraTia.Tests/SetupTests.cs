@@ -55,11 +55,15 @@ namespace IxraTia.Tests
             Host.Press("Next");
             Assert.Equal("B Sync", ((RPMSyncSubscriber)Host.Graph.Views["RPMSyncSubscribers"].Cache.Current).Name);
             Host.Delete("RPMSyncSubscribers", V("Name", "B Sync"));
+            Host.Select("RPMSyncSubscribers", V("Name", "A Sync"));
+            Host.Press("CopyPaste");
+            Host.Update("RPMSyncSubscribers", V("Name", "C Sync"));
             Host.Press("Save");
 
             Host.Open(nameof(RPMSyncSubscriberMaint));
-            var rows = Host.Rows("RPMSyncSubscribers").Cast<RPMSyncSubscriber>().ToList();
-            Assert.Equal("Nightly", Assert.Single(rows).SyncSetName);
+            var rows = Host.Rows("RPMSyncSubscribers").Cast<RPMSyncSubscriber>().OrderBy(r => r.Name).ToList();
+            Assert.Equal(new[] { "A Sync Nightly", "C Sync Nightly" }, rows.Select(r => $"{r.Name} {r.SyncSetName}"));
+            Assert.NotEqual(rows[0].Noteid, rows[1].Noteid);
         }
 
         [Fact]

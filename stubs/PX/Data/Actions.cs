@@ -216,9 +216,22 @@ namespace PX.Data
         protected override int Target(int index, int count) => count - 1;
     }
 
+    /// <summary>Copy and paste of the current record: a new record with its values (not its keys, identity or note), pasted in copy-paste context.</summary>
     public class PXCopyPasteAction<TNode> : PXAction<TNode> where TNode : class, IBqlTable, new()
     {
         public PXCopyPasteAction(PXGraph graph, string name) : base(graph, name) { }
+        internal override IEnumerable Builtin(PXAdapter adapter)
+        {
+            object source = RowCache.Current;
+            if (source == null) return adapter.Get();
+            TNode copy = new TNode();
+            foreach (DacField f in RowCache.Info.Fields)
+                if (!f.IsKey && !f.IsIdentity && f.Attr<PXNoteAttribute>() == null) f.Set(copy, f.Get(source));
+            Graph.IsCopyPasteContext = true;
+            try { RowCache.Current = RowCache.Insert(copy); }
+            finally { Graph.IsCopyPasteContext = false; }
+            return adapter.Get();
+        }
     }
 
     /// <summary>graph.Actions: by field name (case-insensitive).</summary>
