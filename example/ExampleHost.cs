@@ -100,9 +100,15 @@ namespace Example
         public List<object> Rows(string view) =>
             Graph.Views[view].SelectMulti().Select(r => r is PXResult res ? res[0] : r).ToList();
 
-        /// <summary>Presses an action, answering each dialog it raises with the next answer and pressing again.</summary>
-        public void Press(string action, params string[] answers) =>
-            Run(action, () => (Graph.Actions[action] ?? throw new PXException("No action " + action)).Press(), answers);
+        /// <summary>Presses an action (unless the screen shows it disabled), answering each dialog it raises with the next answer and pressing again.</summary>
+        public void Press(string action, params string[] answers) => Run(action, () =>
+        {
+            PXAction button = Graph.Actions[action] ?? throw new PXException("No action " + action);
+            PXCache cache = Graph.Caches[button.GetRowType()];
+            if (cache.Current != null) cache.RaiseRowSelected(cache.Current);
+            if (!button.Enabled) throw new PXException(action + " is disabled");
+            button.Press();
+        }, answers);
 
         /// <summary>Runs a user step; a dialog it raises is printed, answered with the next answer and the step repeated.</summary>
         public void Run(string step, Action act, params string[] answers)

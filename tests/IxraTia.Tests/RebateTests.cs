@@ -167,6 +167,8 @@ namespace IxraTia.Tests
             Host.Press("ProcessBatch");
             RPMRebateBatch stored = Stored<RPMRebateBatch>().Single();
             Assert.Equal(("Processed", type, nbr), (stored.Status, stored.BatchDocTranType, stored.BatchDocRefNbr));
+            Host.Press("ProcessBatch");
+            Assert.Contains("ProcessBatch is disabled", Output);
             Host.Press("ViewBatchDocument");
             Assert.Equal(screen, Host.Redirected?.GetType().Name);
             PXView doc = Host.Redirected.Views["Document"], lines = Host.Redirected.Views["Transactions"];
