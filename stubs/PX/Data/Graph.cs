@@ -158,6 +158,12 @@ namespace PX.Data
 
         public void RemoveHandler<TGraph>(InstanceCreatedDelegate<TGraph> handler) where TGraph : PXGraph { }
 
+        /// <summary>Drops the handlers: they live for the request that added them.</summary>
+        internal void Clear()
+        {
+            lock (handlers) handlers.Clear();
+        }
+
         internal void Raise(PXGraph graph)
         {
             List<KeyValuePair<Type, Action<PXGraph>>> list;

@@ -44,11 +44,11 @@ namespace PX.Data
             BranchID = BranchID, BusinessDate = BusinessDate, UserID = UserID, UserName = "admin", CompanyName = CompanyName
         };
 
-        /// <summary>Clears stored rows, identity counters, slots and processing results (InstanceCreated handlers are kept).</summary>
+        /// <summary>Clears stored rows, identity counters, slots, graph-creation handlers and processing results.</summary>
         public static void Reset()
         {
             PXDatabase.Reset();
-            PXContext.ClearAll();
+            EndRequest();
             lock (PXProcessing.Results) PXProcessing.Results.Clear();
         }
 
@@ -58,8 +58,12 @@ namespace PX.Data
             foreach (string key in graph.Views.Keys) graph.Views[key].EndDialogRound();
         }
 
-        /// <summary>Ends one user request (a step of the host): the request's slots go with it.</summary>
-        public static void EndRequest() => PXContext.ClearAll();
+        /// <summary>Ends one user request (a step of the host): the request's slots and graph-creation handlers go with it.</summary>
+        public static void EndRequest()
+        {
+            PXContext.ClearAll();
+            PXGraph.InstanceCreated.Clear();
+        }
 
         /// <summary>Stores a row from loose values (JSON strings, numbers, bools), extension fields by name; returns the stored copy.</summary>
         public static object LoadRow(Type dacType, IDictionary<string, object> values)
