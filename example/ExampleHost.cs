@@ -11,6 +11,7 @@ using PX.Api;
 using PX.BusinessProcess.DAC;
 using PX.BusinessProcess.UI;
 using PX.Data;
+using PX.Objects.SO;
 
 namespace Example
 {
@@ -185,6 +186,10 @@ namespace Example
             return string.Join(" ", cache.Keys.Select(k => Format(cache.GetValue(row, k))));
         }
     
+        /// <summary>The host's step that invoices a saved sales order on the open sales invoice screen.</summary>
+        public void InvoiceOrder(string orderType, string orderNbr) =>
+            Run("invoice order " + orderNbr, () => ((SOInvoiceEntry)Graph).InvoiceOrder(orderType, orderNbr));
+
         /// <summary>Publishing: runs every customization plug-in's UpdateDatabase and prints its log.</summary>
         public void Publish()
         {

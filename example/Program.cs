@@ -6,7 +6,7 @@
 //  | { "show": "View", "fields": [..] } | { "echo": "text" } | { "handlers": true }
 //  | { "event": "RPMS", "subscriber": "Currency Sync", "rows": [ { "Currency_curyID": "USD" } ] }
 //  | { "createSubscriber": "RPMS", "event": "Name", "screen": "CM202000" } | { "openHandler": "RPMS", "subscriber": "Item Sync" }
-//  | { "objects": true } | { "export": "RPMCustomer", "columns": [..], "rows": [[..]], "breakOnError": true }
+//  | { "invoiceOrder": ["SO", "SO000001"] } (on SOInvoiceEntry) | { "objects": true } | { "export": "RPMCustomer", "columns": [..], "rows": [[..]], "breakOnError": true }
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -72,6 +72,7 @@ namespace Example
             else if (s["delete"] != null) host.Delete((string)s["delete"], Values(s["row"]));
             else if (s["press"] != null) host.Press((string)s["press"], Answers(s));
             else if (s["save"] != null) host.Press("Save");
+            else if (s["invoiceOrder"] != null) host.InvoiceOrder((string)s["invoiceOrder"][0], (string)s["invoiceOrder"][1]);
             else if (s["show"] != null) host.Show((string)s["show"], s["fields"]?.Select(f => (string)f).ToList());
             else throw new ArgumentException("Unknown step " + s.ToString(Newtonsoft.Json.Formatting.None));
         }

@@ -147,21 +147,22 @@ namespace IxraTia.Tests
             Assert.Equal(new[] { "AR000001", "AR000001" }, Adjustments(2).Select(a => a.RefNbr));
         }
 
-        /// <summary>Saves a priced order SO000001 (WIDGET 12, GADGET 1) and invoices it on SOInvoiceEntry.</summary>
-        void InvoicePricedOrder()
+        /// <summary>Saves a priced order SO000001 (WIDGET 12, GADGET 1) and invoices it on SOInvoiceEntry; returns the service calls made while invoicing.</summary>
+        int InvoicePricedOrder()
         {
             Settings();
             Order(1, 12, 2, 1);
             Host.Press("Save");
+            int calls = ServiceHost.Calls.Count;
             var graph = (SOInvoiceEntry)Host.Open(nameof(SOInvoiceEntry));
             Host.Run("invoice order", () => graph.InvoiceOrder("SO", "SO000001"));
+            return ServiceHost.Calls.Count - calls;
         }
 
         [Fact]
         public void SalesInvoiceLinesCarryTheOrderPricing()
         {
-            InvoicePricedOrder();
-            int calls = ServiceHost.Calls.Count;
+            Assert.Equal(0, InvoicePricedOrder());
             Host.Press("Save");
             Host.Open(nameof(SOInvoiceEntry));
             Host.Select("Document", V("RefNbr", "AR000001"));
@@ -171,7 +172,6 @@ namespace IxraTia.Tests
             Assert.NotNull(Ext(line).UsrRPMDiagnosticsID);
             Assert.Equal(new[] { "AR000001 INV Freight 1.25/1.25", "AR000001 INV Rebate Accrual 0.50/0.50" },
                 Adjustments(2).Select(a => $"{a.RefNbr} {a.TranType} {a.Name} {a.AdjustmentAmount:0.00}/{a.OriginalAdjustmentAmount:0.00}"));
-            Assert.Equal(calls, ServiceHost.Calls.Count);
         }
 
         [Fact]

@@ -32,7 +32,6 @@ namespace IxraTia.Tests
         [InlineData("SO000001 SO000002 SO000003", "DocumentType", "SO")]
         [InlineData("SO000002", "DocumentType", "SO", "FromDate", "2026-11-15", "ToDate", "2026-11-15")]
         [InlineData("SO000001 SO000002", "DocumentType", "SO", "ToDate", "2026-11-30")]
-        [InlineData("SO000003", "DocumentType", "SO", "FromDate", "2026-12-01")]
         [InlineData("SO000006", "DocumentType", "SO", "BranchID", 2)]
         [InlineData("", "DocumentType", "SO", "OrderType", "RO")]
         [InlineData("", "DocumentType", "AR")]

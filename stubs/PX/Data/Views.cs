@@ -483,7 +483,12 @@ namespace PX.Data
 
         public static void SetCurrentItem(object item) { CurrentItem = item; }
         public static void SetInfo(string message) => Record(CurrentItem, false, message);
-        public static void SetProcessed() => Record(CurrentItem, false, "Processed");
+        /// <summary>Marks the row processed; a message already set for it (SetInfo) stays.</summary>
+        public static void SetProcessed()
+        {
+            lock (Results)
+                if (!Results.Exists(r => ReferenceEquals(r.Row, CurrentItem))) Record(CurrentItem, false, "Processed");
+        }
         public static void SetError(Exception e) => Record(CurrentItem, true, e?.Message);
         public static void SetError(string message) => Record(CurrentItem, true, message);
         public static void SetWarning(string message) => Record(CurrentItem, false, message);
