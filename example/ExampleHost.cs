@@ -157,16 +157,17 @@ namespace Example
             PXGraph saved = Graph;
             Graph = graph;
             foreach (string view in graph.Views.Keys.ToList())
-                if (Rows(view).Count > 0) Show(view, null);
+                if (view == graph.PrimaryView && graph.Views[view].Cache.Current != null) Show(view, null, true);
+                else if (Rows(view).Count > 0) Show(view, null);
             Graph = saved;
         }
 
-        /// <summary>Prints the view's rows (the current one marked *) with the chosen fields (all set fields when none), and their errors and warnings.</summary>
-        public void Show(string view, IList<string> fields)
+        /// <summary>Prints the view's rows (or only its current one; the current row is marked *) with the chosen fields (all set fields when none), and their errors and warnings.</summary>
+        public void Show(string view, IList<string> fields, bool currentOnly = false)
         {
             PXCache cache = Graph.Views[view].Cache;
             Out.WriteLine($"-- {view}");
-            foreach (object row in Rows(view))
+            foreach (object row in currentOnly ? new List<object> { cache.Current } : Rows(view))
             {
                 var names = fields ?? cache.Fields.Where(f => cache.GetValue(row, f) != null && !Audit(f)).ToList();
                 Out.WriteLine((ReferenceEquals(row, cache.Current) ? "* " : "  ") + string.Join(", ", names.Select(f => $"{f}={Format(cache.GetValue(row, f))}")));
