@@ -107,6 +107,17 @@ namespace IxraTia.Tests
         }
 
         [Fact]
+        public void HybridRecalculateCancelMarksLinesWithoutAPriceClass()
+        {
+            Settings(pricingMode: 2);
+            Order(1, 12, 2, 1);
+            Host.Update("Transactions", V("ManualPrice", true, "UsrRPMCustomerPriceClassID", null), V("LineNbr", 2));
+            Host.Press("recalculateDiscountsAction", "Cancel");
+            Assert.Contains("a Customer Price Class is required", Messages(Line<SOLine>(2)));
+            Assert.DoesNotContain("a Customer Price Class is required", Messages(Line<SOLine>(1)));
+        }
+
+        [Fact]
         public void ChangingTheDiscountCodeRepricesTheLine()
         {
             Settings();
