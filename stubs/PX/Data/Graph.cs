@@ -312,10 +312,15 @@ namespace PX.Data
                     changed = true;
                 }
             }
+            // Within a level: the host's own first, then extensions of a base screen before those of the screen
+            // derived from it (so the derived screen's extension declares a member of the same name last, and wins).
             return active.OrderBy(t => level[t])
                 .ThenBy(t => t.Assembly == typeof(PXGraph).Assembly ? 0 : 1)
+                .ThenBy(t => Depth(TypeArgs(t).Last()))
                 .ThenBy(t => t.FullName, StringComparer.Ordinal).ToList();
         }
+
+        private static int Depth(Type t) => t.BaseType == null ? 0 : 1 + Depth(t.BaseType);
 
         private static bool IsActive(Type t)
         {

@@ -238,7 +238,9 @@ namespace PX.Objects.SO
 
     /// <summary>
     /// The sales invoice screen: a receivables invoice screen that also invoices saved sales orders
-    /// (<see cref="InvoiceOrder(SOOrder)"/>).
+    /// (<see cref="InvoiceOrder(SOOrder)"/>). The extensions of the receivables invoice screen apply here too; where an
+    /// extension of this screen declares a view or action of the same name, this screen uses that one (extensions of a
+    /// base screen are created first, so the derived screen's member is the one left under the name).
     /// </summary>
     public class SOInvoiceEntry : ARInvoiceEntry
     {
