@@ -22,6 +22,7 @@ namespace Example
     {
         public static int Main(string[] args)
         {
+            System.Globalization.CultureInfo.DefaultThreadCurrentCulture = System.Globalization.CultureInfo.CurrentCulture = System.Globalization.CultureInfo.InvariantCulture;
             string path = args.Length > 0 ? args[0] : Path.Combine(AppContext.BaseDirectory, "script.json");
             new ScriptRunner(new ExampleHost()).Run(JObject.Parse(File.ReadAllText(path)), Path.GetDirectoryName(Path.GetFullPath(path)));
             return 0;

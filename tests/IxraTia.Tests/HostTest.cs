@@ -34,7 +34,8 @@ namespace IxraTia.Tests
 
         protected HostTest(ServiceFixture fixture)
         {
-            System.Threading.Thread.CurrentThread.CurrentCulture = System.Globalization.CultureInfo.InvariantCulture;
+            System.Globalization.CultureInfo.DefaultThreadCurrentCulture = System.Globalization.CultureInfo.InvariantCulture;
+            System.Globalization.CultureInfo.CurrentCulture = System.Globalization.CultureInfo.InvariantCulture;
             Url = fixture.Service.Url;
             PXHost.Reset();
             Host.Login(1, new DateTime(2026, 12, 1));

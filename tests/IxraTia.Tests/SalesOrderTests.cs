@@ -37,7 +37,7 @@ namespace IxraTia.Tests
         {
             Settings();
             Host.Open(nameof(SOOrderEntry));
-            Host.Insert("Document", V("CustomerID", 1, "OrderDate", "2027-01-05"));
+            Host.Insert("Document", V("CustomerID", 1, "OrderDate", "2025-12-31"));
             Host.Insert("Transactions", V("InventoryID", 1, "OrderQty", 1));
             Assert.Contains("Warning UsrRPMIsPriceFound: RPM was unable to find a price", Messages(Line<SOLine>(1)));
         }
