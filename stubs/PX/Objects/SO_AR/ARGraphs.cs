@@ -52,11 +52,16 @@ namespace PX.Objects.AR
         private static readonly ConditionalWeakTable<PXGraph, ARSalesPriceMaint> byScreen = new ConditionalWeakTable<PXGraph, ARSalesPriceMaint>();
 
         /// <summary>
-        /// The unit price a screen defaults a line to: FindSalesPrice on the screen's ARSalesPriceMaint
-        /// (one per screen graph, created with CreateInstance so it carries its extensions); 0 when no price is found.
+        /// The unit price a screen defaults a line to: a manual price stays, a line without item gets 0, else FindSalesPrice on the
+        /// screen's ARSalesPriceMaint (one per screen graph, created with CreateInstance so it carries its extensions), 0 when no
+        /// price is found. Without a document date the business date is used.
         /// </summary>
-        public static decimal DefaultUnitPrice(PXCache sender, int? customerID, int? inventoryID, int? siteID, string curyID, decimal? quantity, string uom, DateTime date)
+        public static decimal DefaultUnitPrice(PXCache sender, bool? manualPrice, decimal? currentPrice, int? customerID, int? inventoryID,
+            int? siteID, string curyID, decimal? quantity, string uom, DateTime? documentDate)
         {
+            if (manualPrice == true) return currentPrice ?? 0m;
+            if (inventoryID == null) return 0m;
+            DateTime date = documentDate ?? sender.Graph.Accessinfo.BusinessDate ?? DateTime.Today;
             ARSalesPriceMaint maint = byScreen.GetValue(sender.Graph, g => PXGraph.CreateInstance<ARSalesPriceMaint>());
             Company company = PXSelect<Company>.Select(sender.Graph);
             SalesPriceItem item = maint.FindSalesPrice(sender, null, customerID, inventoryID, null, siteID, company?.BaseCuryID, curyID, quantity, uom, date, false, null);
@@ -186,42 +191,26 @@ namespace PX.Objects.AR
         {
             ARTran line = e.Row as ARTran;
             if (line == null) return;
-            if (line.ManualPrice == true)
-            {
-                e.NewValue = line.CuryUnitPrice ?? 0m;
-                return;
-            }
-            if (line.InventoryID == null)
-            {
-                e.NewValue = 0m;
-                return;
-            }
             ARInvoice doc = Document.Current;
-            DateTime date = doc?.DocDate ?? Accessinfo.BusinessDate ?? DateTime.Today;
-            e.NewValue = ARSalesPriceMaint.DefaultUnitPrice(sender, doc?.CustomerID ?? line.CustomerID, line.InventoryID, line.SiteID, doc?.CuryID, line.Qty, line.UOM, date);
+            e.NewValue = ARSalesPriceMaint.DefaultUnitPrice(sender, line.ManualPrice, line.CuryUnitPrice, doc?.CustomerID ?? line.CustomerID,
+                line.InventoryID, line.SiteID, doc?.CuryID, line.Qty, line.UOM, doc?.DocDate);
         }
 
         protected virtual void ARTran_UOM_FieldDefaulting(PXCache sender, PXFieldDefaultingEventArgs e)
         {
-            e.NewValue = BaseUnitOf(((ARTran)e.Row).InventoryID);
+            e.NewValue = InventoryItem.BaseUnitOf(this, ((ARTran)e.Row).InventoryID);
         }
 
         protected virtual void ARTran_InventoryID_FieldUpdated(PXCache sender, PXFieldUpdatedEventArgs e)
         {
             ARTran line = (ARTran)e.Row;
-            sender.SetValue<ARTran.uOM>(line, BaseUnitOf(line.InventoryID));
+            sender.SetValue<ARTran.uOM>(line, InventoryItem.BaseUnitOf(this, line.InventoryID));
             RedefaultPrice(sender, line);
         }
 
         protected virtual void ARTran_Qty_FieldUpdated(PXCache sender, PXFieldUpdatedEventArgs e) => RedefaultPrice(sender, (ARTran)e.Row);
 
         protected virtual void ARTran_UOM_FieldUpdated(PXCache sender, PXFieldUpdatedEventArgs e) => RedefaultPrice(sender, (ARTran)e.Row);
-
-        private string BaseUnitOf(int? inventoryID)
-        {
-            InventoryItem item = PXSelect<InventoryItem, Where<InventoryItem.inventoryID, Equal<Required<InventoryItem.inventoryID>>>>.Select(this, inventoryID);
-            return item?.BaseUnit;
-        }
 
         private static void RedefaultPrice(PXCache sender, ARTran line)
         {

@@ -8,6 +8,14 @@ namespace PX.Objects.IN
     [PXCacheName("Stock Item")]
     public class InventoryItem : PXBqlTable, IBqlTable
     {
+        /// <summary>The base unit of an item (null when the item is not found); the screens default a line's unit to it.</summary>
+        internal static string BaseUnitOf(PXGraph graph, int? inventoryID)
+        {
+            if (inventoryID == null) return null;
+            InventoryItem item = PXSelect<InventoryItem, Where<InventoryItem.inventoryID, Equal<Required<InventoryItem.inventoryID>>>>.Select(graph, inventoryID);
+            return item?.BaseUnit;
+        }
+
         [PXDBIdentity(IsKey = true)]
         [PXUIField(DisplayName = "Inventory ID")]
         public virtual int? InventoryID { get; set; }

@@ -156,30 +156,20 @@ namespace PX.Objects.SO
         {
             SOLine line = e.Row as SOLine;
             if (line == null) return;
-            if (line.ManualPrice == true)
-            {
-                e.NewValue = line.CuryUnitPrice ?? 0m;
-                return;
-            }
-            if (line.InventoryID == null)
-            {
-                e.NewValue = 0m;
-                return;
-            }
             SOOrder order = Document.Current;
-            DateTime date = order?.OrderDate ?? Accessinfo.BusinessDate ?? DateTime.Today;
-            e.NewValue = ARSalesPriceMaint.DefaultUnitPrice(sender, order?.CustomerID ?? line.CustomerID, line.InventoryID, line.SiteID, order?.CuryID, line.OrderQty, line.UOM, date);
+            e.NewValue = ARSalesPriceMaint.DefaultUnitPrice(sender, line.ManualPrice, line.CuryUnitPrice, order?.CustomerID ?? line.CustomerID,
+                line.InventoryID, line.SiteID, order?.CuryID, line.OrderQty, line.UOM, order?.OrderDate);
         }
 
         protected virtual void SOLine_UOM_FieldDefaulting(PXCache sender, PXFieldDefaultingEventArgs e)
         {
-            e.NewValue = BaseUnitOf(((SOLine)e.Row).InventoryID);
+            e.NewValue = InventoryItem.BaseUnitOf(this, ((SOLine)e.Row).InventoryID);
         }
 
         protected virtual void SOLine_InventoryID_FieldUpdated(PXCache sender, PXFieldUpdatedEventArgs e)
         {
             SOLine line = (SOLine)e.Row;
-            sender.SetValue<SOLine.uOM>(line, BaseUnitOf(line.InventoryID));
+            sender.SetValue<SOLine.uOM>(line, InventoryItem.BaseUnitOf(this, line.InventoryID));
             RedefaultPrice(sender, line);
         }
 
@@ -188,12 +178,6 @@ namespace PX.Objects.SO
         protected virtual void SOLine_Qty_FieldUpdated(PXCache sender, PXFieldUpdatedEventArgs e) => RedefaultPrice(sender, (SOLine)e.Row);
 
         protected virtual void SOLine_UOM_FieldUpdated(PXCache sender, PXFieldUpdatedEventArgs e) => RedefaultPrice(sender, (SOLine)e.Row);
-
-        private string BaseUnitOf(int? inventoryID)
-        {
-            InventoryItem item = PXSelect<InventoryItem, Where<InventoryItem.inventoryID, Equal<Required<InventoryItem.inventoryID>>>>.Select(this, inventoryID);
-            return item?.BaseUnit;
-        }
 
         private static void RedefaultPrice(PXCache sender, SOLine line)
         {

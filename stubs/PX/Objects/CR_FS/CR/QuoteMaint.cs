@@ -3,7 +3,9 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using PX.Data;
+using PX.Objects.AR;
 using PX.Objects.Common;
+using PX.Objects.IN;
 using PX.Objects.Common.Discount;
 using SalesOrderCreation = PX.Objects.CR.Extensions.CRCreateSalesOrder;
 using InvoiceCreation = PX.Objects.CR.Extensions.CRCreateInvoice;
@@ -69,20 +71,20 @@ namespace PX.Objects.CR
                 CROpportunityProducts line = e.Row as CROpportunityProducts;
                 CRQuote quote = Base.Quote.Current;
                 if (line == null || quote == null) return;
-                e.NewValue = CRPricing.DefaultUnitPrice(sender, line.ManualPrice, line.CuryUnitPrice, quote.BAccountID,
+                e.NewValue = ARSalesPriceMaint.DefaultUnitPrice(sender, line.ManualPrice, line.CuryUnitPrice, quote.BAccountID,
                     line.InventoryID, line.SiteID, quote.CuryID, line.Quantity, line.UOM, quote.DocumentDate);
             }
 
             protected virtual void CROpportunityProducts_UOM_FieldDefaulting(PXCache sender, PXFieldDefaultingEventArgs e)
             {
                 CROpportunityProducts line = e.Row as CROpportunityProducts;
-                if (line != null) e.NewValue = CRPricing.BaseUnit(Base, line.InventoryID);
+                if (line != null) e.NewValue = InventoryItem.BaseUnitOf(Base, line.InventoryID);
             }
 
             protected virtual void CROpportunityProducts_InventoryID_FieldUpdated(PXCache sender, PXFieldUpdatedEventArgs e)
             {
                 CROpportunityProducts line = (CROpportunityProducts)e.Row;
-                line.UOM = CRPricing.BaseUnit(Base, line.InventoryID) ?? line.UOM;
+                line.UOM = InventoryItem.BaseUnitOf(Base, line.InventoryID) ?? line.UOM;
                 sender.SetDefaultExt<CROpportunityProducts.curyUnitPrice>(line);
             }
 

@@ -2,7 +2,9 @@
 using System;
 using System.Collections.Generic;
 using PX.Data;
+using PX.Objects.AR;
 using PX.Objects.Common;
+using PX.Objects.IN;
 using PX.Objects.CR;
 
 namespace PX.Objects.FS
@@ -75,20 +77,20 @@ namespace PX.Objects.FS
             FSAppointmentDet line = e.Row as FSAppointmentDet;
             FSAppointment appointment = AppointmentRecords.Current;
             if (line == null || appointment == null) return;
-            e.NewValue = CRPricing.DefaultUnitPrice(sender, line.ManualPrice, line.CuryUnitPrice, appointment.CustomerID,
+            e.NewValue = ARSalesPriceMaint.DefaultUnitPrice(sender, line.ManualPrice, line.CuryUnitPrice, appointment.CustomerID,
                 line.InventoryID, line.SiteID, appointment.CuryID, line.EstimatedQty, line.UOM, appointment.ScheduledDateTimeBegin);
         }
 
         protected virtual void FSAppointmentDet_UOM_FieldDefaulting(PXCache sender, PXFieldDefaultingEventArgs e)
         {
             FSAppointmentDet line = e.Row as FSAppointmentDet;
-            if (line != null) e.NewValue = CRPricing.BaseUnit(this, line.InventoryID);
+            if (line != null) e.NewValue = InventoryItem.BaseUnitOf(this, line.InventoryID);
         }
 
         protected virtual void FSAppointmentDet_InventoryID_FieldUpdated(PXCache sender, PXFieldUpdatedEventArgs e)
         {
             FSAppointmentDet line = (FSAppointmentDet)e.Row;
-            line.UOM = CRPricing.BaseUnit(this, line.InventoryID) ?? line.UOM;
+            line.UOM = InventoryItem.BaseUnitOf(this, line.InventoryID) ?? line.UOM;
             sender.SetDefaultExt<FSAppointmentDet.curyUnitPrice>(line);
         }
 

@@ -2,7 +2,9 @@
 using System;
 using System.Collections.Generic;
 using PX.Data;
+using PX.Objects.AR;
 using PX.Objects.Common;
+using PX.Objects.IN;
 using PX.Objects.CR;
 
 namespace PX.Objects.FS
@@ -46,20 +48,20 @@ namespace PX.Objects.FS
             FSSODet line = e.Row as FSSODet;
             FSServiceOrder order = CurrentServiceOrder.Current;
             if (line == null || order == null) return;
-            e.NewValue = CRPricing.DefaultUnitPrice(sender, line.ManualPrice, line.CuryUnitPrice, order.CustomerID,
+            e.NewValue = ARSalesPriceMaint.DefaultUnitPrice(sender, line.ManualPrice, line.CuryUnitPrice, order.CustomerID,
                 line.InventoryID, line.SiteID, order.CuryID, line.EstimatedQty, line.UOM, order.OrderDate);
         }
 
         protected virtual void FSSODet_UOM_FieldDefaulting(PXCache sender, PXFieldDefaultingEventArgs e)
         {
             FSSODet line = e.Row as FSSODet;
-            if (line != null) e.NewValue = CRPricing.BaseUnit(this, line.InventoryID);
+            if (line != null) e.NewValue = InventoryItem.BaseUnitOf(this, line.InventoryID);
         }
 
         protected virtual void FSSODet_InventoryID_FieldUpdated(PXCache sender, PXFieldUpdatedEventArgs e)
         {
             FSSODet line = (FSSODet)e.Row;
-            line.UOM = CRPricing.BaseUnit(this, line.InventoryID) ?? line.UOM;
+            line.UOM = InventoryItem.BaseUnitOf(this, line.InventoryID) ?? line.UOM;
             sender.SetDefaultExt<FSSODet.curyUnitPrice>(line);
         }
 
