@@ -151,23 +151,30 @@ namespace Example
                 Out.WriteLine($"  {Describe(r.Row)}: {(r.IsError ? "error " : "")}{r.Message}");
         }
 
+        /// <summary>Prints every row of each view of the graph that has rows.</summary>
         public void ShowGraph(PXGraph graph)
         {
             if (graph == null) return;
             PXGraph saved = Graph;
             Graph = graph;
             foreach (string view in graph.Views.Keys.ToList())
-                if (view == graph.PrimaryView && graph.Views[view].Cache.Current != null) Show(view, null, true);
-                else if (Rows(view).Count > 0) Show(view, null);
+                if (Rows(view).Count > 0) Show(view, null);
             Graph = saved;
         }
 
-        /// <summary>Prints the view's rows (or only its current one; the current row is marked *) with the chosen fields (all set fields when none), and their errors and warnings.</summary>
-        public void Show(string view, IList<string> fields, bool currentOnly = false)
+        /// <summary>The following steps act on the screen that the last redirect or popup opened.</summary>
+        public void Popup()
+        {
+            Graph = Redirected ?? throw new PXException("No screen was opened");
+            Out.WriteLine($"== {Graph.GetType().Name}");
+        }
+
+        /// <summary>Prints the view's rows (the current row is marked *) with the chosen fields (all set fields when none), and their errors and warnings.</summary>
+        public void Show(string view, IList<string> fields)
         {
             PXCache cache = Graph.Views[view].Cache;
             Out.WriteLine($"-- {view}");
-            foreach (object row in currentOnly ? new List<object> { cache.Current } : Rows(view))
+            foreach (object row in Rows(view))
             {
                 var names = fields ?? cache.Fields.Where(f => cache.GetValue(row, f) != null && !Audit(f)).ToList();
                 Out.WriteLine((ReferenceEquals(row, cache.Current) ? "* " : "  ") + string.Join(", ", names.Select(f => $"{f}={Format(cache.GetValue(row, f))}")));
@@ -222,21 +229,11 @@ namespace Example
                 rows.Select(r => r.Select(v => new KeyValuePair<string, object>(v.Key, v.Value is long l ? (object)(int)l : v.Value))));
         }
 
-        /// <summary>Opens a handler of the subscriber type (the business event screen's link) and shows the screen's current row.</summary>
-        public void OpenHandler(string subscriberType, Guid handlerID)
-        {
-            Redirected = null;
+        /// <summary>Opens a handler of the subscriber type (the business event screen's link); the redirect shows the screen.</summary>
+        public void OpenHandler(string subscriberType, Guid handlerID) =>
             Run($"open handler {subscriberType} {handlerID}", () => BusinessEvents.OpenHandler(subscriberType, handlerID));
-            foreach (string view in Redirected?.Views.Keys.ToList() ?? new List<string>())
-            {
-                PXCache cache = Redirected.Views[view].Cache;
-                if (cache.Current != null)
-                    Out.WriteLine($"  current {view}: " + string.Join(", ", cache.Fields
-                        .Where(f => cache.GetValue(cache.Current, f) != null && !Audit(f)).Select(f => $"{f}={Format(cache.GetValue(cache.Current, f))}")));
-            }
-        }
 
-        /// <summary>Opens the business event screen on a new event of the screen and presses the subscriber type's create button.</summary>
+        /// <summary>Opens the business event screen on a new event of the screen and presses the subscriber type's create button; the popup it opens is left to the next steps.</summary>
         public void CreateSubscriber(string subscriberType, string eventName, string screenID)
         {
             var graph = PXGraph.CreateInstance<BusinessProcessEventMaint>();
@@ -246,7 +243,7 @@ namespace Example
             catch (PXRedirectRequiredException e)
             {
                 Out.WriteLine($"[create {subscriberType}] popup {e.Graph.GetType().Name}");
-                e.Graph.Persist();
+                Redirected = e.Graph;
                 ShowGraph(e.Graph);
             }
         }

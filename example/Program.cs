@@ -4,6 +4,7 @@
 //  | { "update": "View", "values": {..}, "row": {keys}, "answers": [..] } | { "select": "View", "row": {keys} }
 //  | { "delete": "View", "row": {keys} } | { "press": "Action", "answers": ["OK"] } | { "save": true }
 //  | { "show": "View", "fields": [..] } | { "echo": "text" } | { "handlers": true }
+//  | { "popup": true } (the next steps act on the screen that the last redirect or popup opened)
 //  | { "event": "RPMS", "subscriber": "Currency Sync", "rows": [ { "Currency_curyID": "USD" } ] }
 //  | { "createSubscriber": "RPMS", "event": "Name", "screen": "CM202000" } | { "openHandler": "RPMS", "subscriber": "Item Sync" }
 //  | { "invoiceOrder": ["SO", "SO000001"] } (on SOInvoiceEntry) | { "objects": true } | { "export": "RPMCustomer", "columns": [..], "rows": [[..]], "breakOnError": true }
@@ -58,6 +59,7 @@ namespace Example
             if (s["echo"] != null) host.Out.WriteLine("# " + s["echo"]);
             else if (s["publish"] != null) host.Publish();
             else if (s["handlers"] != null) host.ShowHandlers();
+            else if (s["popup"] != null) host.Popup();
             else if (s["createSubscriber"] != null) host.CreateSubscriber((string)s["createSubscriber"], (string)s["event"], (string)s["screen"]);
             else if (s["openHandler"] != null) host.OpenHandler((string)s["openHandler"], SubscriberID((string)s["subscriber"]));
             else if (s["event"] != null) host.RaiseEvent((string)s["event"], SubscriberID((string)s["subscriber"]), s["rows"].Select(Values));

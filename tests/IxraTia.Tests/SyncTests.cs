@@ -60,6 +60,11 @@ namespace IxraTia.Tests
         {
             Host.CreateSubscriber("RPMS", "Vendor changed", screenID);
             Guid? eventID = ((BPEvent)Host.Graph.Views["Events"].Cache.Current).EventID;
+            if (Host.Redirected != null)
+            {
+                Host.Popup();
+                Host.Press("Save");
+            }
 
             var graph = PXGraph.CreateInstance<PXGraph>();
             var subscribers = PXSelect<RPMSyncSubscriber>.Select(graph).FirstTableItems.ToList();
