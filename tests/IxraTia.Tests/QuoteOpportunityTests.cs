@@ -183,8 +183,9 @@ namespace IxraTia.Tests
         public void CreatedDocumentKeepsThePricesFieldsAndAdjustments(string graph, string action, string nbr)
         {
             Settings();
-            Document(graph, 1, 12, 2, 1);
-            int? diagnosticsID = Ext(Product(2)).UsrRPMDiagnosticsID;
+            Document(graph, 2, 3, 1, 12, 2, 1);
+            Host.Delete("Products", V("LineNbr", 1));
+            int? diagnosticsID = Ext(Product(3)).UsrRPMDiagnosticsID;
             int calls = ServiceHost.Calls.Count;
             Host.Press(action);
             Assert.Equal(calls, ServiceHost.Calls.Count);

@@ -168,8 +168,8 @@ namespace IxraTia.GraphExtensions
         }
 
         /// <summary>
-        /// The copy keeps the quote's LineNbr but takes RefNbr and TranType from the new invoice
-        /// line. OriginalAdjustmentAmount starts equal to the copied amount.
+        /// The copy takes LineNbr, RefNbr and TranType from the new invoice line.
+        /// OriginalAdjustmentAmount starts equal to the copied amount.
         /// </summary>
         private void CopyAdjustmentLinesInvoice(PXCache cache, RPMLineAdjustment adjustmentLine, ARTran newARTran)
         {
@@ -186,7 +186,7 @@ namespace IxraTia.GraphExtensions
             lineAdjustment.DebitGLAccountID = adjustmentLine.DebitGLAccountID;
             lineAdjustment.DebitSubaccount = adjustmentLine.DebitSubaccount;
             lineAdjustment.IsEditable = adjustmentLine.IsEditable;
-            lineAdjustment.LineNbr = adjustmentLine.LineNbr;
+            lineAdjustment.LineNbr = newARTran.LineNbr;
             lineAdjustment.ModifyUnitPrice = adjustmentLine.ModifyUnitPrice;
             lineAdjustment.Name = adjustmentLine.Name;
             lineAdjustment.RefNbr = newARTran.RefNbr;
@@ -199,8 +199,8 @@ namespace IxraTia.GraphExtensions
         }
 
         /// <summary>
-        /// Unlike the invoice copy, LineNbr here comes from the new SOLine. RefNbr and TranType
-        /// take the order number and order type.
+        /// LineNbr here comes from the new SOLine. RefNbr and TranType take the order number and
+        /// order type.
         /// </summary>
         private void CopyAdjustmentLinesSalesOrder(PXCache cache, RPMLineAdjustment adjustmentLine, SOLine newSOLine)
         {

@@ -656,9 +656,8 @@ Where<RPMLineAdjustment.refNbr, Equal<Required<CRQuote.quoteNbr>>,
             newRPMLine.DebitGLAccountID = adjustmentLine.DebitGLAccountID;
             newRPMLine.DebitSubaccount = adjustmentLine.DebitSubaccount;
             newRPMLine.IsEditable = adjustmentLine.IsEditable;
-            // The invoice copy keeps the source line number, while the sales order copy below
-            // takes the new line's number.
-            newRPMLine.LineNbr = adjustmentLine.LineNbr;
+            // The copy takes the new invoice line's number, as the sales order copy below does.
+            newRPMLine.LineNbr = newARTran.LineNbr;
             newRPMLine.ModifyUnitPrice = adjustmentLine.ModifyUnitPrice;
             newRPMLine.Name = adjustmentLine.Name;
             newRPMLine.RefNbr = newARTran.RefNbr;
