@@ -68,6 +68,21 @@ namespace PX.Data
             }
         }
 
+        /// <summary>A copy of every table, so that a refused save can be undone.</summary>
+        internal static Dictionary<Type, List<object>> Snapshot()
+        {
+            lock (sync) return tables.ToDictionary(t => t.Key, t => t.Value.Select(r => DacInfo.Of(t.Key).Copy(r)).ToList());
+        }
+
+        internal static void Restore(Dictionary<Type, List<object>> snapshot)
+        {
+            lock (sync)
+            {
+                tables.Clear();
+                foreach (KeyValuePair<Type, List<object>> t in snapshot) tables[t.Key] = t.Value;
+            }
+        }
+
         internal static long NextIdentity(Type t)
         {
             lock (sync)
@@ -143,7 +158,8 @@ namespace PX.Data
     /// <summary>Runs a query over the graph's merged rows.</summary>
     internal static class BqlQuery
     {
-        public static List<object> Run(PXGraph graph, QueryDef q, object[] parameters, Dictionary<Type, object> currents = null)
+        /// <summary>Runs the query over the graph's rows of its main table, or over the given main rows only.</summary>
+        public static List<object> Run(PXGraph graph, QueryDef q, object[] parameters, Dictionary<Type, object> currents = null, List<object> mainRows = null)
         {
             BqlContext ctx = new BqlContext { Graph = graph, Parameters = parameters ?? new object[0], Currents = currents };
             List<int> joinOffsets = new List<int>();
@@ -152,7 +168,7 @@ namespace PX.Data
             List<int> whereOffsets = new List<int>();
             foreach (Type w in q.Wheres) { whereOffsets.Add(offset); offset += ParamCount(w); }
 
-            List<List<object>> combos = graph.Caches[q.Main].SelectRows().Select(r => new List<object> { r }).ToList();
+            List<List<object>> combos = (mainRows ?? graph.Caches[q.Main].SelectRows()).Select(r => new List<object> { r }).ToList();
             for (int k = 0; k < q.Joins.Count; k++)
             {
                 JoinDef j = q.Joins[k];
@@ -276,6 +292,7 @@ namespace PX.Data
             Dictionary<PXCache, List<object>> saved = new Dictionary<PXCache, List<object>>();
             Dictionary<PXCache, List<object>> removed = new Dictionary<PXCache, List<object>>();
             List<Tuple<PXCache, object, PXDBOperation>> done = new List<Tuple<PXCache, object, PXDBOperation>>();
+            Dictionary<Type, List<object>> stored = PXDatabase.Snapshot();
             try
             {
                 foreach (PXCache c in Enumerable.Reverse(caches))
@@ -299,6 +316,11 @@ namespace PX.Data
                         done.Add(Tuple.Create(c, kv.Key, op));
                     }
                 }
+            }
+            catch
+            {
+                PXDatabase.Restore(stored);
+                throw;
             }
             finally
             {
@@ -376,19 +398,10 @@ namespace PX.Data
             }
         }
 
-        /// <summary>Whether the parent select of the child finds this parent row.</summary>
-        private static bool IsChildOf(PXGraph graph, object child, PXParentAttribute p, object parent)
-        {
-            QueryDef q = BqlCommand.DefOf(p.ParentSelect);
-            BqlContext ctx = new BqlContext { Graph = graph, Parameters = new object[0], Currents = new Dictionary<Type, object> { { child.GetType(), child } } };
-            ctx.Rows.Add(parent);
-            foreach (Type w in q.Wheres)
-            {
-                ctx.ParamIndex = 0;
-                if (!BqlEval.Cond(w, ctx)) return false;
-            }
-            return true;
-        }
+        /// <summary>Whether the parent select of the child, joins included, finds this parent row.</summary>
+        private static bool IsChildOf(PXGraph graph, object child, PXParentAttribute p, object parent) =>
+            BqlQuery.Run(graph, BqlCommand.DefOf(p.ParentSelect), new object[0],
+                new Dictionary<Type, object> { { child.GetType(), child } }, new List<object> { parent }).Count > 0;
 
         /// <summary>Writes one row: re-keys from parents, checks defaults, gives identities and audit values, stores, raises events.</summary>
         public static void PersistRow(PXCache c, object row, PXDBOperation op)

@@ -74,6 +74,11 @@ namespace PX.Objects.SO
         public virtual DateTime? InvoiceDate { get; set; }
         public abstract class invoiceDate : PX.Data.BQL.BqlDateTime.Field<invoiceDate> { }
 
+        [PXDBDate]
+        [PXUIField(DisplayName = "Due Date")]
+        public virtual DateTime? DueDate { get; set; }
+        public abstract class dueDate : PX.Data.BQL.BqlDateTime.Field<dueDate> { }
+
         [PXDBString(5, IsUnicode = true)]
         [PXUIField(DisplayName = "Currency")]
         public virtual string CuryID { get; set; }
@@ -239,5 +244,17 @@ namespace PX.Objects.SO
         [PXUIField(DisplayName = "Ship On")]
         public virtual DateTime? ShipDate { get; set; }
         public abstract class shipDate : PX.Data.BQL.BqlDateTime.Field<shipDate> { }
+
+        [PXDBDate]
+        [PXDBDefault(typeof(SOOrder.dueDate), PersistingCheck = PXPersistingCheck.Nothing)]
+        [PXUIField(DisplayName = "Due Date")]
+        public virtual DateTime? DueDate { get; set; }
+        public abstract class dueDate : PX.Data.BQL.BqlDateTime.Field<dueDate> { }
+
+        [PXDBDate]
+        [PXDBDefault(typeof(SOOrder.invoiceDate), PersistingCheck = PXPersistingCheck.Nothing)]
+        [PXUIField(DisplayName = "Invoice Date")]
+        public virtual DateTime? InvoiceDate { get; set; }
+        public abstract class invoiceDate : PX.Data.BQL.BqlDateTime.Field<invoiceDate> { }
     }
 }
