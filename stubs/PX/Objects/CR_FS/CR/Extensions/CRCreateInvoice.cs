@@ -95,41 +95,7 @@ namespace PX.Objects.CR.Extensions.CRCreateInvoice
                     invoice.CuryID = document.CuryID;
                     graph.Document.Insert(invoice);
 
-                    foreach (CROpportunityProducts product in GetProducts())
-                    {
-                        ARTran tran = new ARTran();
-                        tran.InventoryID = product.InventoryID;
-                        tran.SiteID = product.SiteID;
-                        tran.UOM = product.UOM;
-                        tran.Qty = product.Quantity;
-                        if (recalculate)
-                        {
-                            // Priced once inserted, so that the price sees what the line's RowInserting handlers set.
-                            tran.ManualPrice = true;
-                        }
-                        else
-                        {
-                            tran.CuryUnitPrice = product.CuryUnitPrice;
-                            tran.ManualPrice = product.ManualPrice;
-                        }
-
-                        PXResult<CROpportunityProducts> previous = PXResult<CROpportunityProducts>.Current;
-                        PXResult<CROpportunityProducts>.Current = new PXResult<CROpportunityProducts>(product);
-                        try
-                        {
-                            ARTran inserted = graph.Transactions.Insert(tran);
-                            if (recalculate && inserted != null)
-                            {
-                                graph.Transactions.Cache.SetValue<ARTran.manualPrice>(inserted, false);
-                                graph.Transactions.Cache.SetDefaultExt<ARTran.curyUnitPrice>(inserted);
-                                graph.Transactions.Update(inserted);
-                            }
-                        }
-                        finally
-                        {
-                            PXResult<CROpportunityProducts>.Current = previous;
-                        }
-                    }
+                    ProductLines.Insert(graph.Transactions.Cache, GetProducts(), recalculate);
 
                     graph.Actions.PressSave();
                     return null;

@@ -95,41 +95,7 @@ namespace PX.Objects.CR.Extensions.CRCreateSalesOrder
                     order.CuryID = document.CuryID;
                     graph.Document.Insert(order);
 
-                    foreach (CROpportunityProducts product in GetProducts())
-                    {
-                        SOLine line = new SOLine();
-                        line.InventoryID = product.InventoryID;
-                        line.SiteID = product.SiteID;
-                        line.UOM = product.UOM;
-                        line.Qty = product.Quantity;
-                        if (recalculate)
-                        {
-                            // Priced once inserted, so that the price sees what the line's RowInserting handlers set.
-                            line.ManualPrice = true;
-                        }
-                        else
-                        {
-                            line.CuryUnitPrice = product.CuryUnitPrice;
-                            line.ManualPrice = product.ManualPrice;
-                        }
-
-                        PXResult<CROpportunityProducts> previous = PXResult<CROpportunityProducts>.Current;
-                        PXResult<CROpportunityProducts>.Current = new PXResult<CROpportunityProducts>(product);
-                        try
-                        {
-                            SOLine inserted = graph.Transactions.Insert(line);
-                            if (recalculate && inserted != null)
-                            {
-                                graph.Transactions.Cache.SetValue<SOLine.manualPrice>(inserted, false);
-                                graph.Transactions.Cache.SetDefaultExt<SOLine.curyUnitPrice>(inserted);
-                                graph.Transactions.Update(inserted);
-                            }
-                        }
-                        finally
-                        {
-                            PXResult<CROpportunityProducts>.Current = previous;
-                        }
-                    }
+                    ProductLines.Insert(graph.Transactions.Cache, GetProducts(), recalculate);
 
                     graph.Actions.PressSave();
                     return null;
