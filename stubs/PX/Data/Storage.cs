@@ -68,10 +68,10 @@ namespace PX.Data
             }
         }
 
-        /// <summary>A copy of every table, so that a refused save can be undone.</summary>
+        /// <summary>The tables' row lists, so that a refused save can be undone (a stored row is replaced, never changed).</summary>
         internal static Dictionary<Type, List<object>> Snapshot()
         {
-            lock (sync) return tables.ToDictionary(t => t.Key, t => t.Value.Select(r => DacInfo.Of(t.Key).Copy(r)).ToList());
+            lock (sync) return tables.ToDictionary(t => t.Key, t => t.Value.ToList());
         }
 
         internal static void Restore(Dictionary<Type, List<object>> snapshot)
@@ -134,9 +134,12 @@ namespace PX.Data
             lock (sync)
             {
                 if (!tables.TryGetValue(typeof(TTable), out List<object> l)) return false;
-                foreach (object r in l.Where(r => Matches(r, info, restricts)))
+                for (int i = 0; i < l.Count; i++)
                 {
-                    foreach (PXDataFieldParam a in assigns) info.Field(a.Column)?.Set(r, a.Value);
+                    if (!Matches(l[i], info, restricts)) continue;
+                    object copy = info.Copy(l[i]);
+                    foreach (PXDataFieldParam a in assigns) info.Field(a.Column)?.Set(copy, a.Value);
+                    l[i] = copy;
                     any = true;
                 }
             }
