@@ -200,6 +200,22 @@ namespace IxraTia.Tests
         }
 
         [Theory]
+        [InlineData(Quote, "QT000001")]
+        [InlineData(Opportunity, "OP000001")]
+        public void DeletingAProductTakesItsOwnAdjustmentsAlone(string graph, string first)
+        {
+            Settings();
+            Document(graph, 1, 12);
+            Host.Press("Save");
+            Document(graph, 1, 12);
+            Host.Press("Save");
+            Host.Delete("Products", V("LineNbr", 1));
+            Host.Press("Save");
+            Assert.Equal(new[] { first + " 1 Freight 1.25", first + " 1 Rebate Accrual 0.50" },
+                Described(PXSelect<RPMLineAdjustment>.Select(PXGraph.CreateInstance<PXGraph>()).Select(r => (RPMLineAdjustment)r).OrderBy(a => a.Name)));
+        }
+
+        [Theory]
         [InlineData(Quote, "CreateSalesOrder", "CreateOrderParams")]
         [InlineData(Opportunity, "CreateInvoice", "CreateInvoicesParams")]
         public void CreatedDocumentIsPricedByRpmWhenPricesAreRecalculated(string graph, string action, string options)

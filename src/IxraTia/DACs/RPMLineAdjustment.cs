@@ -172,7 +172,7 @@ namespace IxraTia.DACs
 		#region TranType
 		public abstract class tranType : PX.Data.BQL.BqlString.Field<tranType> { }
 		/// <summary>
-		/// Holds the parent's type code (order type, AR tran type, quote type, line type or FS tran
+		/// Holds the parent's type code (order type, AR tran type, product line type or FS tran
 		/// type), three fixed characters; the parent lookups all match on it.
 		/// </summary>
 		[PXDBString(3, IsFixed = true, InputMask = "")]
@@ -204,14 +204,16 @@ namespace IxraTia.DACs
         [PXParent(typeof(
             Select2<CROpportunityProducts,
             InnerJoin<CRQuote,
-                On<CRQuote.quoteType, Equal<Current<RPMLineAdjustment.tranType>>,
-                And<CRQuote.quoteNbr, Equal<Current<RPMLineAdjustment.refNbr>>>>>,
+                On<CROpportunityProducts.lineType, Equal<Current<RPMLineAdjustment.tranType>>,
+                And<CRQuote.quoteNbr, Equal<Current<RPMLineAdjustment.refNbr>>,
+                And<CRQuote.quoteID, Equal<CROpportunityProducts.quoteID>>>>>,
             Where<CROpportunityProducts.lineNbr, Equal<Current<RPMLineAdjustment.lineNbr>>>>))]
         [PXParent(typeof(
             Select2<CROpportunityProducts,
             InnerJoin<CROpportunity,
                 On<CROpportunityProducts.lineType, Equal<Current<RPMLineAdjustment.tranType>>,
-                And<CROpportunity.opportunityID, Equal<Current<RPMLineAdjustment.refNbr>>>>>,
+                And<CROpportunity.opportunityID, Equal<Current<RPMLineAdjustment.refNbr>>,
+                And<CROpportunity.defQuoteID, Equal<CROpportunityProducts.quoteID>>>>>,
             Where<CROpportunityProducts.lineNbr, Equal<Current<RPMLineAdjustment.lineNbr>>>>))]
         [PXParent(typeof(
             Select<FSSODet, Where<FSSODet.tranType, Equal<Current<RPMLineAdjustment.tranType>>,
@@ -243,14 +245,16 @@ namespace IxraTia.DACs
         [PXParent(typeof(
             Select2<CROpportunityProducts,
             InnerJoin<CRQuote,
-                On<CRQuote.quoteType, Equal<Current<RPMLineAdjustment.tranType>>,
-                And<CRQuote.quoteNbr, Equal<Current<RPMLineAdjustment.refNbr>>>>>,
+                On<CROpportunityProducts.lineType, Equal<Current<RPMLineAdjustment.tranType>>,
+                And<CRQuote.quoteNbr, Equal<Current<RPMLineAdjustment.refNbr>>,
+                And<CRQuote.quoteID, Equal<CROpportunityProducts.quoteID>>>>>,
             Where<CROpportunityProducts.lineNbr, Equal<Current<RPMLineAdjustment.lineNbr>>>>))]
         [PXParent(typeof(
             Select2<CROpportunityProducts,
 			InnerJoin<CROpportunity,
 				On<CROpportunityProducts.lineType, Equal<Current<RPMLineAdjustment.tranType>>,
-				And<CROpportunity.opportunityID, Equal<Current<RPMLineAdjustment.refNbr>>>>>,
+				And<CROpportunity.opportunityID, Equal<Current<RPMLineAdjustment.refNbr>>,
+				And<CROpportunity.defQuoteID, Equal<CROpportunityProducts.quoteID>>>>>,
 			Where<CROpportunityProducts.lineNbr, Equal<Current<RPMLineAdjustment.lineNbr>>>>))]
         [PXParent(typeof(
             Select<FSSODet,
