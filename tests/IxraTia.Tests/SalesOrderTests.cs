@@ -56,6 +56,8 @@ namespace IxraTia.Tests
             Settings(company: "NOPE");
             Order(1, 1);
             Assert.Contains("UsrRPMCustomerPriceClassID: Unknown company 'NOPE'.", Messages(Line<SOLine>(1)));
+            Host.Press("RPMPricePreview");
+            Assert.Contains("[RPMPricePreview] error: Unknown company 'NOPE'.", Output);
         }
 
         [Fact]
@@ -181,6 +183,20 @@ namespace IxraTia.Tests
             Assert.Equal("Rebate Accrual", Assert.Single(Host.Rows("RPMLineAdjustments").Cast<RPMLineAdjustment>()).Name);
             Host.Press("RPMViewDiagnostics");
             Assert.Contains("redirect to RPMPricingDiagnosticsInq", Output);
+        }
+
+        [Fact]
+        public void PricePreviewOfALineWithoutACustomerReadsThePricesInACommaDecimalCulture()
+        {
+            Settings(priceOption: 1);
+            Host.Open(nameof(SOOrderEntry));
+            Host.Insert("Document", V("OrderDesc", "No customer"));
+            Host.Insert("Transactions", V("InventoryID", 1, "OrderQty", 12));
+            System.Globalization.CultureInfo.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
+            Host.Press("RPMPricePreview");
+            System.Globalization.CultureInfo.CurrentCulture = System.Globalization.CultureInfo.InvariantCulture;
+            var lines = Host.Redirected.Views["RPMDocumentLines"].SelectMulti().Cast<RPMDocumentLine>().ToList();
+            Assert.Equal(new[] { "Retail 10.75", "Wholesale 8.00" }, lines.Select(l => $"{l.PriceScheduleName} {l.ModifiedUnitPrice:0.00}").OrderBy(s => s));
         }
 
         [Fact]

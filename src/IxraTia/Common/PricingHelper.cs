@@ -9,6 +9,7 @@ using PX.Objects.SO;
 using IxraTia.DACs;
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.Net.Http;
 using System.Xml;
@@ -93,9 +94,8 @@ namespace IxraTia.Common
                                                     Equal<Required<Customer.bAccountID>>>>
                                 .Select(currentGraph, customerID);
             XmlNode inputDocLineCustomerID= inputDoc.CreateElement("CustomerNumber");
-            // Only AcctCD is null-guarded. If no Customer row matches customerID, customer itself
-            // is null and this line throws.
-            inputDocLineCustomerID.InnerText = customer.AcctCD ?? string.Empty;
+            // With no Customer row for customerID (or no customerID), an empty number is sent.
+            inputDocLineCustomerID.InnerText = customer?.AcctCD ?? string.Empty;
             inputDocLine.AppendChild(inputDocLineCustomerID);
 
             //Add the item number. 
@@ -124,9 +124,8 @@ namespace IxraTia.Common
             //Add the line Quantity
             //Eg. 5.0000
             XmlNode inputDocLineQuantity = inputDoc.CreateElement("Quantity");
-            // Decimal.ToString uses the current culture, so the decimal separator sent to the
-            // service follows the server's locale.
-            inputDocLineQuantity.InnerText = quantity?.ToString() ?? string.Empty;
+            // Numbers and dates are written in the invariant culture, whatever the server's locale.
+            inputDocLineQuantity.InnerText = quantity?.ToString(CultureInfo.InvariantCulture) ?? string.Empty;
             inputDocLine.AppendChild(inputDocLineQuantity);
 
             //Add the line Currency ID
@@ -139,16 +138,15 @@ namespace IxraTia.Common
             //Eg. 7/11/2019 1:27:44 PM
             DateTime? date = RetrieveDateBasedOnType(currentGraph, documentLine, rPMSetting);
             XmlNode inputDocLineDate = inputDoc.CreateElement("Date");
-            // A null DateTime? formats as an empty string, so a missing date gives an empty
-            // element. A present date uses the current culture's general format, as in the example
-            // above.
-            inputDocLineDate.InnerText = date.ToString() ?? string.Empty;
+            // A missing date gives an empty element. A present date uses the invariant culture's
+            // general format, as in the example above.
+            inputDocLineDate.InnerText = date?.ToString(CultureInfo.InvariantCulture) ?? string.Empty;
             inputDocLine.AppendChild(inputDocLineDate);
 
             //Add the unit Price
             XmlNode inputDocLineUnitPrice = inputDoc.CreateElement("OriginatingUnitPrice");
             // price is non-nullable, so this always has a value. A zero price is sent as "0".
-            inputDocLineUnitPrice.InnerText = price.ToString() ?? string.Empty;
+            inputDocLineUnitPrice.InnerText = price.ToString(CultureInfo.InvariantCulture) ?? string.Empty;
             inputDocLine.AppendChild(inputDocLineUnitPrice);
 
             //Add the rest of the spec related attributes
@@ -311,7 +309,7 @@ namespace IxraTia.Common
             //Add the line Quantity
             decimal? quantity = RetrieveLineQuantityAmount(documentLine);
             XmlNode inputDocLineQuantity = inputDoc.CreateElement("Quantity");
-            inputDocLineQuantity.InnerText = quantity?.ToString() ?? string.Empty;
+            inputDocLineQuantity.InnerText = quantity?.ToString(CultureInfo.InvariantCulture) ?? string.Empty;
             inputDocLine.AppendChild(inputDocLineQuantity);
 
             //Add the line Currency ID
@@ -322,12 +320,12 @@ namespace IxraTia.Common
             //Add the line calculation date
             DateTime? date = RetrieveDateBasedOnType(currentGraph, documentLine, rPMSetting);
             XmlNode inputDocLineDate = inputDoc.CreateElement("Date");
-            inputDocLineDate.InnerText = date.ToString() ?? string.Empty;
+            inputDocLineDate.InnerText = date?.ToString(CultureInfo.InvariantCulture) ?? string.Empty;
             inputDocLine.AppendChild(inputDocLineDate);
 
             //Add the unit Price
             XmlNode inputDocLineUnitPrice = inputDoc.CreateElement("OriginatingUnitPrice");
-            inputDocLineUnitPrice.InnerText = price.ToString() ?? string.Empty;
+            inputDocLineUnitPrice.InnerText = price.ToString(CultureInfo.InvariantCulture) ?? string.Empty;
             inputDocLine.AppendChild(inputDocLineUnitPrice);
 
             //Add the rest of the spec related attributes
@@ -556,24 +554,25 @@ namespace IxraTia.Common
             {
                 case nameof(ARTran):
                     var invoiceNumberAR = documentLine.GetPropertyValue<string>(Constants.PropRefNbr);
-                    // The lookup filters on RefNbr alone, without the document type, so invoices
-                    // of different types that share a number are not told apart.
-                    ARInvoice invoice = PXSelect<ARInvoice, Where<ARInvoice.refNbr,
-                                                        Equal<Required<ARTran.refNbr>>>>.Select(currentGraph, invoiceNumberAR);
+                    ARInvoice invoice = PXSelect<ARInvoice, Where<ARInvoice.docType, Equal<Required<ARTran.tranType>>,
+                                                        And<ARInvoice.refNbr, Equal<Required<ARTran.refNbr>>>>>
+                                                        .Select(currentGraph, documentLine.GetPropertyValue<string>("TranType"), invoiceNumberAR);
                     documentHeader = invoice;
                     break;
 
                 case nameof(FSAppointmentDet):
                     var invoiceNumberFS = documentLine.GetPropertyValue<string>(Constants.PropRefNbr);
-                    FSAppointment appointment = PXSelect<FSAppointment, Where<FSAppointment.refNbr,
-                                                        Equal<Required<FSAppointmentDet.refNbr>>>>.Select(currentGraph, invoiceNumberFS);
+                    FSAppointment appointment = PXSelect<FSAppointment, Where<FSAppointment.srvOrdType, Equal<Required<FSAppointmentDet.srvOrdType>>,
+                                                        And<FSAppointment.refNbr, Equal<Required<FSAppointmentDet.refNbr>>>>>
+                                                        .Select(currentGraph, documentLine.GetPropertyValue<string>("SrvOrdType"), invoiceNumberFS);
                     documentHeader = appointment;
                     break;
 
                 case nameof(FSSODet):
                     var invoiceNumberFSSO = documentLine.GetPropertyValue<string>(Constants.PropRefNbr);
-                    FSServiceOrder serviceOrder = PXSelect<FSServiceOrder, Where<FSServiceOrder.refNbr,
-                                                        Equal<Required<FSSODet.refNbr>>>>.Select(currentGraph, invoiceNumberFSSO);
+                    FSServiceOrder serviceOrder = PXSelect<FSServiceOrder, Where<FSServiceOrder.srvOrdType, Equal<Required<FSSODet.srvOrdType>>,
+                                                        And<FSServiceOrder.refNbr, Equal<Required<FSSODet.refNbr>>>>>
+                                                        .Select(currentGraph, documentLine.GetPropertyValue<string>("SrvOrdType"), invoiceNumberFSSO);
                     documentHeader = serviceOrder;
                     break;
 
@@ -588,8 +587,9 @@ namespace IxraTia.Common
 
                 case nameof(SOLine):
                     var invoiceNumberS = documentLine.GetPropertyValue<string>(Constants.PropOrderNbr);
-                    SOOrder salesOrder = PXSelect<SOOrder, Where<SOOrder.orderNbr,
-                                                        Equal<Required<SOLine.orderNbr>>>>.Select(currentGraph, invoiceNumberS);
+                    SOOrder salesOrder = PXSelect<SOOrder, Where<SOOrder.orderType, Equal<Required<SOLine.orderType>>,
+                                                        And<SOOrder.orderNbr, Equal<Required<SOLine.orderNbr>>>>>
+                                                        .Select(currentGraph, documentLine.GetPropertyValue<string>("OrderType"), invoiceNumberS);
                     documentHeader = salesOrder;
                     break;
             }
@@ -703,8 +703,8 @@ namespace IxraTia.Common
                     var statusCode = dl.Element("StatusCode")?.Value;
                     var errorMessage = dl.Element("ErrorMessage")?.Value;
 
-                    // Number fields are parsed with int.Parse and decimal.Parse under the current
-                    // culture. A value that is present but malformed throws and ends the preview.
+                    // Decimals are parsed in the invariant culture. A number field that is present
+                    // but malformed throws and ends the preview.
                     rPMDocumentLines.Add(new RPMDocumentLine
                     {
                         Id = nextLineNumber,
@@ -712,7 +712,7 @@ namespace IxraTia.Common
                         PriceScheduleName = priceScheduleName,
                         Rank = string.IsNullOrEmpty(rank) ? (int?)null : int.Parse(rank),
                         PriceScheduleID = priceScheduleId,
-                        ModifiedUnitPrice = string.IsNullOrEmpty(modifiedUnitPrice) ? (decimal?)null : decimal.Parse(modifiedUnitPrice),
+                        ModifiedUnitPrice = string.IsNullOrEmpty(modifiedUnitPrice) ? (decimal?)null : decimal.Parse(modifiedUnitPrice, CultureInfo.InvariantCulture),
                         PriceWasFound = CustomBoolParse(priceWasFound),
                         PricingDiagnosticRunID = string.IsNullOrEmpty(priceDiagnosticRunId) ? (int?)null : int.Parse(priceDiagnosticRunId),
                         StatusCode = string.IsNullOrEmpty(statusCode) ? (int?)null : int.Parse(statusCode),
@@ -736,7 +736,7 @@ namespace IxraTia.Common
 
                             var pricingAdjustment = new RPMLineAdjustment
                             {
-                                AdjustmentAmount = string.IsNullOrEmpty(pricingAdjustmentAmount) ? (decimal?)null : decimal.Parse(pricingAdjustmentAmount),
+                                AdjustmentAmount = string.IsNullOrEmpty(pricingAdjustmentAmount) ? (decimal?)null : decimal.Parse(pricingAdjustmentAmount, CultureInfo.InvariantCulture),
                                 AffectsMargin = CustomBoolParse(pricingAdjustmentAffectsMargins),
                                 IsEditable = CustomBoolParse(pricingAdjustmentUserCanEdit),
                                 LineNbr = nextLineNumber,
@@ -769,6 +769,11 @@ namespace IxraTia.Common
                 // In Acumatica, throwing PXRedirectRequiredException is how the popup is opened.
                 // Code placed after this point never runs.
                 throw redirectFilter;
+            }
+            else
+            {
+                // Service failures surface to the user as the parsed error text.
+                throw new PXException(RPMFormHelper.HandleJsonError(response));
             }
         }
 
