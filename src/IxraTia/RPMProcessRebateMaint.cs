@@ -520,17 +520,16 @@ namespace IxraTia
 
         /// <summary>
         /// The account uses FieldUpdating but the subaccount uses FieldUpdated, so the prompt fires
-        /// before or after the value change. GLFieldsChanging's return value is ignored, so
-        /// answering No does not cancel the change.
+        /// before or after the value change. Answering No keeps the old value.
         /// </summary>
         protected void _(Events.FieldUpdating<RPMRebateBatch, RPMRebateBatch.gLAccountFilterID> e)
         {
-            GLFieldsChanging();
+            if (!GLFieldsChanging()) e.NewValue = e.OldValue;
         }
 
         protected void _(Events.FieldUpdated<RPMRebateBatch, RPMRebateBatch.gLSubAccountFilterID> e)
         {
-            GLFieldsChanging();
+            if (!GLFieldsChanging()) e.Cache.SetValue<RPMRebateBatch.gLSubAccountFilterID>(e.Row, e.OldValue);
         }
 
         /// <summary>
@@ -677,7 +676,7 @@ namespace IxraTia
 
         /// <summary>
         /// Asks before dropping lines whose account no longer fits. On Yes every line is released
-        /// and the total falls to 0. Returns false only in the Yes case.
+        /// and the total falls to 0. Returns false only in the No case.
         /// </summary>
         private bool GLFieldsChanging()
         {
@@ -689,7 +688,6 @@ namespace IxraTia
                 WebDialogResult w = MasterView.Ask("Warning", s, MessageButtons.YesNo, MessageIcon.Warning, false);
                 if (w == WebDialogResult.Yes)
                 {
-                    process = false;
                     //remove batch from adjustments
                     RemoveBatchNbrFromAdjustments();
                     RPMAllLineAdjustments.View.RequestRefresh();
@@ -704,6 +702,7 @@ namespace IxraTia
                 }
                 else if (w == WebDialogResult.No)
                 {
+                    process = false;
                     MasterView.ClearDialog();
                 }
             }
@@ -763,7 +762,8 @@ namespace IxraTia
 
             // Add it when it is a debit
             // Or Reverse the doc
-            if (row.DebitGLAccountID == batchGLAccountFilterID && row.DebitSubaccount == batchGLSubAccountFilterID)
+            // An unset account or subaccount filter matches any value, as in the candidate view.
+            if ((batchGLAccountFilterID == null || row.DebitGLAccountID == batchGLAccountFilterID) && (batchGLSubAccountFilterID == null || row.DebitSubaccount == batchGLSubAccountFilterID))
             {
                 if (batchDebitCreditActionID == 0)
                 {
@@ -775,7 +775,7 @@ namespace IxraTia
                 }
             }
             // Add it when it is a credit
-            else if (row.CreditGLAccountID == batchGLAccountFilterID && row.CreditSubaccount == batchGLSubAccountFilterID)
+            else if ((batchGLAccountFilterID == null || row.CreditGLAccountID == batchGLAccountFilterID) && (batchGLSubAccountFilterID == null || row.CreditSubaccount == batchGLSubAccountFilterID))
             {
                 if (batchDebitCreditActionID == 0)
                 {

@@ -70,14 +70,15 @@ namespace IxraTia.Tests
         }
 
         [Theory]
-        [InlineData(3, 0, 1.0)]
-        [InlineData(3, 1, -1.0)]
-        [InlineData(4, 0, -1.0)]
-        [InlineData(4, 1, 1.0)]
-        public void TickingLinksAdjustmentsAndTotalsThemByDebitCreditAction(int account, int action, double total)
+        [InlineData(3, 1, 0, 1.0)]
+        [InlineData(3, 1, 1, -1.0)]
+        [InlineData(4, 1, 0, -1.0)]
+        [InlineData(4, 1, 1, 1.0)]
+        [InlineData(4, null, 0, -1.0)]
+        public void TickingLinksAdjustmentsAndTotalsThemByDebitCreditAction(int account, int? sub, int action, double total)
         {
             Invoice("N", 1, 12, 2, 1);
-            Batch(account, 1, action);
+            Batch(account, sub, action);
             Tick(2);
             Tick(4);
             Assert.Equal("2,4", Ids("RPMBatchLineAdjustments"));
@@ -114,6 +115,7 @@ namespace IxraTia.Tests
         [InlineData("GLAccountFilterID", 4, "Yes", "")]
         [InlineData("GLSubAccountFilterID", 2, "Yes", "")]
         [InlineData("GLAccountFilterID", 4, "No", "2")]
+        [InlineData("GLSubAccountFilterID", 2, "No", "2")]
         public void ChangingAGLFilterAsksBeforeUnlinkingTheLines(string field, int value, string answer, string linked)
         {
             Invoice("N", 1, 12);
@@ -121,7 +123,7 @@ namespace IxraTia.Tests
             Tick(2);
             Host.Run("update", () => Host.Update("MasterView", V(field, value)), answer);
             Assert.Contains("Changing the GL Account will remove all of the Line Adjustments", Output);
-            Assert.Equal(value, Host.Graph.Views["MasterView"].Cache.GetValue(Current, field));
+            Assert.Equal(answer == "No" ? (field == "GLAccountFilterID" ? 3 : 1) : value, Host.Graph.Views["MasterView"].Cache.GetValue(Current, field));
             Assert.Equal(linked, Ids("RPMBatchLineAdjustments"));
             Assert.Equal(linked == "" ? 0m : 0.5m, Current.BatchTotal);
         }

@@ -314,7 +314,8 @@ namespace PX.Data
             }
             ClearFieldError(data, f.Name);
             f.Set(data, newValue);
-            Graph.Events.Raise("FieldUpdated", this, f.Name, new PXFieldUpdatedEventArgs(data, old, true));
+            try { Graph.Events.Raise("FieldUpdated", this, f.Name, new PXFieldUpdatedEventArgs(data, old, true)); }
+            catch (PXDialogRequiredException) { f.Set(data, old); throw; } // the value is typed again with the answer
             MarkUpdated(data);
         }
 
