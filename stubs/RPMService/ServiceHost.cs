@@ -174,14 +174,12 @@ namespace RPMService
             await ctx.Response.WriteAsync("OK");
         }
 
-        /// <summary>The package sends the XML as '...' with ' and " escaped by a backslash; a raw or double-quoted body is read too.</summary>
+        /// <summary>The package sends the XML as a '...' string literal with \, ' and " escaped by a backslash; a raw or double-quoted body is read too.</summary>
         private static string Unquote(string body)
         {
             string text = body.Trim();
             if (text.StartsWith("<"))
                 return text;
-            if (text.Length >= 2 && text[0] == '\'' && text[text.Length - 1] == '\'')
-                return text.Substring(1, text.Length - 2).Replace("\\\"", "\"").Replace("\\'", "'");
             return JsonConvert.DeserializeObject<string>(text);
         }
 

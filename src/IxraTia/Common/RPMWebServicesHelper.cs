@@ -15,8 +15,8 @@ namespace IxraTia.Common
         public static HttpResponseMessage CallGetPriceService(string inputXML, RPMSetting rPMSetting)
         {
             // The payload is sent as a quoted JSON string literal: for example, a'b becomes
-            // 'a\'b'.
-            string filteredRequest = inputXML.Replace("'", "\\'");				//required for creating proper path for web service
+            // 'a\'b' and a\b becomes 'a\\b'.
+            string filteredRequest = inputXML.Replace("\\", "\\\\").Replace("'", "\\'");				//required for creating proper path for web service
             filteredRequest = filteredRequest.Replace("\"", "\\\"");
 
             // Escaping must happen before the wrapping quotes are added, or those quotes would be
@@ -46,7 +46,7 @@ namespace IxraTia.Common
         /// </summary>
         public static HttpResponseMessage CallPricePreviewService(string inputXML, RPMSetting rPMSetting)
         {
-            string filteredRequest = inputXML.Replace("'", "\\'");          //required for creating proper path for web service
+            string filteredRequest = inputXML.Replace("\\", "\\\\").Replace("'", "\\'");          //required for creating proper path for web service
             filteredRequest = filteredRequest.Replace("\"", "\\\"");
 
             filteredRequest = "'" + filteredRequest + "'";
