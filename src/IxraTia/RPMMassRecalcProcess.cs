@@ -144,6 +144,7 @@ namespace IxraTia
                         // Runs the same action as the Recalculate Prices dialog on the order entry
                         // screen, using the options set above.
                         soGraph.RecalculateDiscountsAction(adapter);
+                        soGraph.Save.Press();
                         
                         // Mark as processed
                         PXProcessing<RPMMassRecalcDocument>.SetInfo("Recalculated Successful");
