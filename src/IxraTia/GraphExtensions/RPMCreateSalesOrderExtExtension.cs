@@ -195,7 +195,7 @@ namespace IxraTia.GraphExtensions
             ext.RPMLineAdjustments.Update(lineAdjustment);
             // SetParent links the adjustment to the new invoice line, so parent-driven behavior
             // (cascade, keys) follows that line.
-            PXParentAttribute.SetParent(cache, lineAdjustment, typeof(ARTran), newARTran);
+            PXParentAttribute.SetParent(ext.RPMLineAdjustments.Cache, lineAdjustment, typeof(ARTran), newARTran);
         }
 
         /// <summary>
@@ -222,7 +222,7 @@ namespace IxraTia.GraphExtensions
             lineAdjustment.TranType = newSOLine.OrderType;
             lineAdjustment.TrackAdjustments = adjustmentLine.TrackAdjustments;
             ext.RPMLineAdjustments.Update(lineAdjustment);
-            PXParentAttribute.SetParent(cache, lineAdjustment, typeof(SOLine), newSOLine);
+            PXParentAttribute.SetParent(ext.RPMLineAdjustments.Cache, lineAdjustment, typeof(SOLine), newSOLine);
         }
     }
 }
