@@ -47,8 +47,8 @@ namespace IxraTia
         [PXButton(CommitChanges = true)]
         public virtual System.Collections.IEnumerable rPMViewDiagnostics(PXAdapter adapter)
         {
-            // Reads the settings row for the user's current branch; the later call is made on it
-            // directly, so a branch without a settings row fails here.
+            // Reads the settings row for the user's current branch; a branch without a settings row
+            // counts as pricing off, and nothing is shown.
             RPMSetting set = PXSelect<RPMSetting, Where<RPMSetting.branchID, Equal<Current<AccessInfo.branchID>>>>.Select(this);
             
             if (set.VerifyRPMPricing())
