@@ -1,13 +1,17 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Threading;
 using IxraTia.DACs;
 using IxraTia.DataProviders;
+using IxraTia.Subscribers;
 using Newtonsoft.Json;
 using PX.BusinessProcess.DAC;
 using PX.BusinessProcess.Subscribers.ActionHandlers;
 using PX.BusinessProcess.UI;
 using PX.Data;
+using PX.Data.BusinessProcess;
+using PX.SM;
 using RPMService;
 using Xunit;
 
@@ -123,6 +127,50 @@ namespace IxraTia.Tests
             Assert.Empty(Queue());
         }
 
+        [Fact]
+        public void EventRowNamingAFieldTwiceStillQueuesItsRecord()
+        {
+            Host.Publish();
+            BusinessEvents.RaiseEvent("RPMS", Handler("Item Sync"), new[]
+            {
+                new[] { KeyValuePair.Create("InventoryItem_inventoryCD", (object)"WIDGET"), KeyValuePair.Create("InventoryItem_descr", (object)"Widget"), KeyValuePair.Create("InventoryItem_descr", (object)"Widget") },
+            });
+            Assert.Equal("'WIDGET'", Assert.Single(Queue()).EntityRecordID);
+        }
+
+        /// <summary>Fires an "RPM Sync Queue" subscriber for a stored queue row of that branch; returns the row's note ID.</summary>
+        static Guid ForwardQueueRow(int branchID)
+        {
+            Guid noteID = Guid.NewGuid();
+            PXHost.LoadRow(typeof(RPMSyncQueue), V("EntityID", 97, "EntityRecordID", "'USD'", "Status", 0, "Noteid", noteID, "BranchID", branchID));
+            var fields = V("RPMSyncQueue_entityID", "Currency", "RPMSyncQueue_entityRecordID", "'USD'", "RPMSyncQueue_createdDateTime", "2026-11-30 08:00",
+                "NoteIdFieldOfTheRecord", noteID.ToString(), "RPMSyncQueue_branchID", branchID.ToString(), "RPMSyncQueue_status", "Processing");
+            new CustomEventAction(Guid.NewGuid(), new Notification { Name = "RPM Sync Queue" }).Process(
+                new[] { new MatchedRow(fields.Select(f => new KeyValuePair<EventField, object>(new EventField(f.Key), f.Value)).ToList()) }, CancellationToken.None);
+            return noteID;
+        }
+
+        [Fact]
+        public void ForwardedQueueRowIsPostedWithTheSettingsOfItsOwnBranch()
+        {
+            Settings(company: "NOPE");
+            Host.Insert("RPMSettings", V("BranchID", 2, "RPMCompanyID", "IXR1", "WebServiceURL", Url));
+            Host.Press("Save");
+            ForwardQueueRow(2);
+            Assert.Single(Kept());
+            Assert.Empty(Queue());
+        }
+
+        [Fact]
+        public void ForwardedQueueRowWithNoAnswerFromTheServiceIsMarkedFailed()
+        {
+            Settings(url: "http://127.0.0.1:1");
+            ForwardQueueRow(1);
+            RPMSyncQueue row = Assert.Single(Queue());
+            Assert.Equal(2, row.Status);
+            Assert.StartsWith("Error occurred calling the web service: ", PXNoteAttribute.GetNote(Host.Graph.Views["RPMSyncQueues"].Cache, row));
+        }
+
         // ---- export ----
 
         [Theory]
@@ -159,6 +207,19 @@ namespace IxraTia.Tests
             Assert.Equal(kept, Kept());
         }
 
+        [Theory]
+        [InlineData("RPMHistoricalSales", new[] { "ERP ID", "Document Number", "Document Line Number", "Customer ID", "Inventory ID", "Quantity", "Extended Unit Price", "Date Sold" },
+            new[] { null, "SO000001", "2", "C001", "NOSUCH", "5", "112.50", "2026-11-30" }, new[] { null, "SO000001", "3", "C001", "GADGET", "5", "112.50", "2026-11-30" })]
+        [InlineData("RPMItemCurrency", new[] { "Inventory ID", "Cost Amount", "List Price Amount" }, new[] { "NOSUCH", "6.00", "10.00" }, new[] { "GADGET", "6.00", "10.00" })]
+        public void ExportLeavesOutRowsOfAnUnknownItem(string objectName, string[] columns, string[] unknown, string[] known)
+        {
+            Settings();
+            Host.Export(new RPMExportProvider(), objectName, columns, new[] { unknown, known }, true);
+            Assert.Contains("row 1: processed, reported", Output);
+            Assert.NotEmpty(Kept());
+            Assert.All(Kept(), k => Assert.Contains("\"ItemERPID\":\"2\"", k));
+        }
+
         [Fact]
         public void ExportSendsBatchesOfAThousandRows()
         {
@@ -192,8 +253,8 @@ namespace IxraTia.Tests
                 new[] { new[] { failed.ToString() }, new[] { pending.ToString() }, new[] { "not a note id" } }, true);
 
             Assert.Contains("row 0: processed, reported", Output);
-            Assert.Contains("row 1: not processed, reported", Output);
-            Assert.Contains("row 2: not processed, reported", Output);
+            Assert.Contains("row 1: not processed" + Environment.NewLine, Output);
+            Assert.Contains("row 2: not processed" + Environment.NewLine, Output);
             Assert.Equal(new[] { "RPMSyncQueue {\"CreatedDateTime\":\"2026-11-30T08:00:00\",\"EntityID\":1,\"EntityTypeId\":89,\"EntityRecordID\":\"'C001'\",\"Status\":93}" }, Kept());
             Assert.Equal(pending, Assert.Single(Queue()).Noteid);
         }

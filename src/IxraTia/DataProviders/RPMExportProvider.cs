@@ -298,9 +298,9 @@ namespace IxraTia.DataProviders
                                     Where<Customer.acctCD, Equal<Required<Customer.acctCD>>>>.Config>.Select(graph, row[indexCusERPID]);
                             }
 
-                            // Sales for an unknown customer are dropped from the batch without an
-                            // error.
-                            if (cusByID != null)
+                            // Sales for an unknown customer or item are dropped from the batch
+                            // without an error.
+                            if (cusByID != null && item != null)
                             {
                                 var historicalSale = new HistoricalSalesExport
                                 {
@@ -466,6 +466,10 @@ namespace IxraTia.DataProviders
                     {
                         InventoryItem invtItem = PXSelectBase<InventoryItem, PXSelect<InventoryItem,
                                 Where<InventoryItem.inventoryCD, Equal<Required<InventoryItem.inventoryCD>>>>.Config>.Select(graph, row[0]);
+
+                        // Rows of an unknown item are dropped from the batch without an error.
+                        if (invtItem == null)
+                            continue;
 
                         var units = PXSelectBase<INUnit, PXSelect<INUnit,
                             Where<INUnit.inventoryID, Equal<Required<InventoryItem.inventoryID>>>>.Config>.Select(graph, invtItem.InventoryID);
@@ -829,9 +833,9 @@ namespace IxraTia.DataProviders
                 if (objectName == "RPMSyncQueue")
                 {
                     CleanUpErroredSyncQueues(rPMSetting, table, callback);
-                    // This overload raises the callback for every row, including rows whose note
-                    // ID did not parse, whose entry was missing or not in status 2, or whose post
-                    // failed; only IsProcessed tells those apart.
+                    // This overload raises the callback only for rows that cleanup marked
+                    // processed, not for rows whose note ID did not parse, whose entry was missing
+                    // or not in status 2, or whose post failed.
                     InvokeCallback(table, callback);
                 }
                 else
@@ -1007,8 +1011,9 @@ namespace IxraTia.DataProviders
             for (var rowNumber = 0; rowNumber < table.Count; rowNumber++)
             {
                 // Unlike the ranged overload, this one does not set IsProcessed; rows keep what
-                // cleanup set.
-                callback(new SyProviderRowResult(rowNumber));
+                // cleanup set, and only processed rows are reported.
+                if (table.Rows[rowNumber].IsProcessed)
+                    callback(new SyProviderRowResult(rowNumber));
             }
         }
         #endregion

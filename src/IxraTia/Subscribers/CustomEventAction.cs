@@ -69,9 +69,10 @@ namespace IxraTia.Subscribers
 
                 if (row.NewRow != null)
                 {
-                    // Keys are field names. Every lookup below uses Contains, so a partial name
-                    // can match, and the first matching key wins.
-                    IDictionary<string, object> dict = row.NewRow.ToDictionary(c => c.Key.FieldName, c => c.Value);
+                    // Keys are field names; of two fields with the same name the first one is kept.
+                    // Every lookup below uses Contains, so a partial name can match, and the first
+                    // matching key wins.
+                    IDictionary<string, object> dict = row.NewRow.GroupBy(c => c.Key.FieldName).ToDictionary(g => g.Key, g => g.First().Value);
 
                     int entityID = (int)EntityType.CustomEntity;
                     string entityRecordID = string.Empty;
@@ -298,10 +299,10 @@ namespace IxraTia.Subscribers
                     .Select(syncQueueGraph, newSyncQueue.Noteid)
                     .TopFirst;
 
-                //check to see if the settings exist for the given branch within Acumatica
-                var theRef = SelectFrom<RPMSetting>.Where<RPMSetting.branchID.IsEqual<AccessInfo.branchID.FromCurrent>>
+                //check to see if the settings exist for the queue row's branch in the ERP
+                var theRef = SelectFrom<RPMSetting>.Where<RPMSetting.branchID.IsEqual<P.AsInt>>
                     .View
-                    .Select(syncQueueGraph)
+                    .Select(syncQueueGraph, newSyncQueue.BranchID)
                     .TopFirst;
 
                 //if the alrovan setting don't exist for the branch, try to default to the any alrovan settings where branch ID = null
@@ -351,7 +352,7 @@ namespace IxraTia.Subscribers
                     // is stored in its note. On success the local row is deleted.
                     if (response == null || response.IsSuccessStatusCode == false)
                     {
-                        string requestException = response.Content.ReadAsStringAsync().Result;
+                        string requestException = response?.Content.ReadAsStringAsync().Result;
                         PXNoteAttribute.SetNote(syncQueueGraph.GetPrimaryCache(), syncQueueRecord, "Error occurred calling the web service: " + requestException);
 
                         //Error occurred processing from Acumatica to RPM, set status to Failed.
@@ -368,9 +369,8 @@ namespace IxraTia.Subscribers
                 }
                 else
                 {
-                    // The note names the current branch by its code, taken from the access context
-                    // rather than from the queue row.
-                    string graphBranchID = PXAccess.GetBranchCD(PXAccess.GetBranchID());
+                    // The note names the queue row's branch by its code.
+                    string graphBranchID = PXAccess.GetBranchCD(newSyncQueue.BranchID);
                     PXNoteAttribute.SetNote(syncQueueGraph.GetPrimaryCache(), syncQueueRecord, "Alrovan Settings found for Branch named " + graphBranchID + " could not be found or are incomplete.");
                     //RPM Settings not initialized properly, either settings missing or company ID missing.
                     syncQueueRecord.Status = 2;

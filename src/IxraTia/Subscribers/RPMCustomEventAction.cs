@@ -70,9 +70,10 @@ namespace IxraTia.Subscribers
                 {
                     // Extract all key-value pairs of filtered row and convert dictionary
                     var items = row.NewRow
-                        .ToDictionary(c => c.Key.FieldName, c => c.Value);
-                    // Keys are field names only, so two fields with the same name from different
-                    // tables would make ToDictionary throw.
+                        .GroupBy(c => c.Key.FieldName)
+                        .ToDictionary(g => g.Key, g => g.First().Value);
+                    // Keys are field names only, so of two fields with the same name from
+                    // different tables the first one in row order is kept.
                     IDictionary<string, object> dictValues = items;
 
                     // We don't care about the key name, we just get the first value from the row.
@@ -89,10 +90,9 @@ namespace IxraTia.Subscribers
                     // on the order the event supplies its fields.
                     if (!string.IsNullOrWhiteSpace(primaryRecordField))
                     {
-                        // This is a substring match on the camel-cased name, so "acctCD" also
-                        // matches a longer name containing it, and the first match in row order
-                        // wins.
-                        var matchedEntry = dictValues.FirstOrDefault(a => a.Key.Contains(primaryRecordField));
+                        // The key must be the camel-cased name or end with it after the table
+                        // prefix ("BAccount_acctCD"); the first match in row order wins.
+                        var matchedEntry = dictValues.FirstOrDefault(a => a.Key == primaryRecordField || a.Key.EndsWith("_" + primaryRecordField));
                         // A KeyValuePair is a struct, so "not found" is detected by comparing
                         // against the default pair with a null key.
                         if (matchedEntry.Equals(default(KeyValuePair<string, object>)))
