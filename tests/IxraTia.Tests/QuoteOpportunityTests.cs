@@ -72,6 +72,17 @@ namespace IxraTia.Tests
         }
 
         [Theory]
+        [InlineData(Quote, "graphRecalculateDiscountsAction")]
+        [InlineData(Opportunity, "recalculatePrices")]
+        public void RecalculateAllOnAnEmptyGridRunsWithoutAProductLine(string graph, string action)
+        {
+            Settings();
+            Document(graph);
+            Host.Press(action);
+            Assert.Contains($"[{action}] done", Output);
+        }
+
+        [Theory]
         [InlineData(Quote, "graphRecalculateDiscountsAction", "OK", "RETAIL", 10.75)]
         [InlineData(Quote, "graphRecalculateDiscountsAction", "Ignore", "WHOLESALE", 8.0)]
         [InlineData(Opportunity, "recalculatePrices", "OK", "RETAIL", 10.75)]

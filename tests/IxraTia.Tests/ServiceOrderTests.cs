@@ -79,6 +79,32 @@ namespace IxraTia.Tests
         [Theory]
         [InlineData(Order)]
         [InlineData(Appointment)]
+        public void RecalculateOnADocumentWithoutLinesRunsWithoutError(string graph)
+        {
+            Settings();
+            Document(graph);
+            Host.Press("RPMRecalculatePrices");
+            Assert.Contains("[RPMRecalculatePrices] done", Output);
+        }
+
+        [Theory]
+        [InlineData(Order, typeof(FSServiceOrder), typeof(FSSODet), "SV000001")]
+        [InlineData(Appointment, typeof(FSAppointment), typeof(FSAppointmentDet), "AP000001")]
+        public void RecalculateLeavesTheLinesOfAnotherOrderTypeWithTheSameNumber(string graph, System.Type document, System.Type line, string nbr)
+        {
+            Settings();
+            Document(graph, 1, 12);
+            Host.Press("Save");
+            PXHost.LoadRow(document, V("SrvOrdType", "MRO", "RefNbr", nbr));
+            PXHost.LoadRow(line, V("SrvOrdType", "MRO", "RefNbr", nbr, "LineNbr", 1, "TranType", "MRO", "InventoryID", 2, "EstimatedQty", 1m));
+            int calls = ServiceHost.Calls.Count;
+            Host.Press("RPMRecalculatePrices");
+            Assert.Equal(new[] { "POST /api/RPMPrice CompanyID=IXR1 -> 200 1 line(s) in, 1 out" }, ServiceHost.Calls.Skip(calls));
+        }
+
+        [Theory]
+        [InlineData(Order)]
+        [InlineData(Appointment)]
         public void ChangingTheDiscountCodeRepricesTheLine(string graph)
         {
             Settings();

@@ -49,7 +49,7 @@ namespace PX.Objects.CR
                     PXContext.SetSlot<bool>("RPMRecalcWithMultiLine", true);
                     PXResultset<CROpportunityProducts> searchResult = PXSelect<CROpportunityProducts, Where<CROpportunityProducts.quoteID, Equal<Required<CRQuote.quoteID>>>>.Select(Base, new object[]
                     {
-                        Base.Products.Current.QuoteID
+                        Base.Opportunity.Current.DefQuoteID
                     });
                     PXContext.SetSlot<object>("RPMFullDocument", searchResult);
                 }

@@ -136,7 +136,7 @@ namespace PX.Objects.CR
                     // the quote is loaded into a slot so the whole document can be priced in one
                     // call rather than line by line.
                     PXContext.SetSlot<bool>("RPMRecalcWithMultiLine", true);
-                    PXResultset<CROpportunityProducts> products = PXSelect<CROpportunityProducts, Where<CROpportunityProducts.quoteID, Equal<Required<CRQuote.quoteID>>>>.Select(Base, Base.Products.Current.QuoteID);
+                    PXResultset<CROpportunityProducts> products = PXSelect<CROpportunityProducts, Where<CROpportunityProducts.quoteID, Equal<Required<CRQuote.quoteID>>>>.Select(Base, Base.Quote.Current.QuoteID);
                     PXContext.SetSlot<object>("RPMFullDocument", products);
                     _useMultiLine = true;
                 }

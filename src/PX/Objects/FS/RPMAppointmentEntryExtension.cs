@@ -88,18 +88,18 @@ namespace PX.Objects.FS
         {
             PXCache cache = this.Base.AppointmentDetails.Cache;
 
-            FSAppointmentDet row = this.Base.AppointmentDetails.Current;
+            FSAppointment appointment = this.Base.AppointmentRecords.Current;
 
             // The response slot starts empty so lines priced in this run can build on a shared
             // response rather than one left from an earlier run.
             PXContext.SetSlot<string>("RPMFullResponse", string.Empty);
             PXContext.SetSlot<bool>("RPMRecalcWithMultiLine", true);
 
-            // Lines are selected by the current line's RefNbr, so a current line must exist; with
-            // no current line, row is null and this throws.
-            PXResultset<FSAppointmentDet> fsAppointmentDetail = PXSelect<FSAppointmentDet, Where<FSAppointmentDet.refNbr,
-                                                     Equal<Required<FSAppointment.refNbr>>>,
-                                                        OrderBy<Asc<FSAppointmentDet.lineNbr>>>.Select(this.Base, row.RefNbr);
+            // Lines are selected by the appointment's service order type and RefNbr.
+            PXResultset<FSAppointmentDet> fsAppointmentDetail = PXSelect<FSAppointmentDet, Where<FSAppointmentDet.srvOrdType,
+                                                     Equal<Required<FSAppointment.srvOrdType>>, And<FSAppointmentDet.refNbr,
+                                                     Equal<Required<FSAppointment.refNbr>>>>,
+                                                        OrderBy<Asc<FSAppointmentDet.lineNbr>>>.Select(this.Base, appointment.SrvOrdType, appointment.RefNbr);
 
             // The whole ordered result set is published before the loop so each line's defaulting
             // can see the complete document, not only itself.

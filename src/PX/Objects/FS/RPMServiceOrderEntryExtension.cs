@@ -69,15 +69,15 @@ namespace PX.Objects.FS
         public virtual IEnumerable rPMRecalculatePrices(PXAdapter adapter)
         {
             PXCache cache = Base.ServiceOrderDetails.Cache;
-            FSSODet line1 = Base.ServiceOrderDetails.Current;
+            FSServiceOrder order = Base.CurrentServiceOrder.Current;
             // These slots mark the run as a multi-line recalculation, so each line's price
             // defaulting can see the whole document and add to one shared response.
             PXContext.SetSlot<string>("RPMFullResponse", string.Empty);
             PXContext.SetSlot<bool>("RPMRecalcWithMultiLine", true);
-            // Lines are read in ascending line number, and the same result set is put in a slot so
-            // every line's defaulting sees the whole document.
-            PXResultset<FSSODet> resultSet = PXSelect<FSSODet, Where<FSSODet.refNbr, Equal<Required<FSServiceOrder.refNbr>>>,
-                OrderBy<Asc<FSSODet.lineNbr>>>.Select(Base, line1.RefNbr);
+            // The order's lines are read in ascending line number, and the same result set is put
+            // in a slot so every line's defaulting sees the whole document.
+            PXResultset<FSSODet> resultSet = PXSelect<FSSODet, Where<FSSODet.srvOrdType, Equal<Required<FSServiceOrder.srvOrdType>>, And<FSSODet.refNbr, Equal<Required<FSServiceOrder.refNbr>>>>,
+                OrderBy<Asc<FSSODet.lineNbr>>>.Select(Base, order.SrvOrdType, order.RefNbr);
             PXContext.SetSlot<object>("RPMFullDocument", resultSet);
             foreach (FSSODet line2 in resultSet)
             {
