@@ -160,6 +160,20 @@ namespace IxraTia.Tests
         }
 
         [Theory]
+        [InlineData(Quote, false)]
+        [InlineData(Opportunity, false)]
+        [InlineData(Quote, true)]
+        [InlineData(Opportunity, true)]
+        public void PricePreviewWithoutSettingsOrProductLineDoesNothing(string graph, bool settings)
+        {
+            if (settings) Settings();
+            Document(graph, settings ? new int[0] : new[] { 1, 12 });
+            Host.Press("RPMPricePreview");
+            Assert.Contains("[RPMPricePreview] done", Output);
+            Assert.Null(Host.Redirected);
+        }
+
+        [Theory]
         [InlineData(Quote)]
         [InlineData(Opportunity)]
         public void ViewDiagnosticsShowsTheRunOrWarnsWithoutOne(string graph)

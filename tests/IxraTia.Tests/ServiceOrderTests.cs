@@ -172,6 +172,20 @@ namespace IxraTia.Tests
         }
 
         [Theory]
+        [InlineData(Order, false)]
+        [InlineData(Appointment, false)]
+        [InlineData(Order, true)]
+        [InlineData(Appointment, true)]
+        public void PricePreviewWithoutSettingsOrLineDoesNothing(string graph, bool settings)
+        {
+            if (settings) Settings();
+            Document(graph, settings ? new int[0] : new[] { 1, 12 });
+            Host.Press("RPMPricePreview");
+            Assert.Contains("[RPMPricePreview] done", Output);
+            Assert.Null(Host.Redirected);
+        }
+
+        [Theory]
         [InlineData(Order)]
         [InlineData(Appointment)]
         public void ViewDiagnosticsShowsTheRunOrWarnsWithoutOne(string graph)
