@@ -524,7 +524,7 @@ namespace PX.Objects.CR
             bool shouldVerifyRPMPricing = rpmConfiguration.VerifyRPMPricing();
             if (shouldVerifyRPMPricing)
             {
-                var currentAdjustment = cache.Current as RPMLineAdjustment;
+                var currentAdjustment = e.Row as RPMLineAdjustment;
                 decimal? currentAmount = currentAdjustment?.AdjustmentAmount,
                     newAmount = (decimal?)e.NewValue;
 

@@ -264,7 +264,7 @@ namespace PX.Objects.CR
 
             if (RPMSettingExtensions.VerifyRPMPricing(rpmSetting))
             {
-                RPMLineAdjustment currentRow = cache.Current as RPMLineAdjustment;
+                RPMLineAdjustment currentRow = e.Row as RPMLineAdjustment;
                 decimal? adjustmentAmount = currentRow?.AdjustmentAmount;
                 decimal? newValue = (decimal?)e.NewValue;
 

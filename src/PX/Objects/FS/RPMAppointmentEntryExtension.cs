@@ -293,9 +293,8 @@ namespace PX.Objects.FS
                     InvokeBaseHandler(cache, e);
                 }
 
-                // The original amount is read from cache.Current, so this assumes the row being
-                // edited is the current adjustment.
-                RPMLineAdjustment line = cache.Current as RPMLineAdjustment;
+                // The original amount is read from the adjustment being edited.
+                RPMLineAdjustment line = e.Row as RPMLineAdjustment;
 
                 decimal? originalAdjustAmount = line?.AdjustmentAmount;
 

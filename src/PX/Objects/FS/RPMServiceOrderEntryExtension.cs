@@ -138,9 +138,8 @@ namespace PX.Objects.FS
             if(shouldRun == true)
             {
                 InvokeBaseHandler?.Invoke(cache, e);
-                // The old amount comes from the cache's current adjustment, which is assumed to be
-                // the row being edited.
-                RPMLineAdjustment currentAdjustment = cache.Current as RPMLineAdjustment;
+                // The old amount comes from the adjustment being edited.
+                RPMLineAdjustment currentAdjustment = e.Row as RPMLineAdjustment;
                 decimal? oldValue = currentAdjustment?.AdjustmentAmount;
                 decimal? newValue = (decimal?)e.NewValue;
                 if (!newValue.Equals(oldValue))
