@@ -2,6 +2,7 @@ using PX.Common;
 using PX.Data;
 using PX.Data.BQL.Fluent;
 using PX.Objects.AR;
+using PX.Objects.CM;
 using PX.Objects.CR;
 using PX.Objects.SO;
 using IxraTia;
@@ -384,7 +385,8 @@ namespace PX.Objects.FS
             modifiedUnitPrice = modifiedUnitPrice + adjustmentIncrement;
 
             FSAppointmentDetCache.SetValueExt<FSAppointmentDet.curyUnitPrice>(currentLine, modifiedUnitPrice);
-            FSAppointmentDetCache.SetValueExt<FSAppointmentDet.unitPrice>(currentLine, modifiedUnitPrice);
+            PXCurrencyAttribute.CuryConvBase(FSAppointmentDetCache, currentLine, modifiedUnitPrice, out decimal baseUnitPrice);
+            FSAppointmentDetCache.SetValueExt<FSAppointmentDet.unitPrice>(currentLine, baseUnitPrice);
             FSAppointmentDetCache.SetValueExt<RPMFSAppointmentDetExtension.usrRPMModifiedUnitPrice>(currentLine, modifiedUnitPrice);
             FSAppointmentDetCache.IsDirty = true;
         }
@@ -434,7 +436,8 @@ namespace PX.Objects.FS
             decimal modifiedUnitPrice = serviceOrderDet.CuryUnitPrice ?? 0.0m;
 
             this.Base.AppointmentDetails.Cache.SetValueExt<FSAppointmentDet.curyUnitPrice>(row, modifiedUnitPrice);
-            this.Base.AppointmentDetails.Cache.SetValueExt<FSAppointmentDet.unitPrice>(row, modifiedUnitPrice);
+            PXCurrencyAttribute.CuryConvBase(this.Base.AppointmentDetails.Cache, row, modifiedUnitPrice, out decimal baseUnitPrice);
+            this.Base.AppointmentDetails.Cache.SetValueExt<FSAppointmentDet.unitPrice>(row, baseUnitPrice);
             this.Base.AppointmentDetails.Cache.SetValueExt<RPMFSAppointmentDetExtension.usrRPMModifiedUnitPrice>(row, serviceOrderDet.GetExtension<RPMFSSODetExtension>().UsrRPMModifiedUnitPrice);
             this.Base.AppointmentDetails.Cache.SetValueExt<RPMFSAppointmentDetExtension.usrRPMCustomerPriceClassID>(row, serviceOrderDet.GetExtension<RPMFSSODetExtension>().UsrRPMCustomerPriceClassID);
             this.Base.AppointmentDetails.Cache.SetValueExt<RPMFSAppointmentDetExtension.usrRPMDiagnosticsID>(row, serviceOrderDet.GetExtension<RPMFSSODetExtension>().UsrRPMDiagnosticsID);

@@ -1,6 +1,7 @@
 using PX.Data;
 using PX.Data.BQL.Fluent;
 using PX.Objects.AR;
+using PX.Objects.CM;
 using PX.Objects.CR;
 using PX.Objects.EP;
 using PX.Objects.IN;
@@ -265,11 +266,12 @@ namespace PX.Objects.FS
                     FSSODetCache.SetValueExt<RPMFSSODetExtension.usrRPMMarginPercent>(line, marginPercent);
                 }
             }
-            // The same value is written to the currency price, the base price and the modified
-            // price, with no currency conversion.
+            // The same value is written to the currency price and the modified price; the base
+            // price takes it converted to the base currency.
             UnitPrice += adjustmentAmountDiff;
             FSSODetCache.SetValueExt<FSSODet.curyUnitPrice>(line, UnitPrice);
-            FSSODetCache.SetValueExt<FSSODet.unitPrice>(line, UnitPrice);
+            PXCurrencyAttribute.CuryConvBase(FSSODetCache, line, UnitPrice, out decimal baseUnitPrice);
+            FSSODetCache.SetValueExt<FSSODet.unitPrice>(line, baseUnitPrice);
             FSSODetCache.SetValueExt<RPMFSSODetExtension.usrRPMModifiedUnitPrice>(line, UnitPrice);
 
             FSSODetCache.IsDirty = true;
