@@ -667,7 +667,7 @@ Where<RPMLineAdjustment.refNbr, Equal<Required<CRQuote.quoteNbr>>,
             newRPMLine.TrackAdjustments = adjustmentLine.TrackAdjustments;
             extGraph.RPMLineAdjustments.Update(newRPMLine);
             // Links the adjustment to its new parent line so it follows that line in the cache.
-            PXParentAttribute.SetParent(cache, newRPMLine, typeof(ARTran), newARTran);
+            PXParentAttribute.SetParent(extGraph.RPMLineAdjustments.Cache, newRPMLine, typeof(ARTran), newARTran);
         }
 
         private void CopyAdjustmentLinesSalesOrder(PXCache cache, RPMLineAdjustment adjustmentLine, SOLine newSOLine)
@@ -690,7 +690,7 @@ Where<RPMLineAdjustment.refNbr, Equal<Required<CRQuote.quoteNbr>>,
             newRPMLine.TranType = newSOLine.OrderType;
             newRPMLine.TrackAdjustments = adjustmentLine.TrackAdjustments;
             extGraph.RPMLineAdjustments.Update(newRPMLine);
-            PXParentAttribute.SetParent(cache, newRPMLine, typeof(SOLine), newSOLine);
+            PXParentAttribute.SetParent(extGraph.RPMLineAdjustments.Cache, newRPMLine, typeof(SOLine), newSOLine);
         }
 		#endregion
 

@@ -474,7 +474,7 @@ namespace PX.Objects.FS
                 DebitGLAccountID = adjustmentLine.DebitGLAccountID,
                 DebitSubaccount = adjustmentLine.DebitSubaccount,
                 IsEditable = adjustmentLine.IsEditable,
-                LineNbr = adjustmentLine.LineNbr,
+                LineNbr = row.LineNbr,
                 ModifyUnitPrice = adjustmentLine.ModifyUnitPrice,
                 Name = adjustmentLine.Name,
                 RefNbr = row.RefNbr,
@@ -484,7 +484,7 @@ namespace PX.Objects.FS
 
             RPMLineAdjustments.Insert(lineToAdd);
             // Links the new adjustment to its appointment line as parent.
-            PXParentAttribute.SetParent(this.Base.AppointmentRecords.Cache, lineToAdd, typeof(FSAppointmentDet), row);
+            PXParentAttribute.SetParent(RPMLineAdjustments.Cache, lineToAdd, typeof(FSAppointmentDet), row);
         }
 
         #endregion Private Methods
