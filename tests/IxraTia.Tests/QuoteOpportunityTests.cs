@@ -72,6 +72,17 @@ namespace IxraTia.Tests
         }
 
         [Theory]
+        [InlineData(Quote, "graphRecalculateDiscountsAction")]
+        [InlineData(Opportunity, "recalculatePrices")]
+        public void RecalculateAllOnAnEmptyGridRunsWithoutAProductLine(string graph, string action)
+        {
+            Settings();
+            Document(graph);
+            Host.Press(action);
+            Assert.Contains($"[{action}] done", Output);
+        }
+
+        [Theory]
         [InlineData(Quote, "graphRecalculateDiscountsAction", "OK", "RETAIL", 10.75)]
         [InlineData(Quote, "graphRecalculateDiscountsAction", "Ignore", "WHOLESALE", 8.0)]
         [InlineData(Opportunity, "recalculatePrices", "OK", "RETAIL", 10.75)]
@@ -146,6 +157,20 @@ namespace IxraTia.Tests
             var lines = Host.Redirected.Views["RPMDocumentLines"].SelectMulti().Cast<RPMDocumentLine>().ToList();
             Assert.Equal(new[] { "Retail 10.75 True", "Wholesale 8.00 False" },
                 lines.Select(l => $"{l.PriceScheduleName} {l.ModifiedUnitPrice:0.00} {l.DynamicChoice}").OrderBy(s => s));
+        }
+
+        [Theory]
+        [InlineData(Quote, false)]
+        [InlineData(Opportunity, false)]
+        [InlineData(Quote, true)]
+        [InlineData(Opportunity, true)]
+        public void PricePreviewWithoutSettingsOrProductLineDoesNothing(string graph, bool settings)
+        {
+            if (settings) Settings();
+            Document(graph, settings ? new int[0] : new[] { 1, 12 });
+            Host.Press("RPMPricePreview");
+            Assert.Contains("[RPMPricePreview] done", Output);
+            Assert.Null(Host.Redirected);
         }
 
         [Theory]

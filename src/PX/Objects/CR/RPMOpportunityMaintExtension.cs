@@ -49,7 +49,7 @@ namespace PX.Objects.CR
                     PXContext.SetSlot<bool>("RPMRecalcWithMultiLine", true);
                     PXResultset<CROpportunityProducts> searchResult = PXSelect<CROpportunityProducts, Where<CROpportunityProducts.quoteID, Equal<Required<CRQuote.quoteID>>>>.Select(Base, new object[]
                     {
-                        Base.Products.Current.QuoteID
+                        Base.Opportunity.Current.DefQuoteID
                     });
                     PXContext.SetSlot<object>("RPMFullDocument", searchResult);
                 }
@@ -308,28 +308,30 @@ namespace PX.Objects.CR
         {
             RPMSetting rpmConfiguration = PXSelect<RPMSetting, Where<RPMSetting.branchID, Equal<Current<AccessInfo.branchID>>>>.Select(Base);
             CROpportunityProducts currentLine = Base.Products.Current;
-			
-			RPMPricingDiagnosticsInq graphInstance = PXGraph.CreateInstance<RPMPricingDiagnosticsInq>();
-			XmlDocument xmlDocument = new XmlDocument();
-			XmlNode node = xmlDocument.CreateElement("Document");
-			xmlDocument.AppendChild(node);
-
-            string CuryID = Base.Opportunity.Current.CuryID;
-            // Price option 1 sends the line with friendly names. Any other value, including null,
-            // uses the plain line format.
-            bool flag = rpmConfiguration.UsrGetPriceOption.GetValueOrDefault() == 1;
-            if (flag)
+            bool shouldVerifyRPMPricing = rpmConfiguration.VerifyRPMPricing();
+            if (shouldVerifyRPMPricing && currentLine != null)
             {
-				PricingHelper.AddDocumentLineFriendlyNames(graphInstance, rpmConfiguration, currentLine, "PRICEPREVIEW", currentLine.CustomerID, currentLine.InventoryID, currentLine.SiteID, CuryID, currentLine.Qty, currentLine.UOM, currentLine.UnitPrice.GetValueOrDefault(), ref xmlDocument);
+                RPMPricingDiagnosticsInq graphInstance = PXGraph.CreateInstance<RPMPricingDiagnosticsInq>();
+                XmlDocument xmlDocument = new XmlDocument();
+                XmlNode node = xmlDocument.CreateElement("Document");
+                xmlDocument.AppendChild(node);
+
+                string CuryID = Base.Opportunity.Current.CuryID;
+                // Price option 1 sends the line with friendly names. Any other value, including null,
+                // uses the plain line format.
+                bool flag = rpmConfiguration.UsrGetPriceOption.GetValueOrDefault() == 1;
+                if (flag)
+                {
+                    PricingHelper.AddDocumentLineFriendlyNames(graphInstance, rpmConfiguration, currentLine, "PRICEPREVIEW", currentLine.CustomerID, currentLine.InventoryID, currentLine.SiteID, CuryID, currentLine.Qty, currentLine.UOM, currentLine.CuryUnitPrice.GetValueOrDefault(), ref xmlDocument);
+                }
+                else
+                {
+                    PricingHelper.AddDocumentLine(graphInstance, rpmConfiguration, currentLine, CuryID, currentLine.CuryUnitPrice.GetValueOrDefault(), currentLine.CustomerID, ref xmlDocument, "PRICEPREVIEW");
+                }
+
+                PricingHelper.CallPricePreview(rpmConfiguration, xmlDocument);
             }
-            else
-            {
-				PricingHelper.AddDocumentLine(graphInstance, rpmConfiguration, currentLine, CuryID, currentLine.UnitPrice.GetValueOrDefault(), currentLine.CustomerID, ref xmlDocument, "PRICEPREVIEW");            
-			}
-
-			PricingHelper.CallPricePreview(rpmConfiguration, xmlDocument);
-
-			return adapter.Get();
+            return adapter.Get();
         }
 
         #region Helper Methods
@@ -522,7 +524,7 @@ namespace PX.Objects.CR
             bool shouldVerifyRPMPricing = rpmConfiguration.VerifyRPMPricing();
             if (shouldVerifyRPMPricing)
             {
-                var currentAdjustment = cache.Current as RPMLineAdjustment;
+                var currentAdjustment = e.Row as RPMLineAdjustment;
                 decimal? currentAmount = currentAdjustment?.AdjustmentAmount,
                     newAmount = (decimal?)e.NewValue;
 
@@ -665,7 +667,7 @@ Where<RPMLineAdjustment.refNbr, Equal<Required<CRQuote.quoteNbr>>,
             newRPMLine.TrackAdjustments = adjustmentLine.TrackAdjustments;
             extGraph.RPMLineAdjustments.Update(newRPMLine);
             // Links the adjustment to its new parent line so it follows that line in the cache.
-            PXParentAttribute.SetParent(cache, newRPMLine, typeof(ARTran), newARTran);
+            PXParentAttribute.SetParent(extGraph.RPMLineAdjustments.Cache, newRPMLine, typeof(ARTran), newARTran);
         }
 
         private void CopyAdjustmentLinesSalesOrder(PXCache cache, RPMLineAdjustment adjustmentLine, SOLine newSOLine)
@@ -688,7 +690,7 @@ Where<RPMLineAdjustment.refNbr, Equal<Required<CRQuote.quoteNbr>>,
             newRPMLine.TranType = newSOLine.OrderType;
             newRPMLine.TrackAdjustments = adjustmentLine.TrackAdjustments;
             extGraph.RPMLineAdjustments.Update(newRPMLine);
-            PXParentAttribute.SetParent(cache, newRPMLine, typeof(SOLine), newSOLine);
+            PXParentAttribute.SetParent(extGraph.RPMLineAdjustments.Cache, newRPMLine, typeof(SOLine), newSOLine);
         }
 		#endregion
 

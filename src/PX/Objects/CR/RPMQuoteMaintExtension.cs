@@ -136,7 +136,7 @@ namespace PX.Objects.CR
                     // the quote is loaded into a slot so the whole document can be priced in one
                     // call rather than line by line.
                     PXContext.SetSlot<bool>("RPMRecalcWithMultiLine", true);
-                    PXResultset<CROpportunityProducts> products = PXSelect<CROpportunityProducts, Where<CROpportunityProducts.quoteID, Equal<Required<CRQuote.quoteID>>>>.Select(Base, Base.Products.Current.QuoteID);
+                    PXResultset<CROpportunityProducts> products = PXSelect<CROpportunityProducts, Where<CROpportunityProducts.quoteID, Equal<Required<CRQuote.quoteID>>>>.Select(Base, Base.Quote.Current.QuoteID);
                     PXContext.SetSlot<object>("RPMFullDocument", products);
                     _useMultiLine = true;
                 }
@@ -264,7 +264,7 @@ namespace PX.Objects.CR
 
             if (RPMSettingExtensions.VerifyRPMPricing(rpmSetting))
             {
-                RPMLineAdjustment currentRow = cache.Current as RPMLineAdjustment;
+                RPMLineAdjustment currentRow = e.Row as RPMLineAdjustment;
                 decimal? adjustmentAmount = currentRow?.AdjustmentAmount;
                 decimal? newValue = (decimal?)e.NewValue;
 
@@ -373,31 +373,34 @@ namespace PX.Objects.CR
 
             CROpportunityProducts line = Base.Products.Current;
 
-            RPMPricingDiagnosticsInq pricingDiagnosticsGraph = PXGraph.CreateInstance<RPMPricingDiagnosticsInq>();
-
-            //Create document to hold the line details
-            XmlDocument document = new XmlDocument();
-            XmlNode documentNode = document.CreateElement("Document");
-            document.AppendChild(documentNode);
-
-            string currencyId = Base.QuoteCurrent.Current.CuryID;
-
-            // Option 1 sends line details with friendly names. Any other value uses the plain
-            // document-line format. A null unit price is sent as 0.
-            if (rpmSetting.UsrGetPriceOption == 1)
+            if (RPMSettingExtensions.VerifyRPMPricing(rpmSetting) && line != null)
             {
-                PricingHelper.AddDocumentLineFriendlyNames(pricingDiagnosticsGraph, rpmSetting, line, "PRICEPREVIEW",
-                    line.CustomerID, line.InventoryID, line.SiteID, currencyId, line.Qty, line.UOM, line.UnitPrice.GetValueOrDefault(),
-                    ref document);
-            }
-            else
-            {
-                PricingHelper.AddDocumentLine(pricingDiagnosticsGraph, rpmSetting, line, currencyId, line.UnitPrice.GetValueOrDefault(),
-                    line.CustomerID, ref document, "PRICEPREVIEW");
-            }
+                RPMPricingDiagnosticsInq pricingDiagnosticsGraph = PXGraph.CreateInstance<RPMPricingDiagnosticsInq>();
 
-            //Call Price Preview screen and display XML
-            PricingHelper.CallPricePreview(rpmSetting, document);
+                //Create document to hold the line details
+                XmlDocument document = new XmlDocument();
+                XmlNode documentNode = document.CreateElement("Document");
+                document.AppendChild(documentNode);
+
+                string currencyId = Base.QuoteCurrent.Current.CuryID;
+
+                // Option 1 sends line details with friendly names. Any other value uses the plain
+                // document-line format. A null unit price is sent as 0.
+                if (rpmSetting.UsrGetPriceOption == 1)
+                {
+                    PricingHelper.AddDocumentLineFriendlyNames(pricingDiagnosticsGraph, rpmSetting, line, "PRICEPREVIEW",
+                        line.CustomerID, line.InventoryID, line.SiteID, currencyId, line.Qty, line.UOM, line.CuryUnitPrice.GetValueOrDefault(),
+                        ref document);
+                }
+                else
+                {
+                    PricingHelper.AddDocumentLine(pricingDiagnosticsGraph, rpmSetting, line, currencyId, line.CuryUnitPrice.GetValueOrDefault(),
+                        line.CustomerID, ref document, "PRICEPREVIEW");
+                }
+
+                //Call Price Preview screen and display XML
+                PricingHelper.CallPricePreview(rpmSetting, document);
+            }
 
             return adapter.Get();
         }

@@ -2,6 +2,7 @@ using PX.Common;
 using PX.Data;
 using PX.Data.BQL.Fluent;
 using PX.Objects.AR;
+using PX.Objects.CM;
 using PX.Objects.CR;
 using PX.Objects.SO;
 using IxraTia;
@@ -88,18 +89,18 @@ namespace PX.Objects.FS
         {
             PXCache cache = this.Base.AppointmentDetails.Cache;
 
-            FSAppointmentDet row = this.Base.AppointmentDetails.Current;
+            FSAppointment appointment = this.Base.AppointmentRecords.Current;
 
             // The response slot starts empty so lines priced in this run can build on a shared
             // response rather than one left from an earlier run.
             PXContext.SetSlot<string>("RPMFullResponse", string.Empty);
             PXContext.SetSlot<bool>("RPMRecalcWithMultiLine", true);
 
-            // Lines are selected by the current line's RefNbr, so a current line must exist; with
-            // no current line, row is null and this throws.
-            PXResultset<FSAppointmentDet> fsAppointmentDetail = PXSelect<FSAppointmentDet, Where<FSAppointmentDet.refNbr,
-                                                     Equal<Required<FSAppointment.refNbr>>>,
-                                                        OrderBy<Asc<FSAppointmentDet.lineNbr>>>.Select(this.Base, row.RefNbr);
+            // Lines are selected by the appointment's service order type and RefNbr.
+            PXResultset<FSAppointmentDet> fsAppointmentDetail = PXSelect<FSAppointmentDet, Where<FSAppointmentDet.srvOrdType,
+                                                     Equal<Required<FSAppointment.srvOrdType>>, And<FSAppointmentDet.refNbr,
+                                                     Equal<Required<FSAppointment.refNbr>>>>,
+                                                        OrderBy<Asc<FSAppointmentDet.lineNbr>>>.Select(this.Base, appointment.SrvOrdType, appointment.RefNbr);
 
             // The whole ordered result set is published before the loop so each line's defaulting
             // can see the complete document, not only itself.
@@ -183,28 +184,31 @@ namespace PX.Objects.FS
 
             FSAppointmentDet currentLine = this.Base.AppointmentDetails.Current;
 
-            RPMPricingDiagnosticsInq pricingDiagInq = PXGraph.CreateInstance<RPMPricingDiagnosticsInq>();
-
-            XmlDocument doc = new XmlDocument();
-            XmlNode docNode = doc.CreateElement("Document");
-            doc.AppendChild(docNode);
-            string currency = this.Base.AppointmentRecords.Current.CuryID;
-            int? customerId = this.Base.AppointmentRecords.Current.CustomerID;
-
-            // Option 1 builds the request with friendly names; any other value uses the plain line
-            // format. Both use "PRICEPREVIEW" as the request tag.
-            if (rpmSetting.UsrGetPriceOption == 1)
+            if (rpmSetting.VerifyRPMPricing() && currentLine != null)
             {
-                PricingHelper.AddDocumentLineFriendlyNames(pricingDiagInq, rpmSetting, currentLine, "PRICEPREVIEW", customerId, currentLine.InventoryID, currentLine.SiteID, currency,
-                                                            currentLine.Qty, currentLine.UOM, currentLine.UnitPrice ?? 0.0m, ref doc);
+                RPMPricingDiagnosticsInq pricingDiagInq = PXGraph.CreateInstance<RPMPricingDiagnosticsInq>();
+
+                XmlDocument doc = new XmlDocument();
+                XmlNode docNode = doc.CreateElement("Document");
+                doc.AppendChild(docNode);
+                string currency = this.Base.AppointmentRecords.Current.CuryID;
+                int? customerId = this.Base.AppointmentRecords.Current.CustomerID;
+
+                // Option 1 builds the request with friendly names; any other value uses the plain line
+                // format. Both use "PRICEPREVIEW" as the request tag.
+                if (rpmSetting.UsrGetPriceOption == 1)
+                {
+                    PricingHelper.AddDocumentLineFriendlyNames(pricingDiagInq, rpmSetting, currentLine, "PRICEPREVIEW", customerId, currentLine.InventoryID, currentLine.SiteID, currency,
+                                                                currentLine.Qty, currentLine.UOM, currentLine.CuryUnitPrice ?? 0.0m, ref doc);
+                }
+                else
+                {
+                    // A null unit price is sent as 0.
+                    PricingHelper.AddDocumentLine(pricingDiagInq, rpmSetting, currentLine, currency, currentLine.CuryUnitPrice ?? 0.0m, customerId, ref doc, "PRICEPREVIEW");
+                }
+
+                PricingHelper.CallPricePreview(rpmSetting, doc);
             }
-            else
-            {
-                // A null unit price is sent as 0.
-                PricingHelper.AddDocumentLine(pricingDiagInq, rpmSetting, currentLine, currency, currentLine.UnitPrice ?? 0.0m, customerId, ref doc, "PRICEPREVIEW");
-            }            
-
-            PricingHelper.CallPricePreview(rpmSetting, doc);
 
             return adapter.Get();
         }
@@ -290,9 +294,8 @@ namespace PX.Objects.FS
                     InvokeBaseHandler(cache, e);
                 }
 
-                // The original amount is read from cache.Current, so this assumes the row being
-                // edited is the current adjustment.
-                RPMLineAdjustment line = cache.Current as RPMLineAdjustment;
+                // The original amount is read from the adjustment being edited.
+                RPMLineAdjustment line = e.Row as RPMLineAdjustment;
 
                 decimal? originalAdjustAmount = line?.AdjustmentAmount;
 
@@ -382,7 +385,8 @@ namespace PX.Objects.FS
             modifiedUnitPrice = modifiedUnitPrice + adjustmentIncrement;
 
             FSAppointmentDetCache.SetValueExt<FSAppointmentDet.curyUnitPrice>(currentLine, modifiedUnitPrice);
-            FSAppointmentDetCache.SetValueExt<FSAppointmentDet.unitPrice>(currentLine, modifiedUnitPrice);
+            PXCurrencyAttribute.CuryConvBase(FSAppointmentDetCache, currentLine, modifiedUnitPrice, out decimal baseUnitPrice);
+            FSAppointmentDetCache.SetValueExt<FSAppointmentDet.unitPrice>(currentLine, baseUnitPrice);
             FSAppointmentDetCache.SetValueExt<RPMFSAppointmentDetExtension.usrRPMModifiedUnitPrice>(currentLine, modifiedUnitPrice);
             FSAppointmentDetCache.IsDirty = true;
         }
@@ -432,7 +436,8 @@ namespace PX.Objects.FS
             decimal modifiedUnitPrice = serviceOrderDet.CuryUnitPrice ?? 0.0m;
 
             this.Base.AppointmentDetails.Cache.SetValueExt<FSAppointmentDet.curyUnitPrice>(row, modifiedUnitPrice);
-            this.Base.AppointmentDetails.Cache.SetValueExt<FSAppointmentDet.unitPrice>(row, modifiedUnitPrice);
+            PXCurrencyAttribute.CuryConvBase(this.Base.AppointmentDetails.Cache, row, modifiedUnitPrice, out decimal baseUnitPrice);
+            this.Base.AppointmentDetails.Cache.SetValueExt<FSAppointmentDet.unitPrice>(row, baseUnitPrice);
             this.Base.AppointmentDetails.Cache.SetValueExt<RPMFSAppointmentDetExtension.usrRPMModifiedUnitPrice>(row, serviceOrderDet.GetExtension<RPMFSSODetExtension>().UsrRPMModifiedUnitPrice);
             this.Base.AppointmentDetails.Cache.SetValueExt<RPMFSAppointmentDetExtension.usrRPMCustomerPriceClassID>(row, serviceOrderDet.GetExtension<RPMFSSODetExtension>().UsrRPMCustomerPriceClassID);
             this.Base.AppointmentDetails.Cache.SetValueExt<RPMFSAppointmentDetExtension.usrRPMDiagnosticsID>(row, serviceOrderDet.GetExtension<RPMFSSODetExtension>().UsrRPMDiagnosticsID);
@@ -469,7 +474,7 @@ namespace PX.Objects.FS
                 DebitGLAccountID = adjustmentLine.DebitGLAccountID,
                 DebitSubaccount = adjustmentLine.DebitSubaccount,
                 IsEditable = adjustmentLine.IsEditable,
-                LineNbr = adjustmentLine.LineNbr,
+                LineNbr = row.LineNbr,
                 ModifyUnitPrice = adjustmentLine.ModifyUnitPrice,
                 Name = adjustmentLine.Name,
                 RefNbr = row.RefNbr,
@@ -479,7 +484,7 @@ namespace PX.Objects.FS
 
             RPMLineAdjustments.Insert(lineToAdd);
             // Links the new adjustment to its appointment line as parent.
-            PXParentAttribute.SetParent(this.Base.AppointmentRecords.Cache, lineToAdd, typeof(FSAppointmentDet), row);
+            PXParentAttribute.SetParent(RPMLineAdjustments.Cache, lineToAdd, typeof(FSAppointmentDet), row);
         }
 
         #endregion Private Methods

@@ -1,6 +1,7 @@
 using PX.Data;
 using PX.Data.BQL.Fluent;
 using PX.Objects.AR;
+using PX.Objects.CM;
 using PX.Objects.CR;
 using PX.Objects.EP;
 using PX.Objects.IN;
@@ -69,15 +70,15 @@ namespace PX.Objects.FS
         public virtual IEnumerable rPMRecalculatePrices(PXAdapter adapter)
         {
             PXCache cache = Base.ServiceOrderDetails.Cache;
-            FSSODet line1 = Base.ServiceOrderDetails.Current;
+            FSServiceOrder order = Base.CurrentServiceOrder.Current;
             // These slots mark the run as a multi-line recalculation, so each line's price
             // defaulting can see the whole document and add to one shared response.
             PXContext.SetSlot<string>("RPMFullResponse", string.Empty);
             PXContext.SetSlot<bool>("RPMRecalcWithMultiLine", true);
-            // Lines are read in ascending line number, and the same result set is put in a slot so
-            // every line's defaulting sees the whole document.
-            PXResultset<FSSODet> resultSet = PXSelect<FSSODet, Where<FSSODet.refNbr, Equal<Required<FSServiceOrder.refNbr>>>,
-                OrderBy<Asc<FSSODet.lineNbr>>>.Select(Base, line1.RefNbr);
+            // The order's lines are read in ascending line number, and the same result set is put
+            // in a slot so every line's defaulting sees the whole document.
+            PXResultset<FSSODet> resultSet = PXSelect<FSSODet, Where<FSSODet.srvOrdType, Equal<Required<FSServiceOrder.srvOrdType>>, And<FSSODet.refNbr, Equal<Required<FSServiceOrder.refNbr>>>>,
+                OrderBy<Asc<FSSODet.lineNbr>>>.Select(Base, order.SrvOrdType, order.RefNbr);
             PXContext.SetSlot<object>("RPMFullDocument", resultSet);
             foreach (FSSODet line2 in resultSet)
             {
@@ -138,9 +139,8 @@ namespace PX.Objects.FS
             if(shouldRun == true)
             {
                 InvokeBaseHandler?.Invoke(cache, e);
-                // The old amount comes from the cache's current adjustment, which is assumed to be
-                // the row being edited.
-                RPMLineAdjustment currentAdjustment = cache.Current as RPMLineAdjustment;
+                // The old amount comes from the adjustment being edited.
+                RPMLineAdjustment currentAdjustment = e.Row as RPMLineAdjustment;
                 decimal? oldValue = currentAdjustment?.AdjustmentAmount;
                 decimal? newValue = (decimal?)e.NewValue;
                 if (!newValue.Equals(oldValue))
@@ -213,24 +213,28 @@ namespace PX.Objects.FS
         {
             RPMSetting setup = PXSelect<RPMSetting, Where<RPMSetting.branchID, Equal<Current<AccessInfo.branchID>>>>.Select(this.Base);
             FSSODet currentLine = Base.ServiceOrderDetails.Current;
-            RPMPricingDiagnosticsInq service = PXGraph.CreateInstance<RPMPricingDiagnosticsInq>();
-            XmlDocument doc = new XmlDocument();
-            XmlNode root = doc.CreateElement("Document");
-            doc.AppendChild(root);
-            var currencyCode = Base.CurrentServiceOrder.Current.CuryID;
-            int? customerId = Base.CurrentServiceOrder.Current.CustomerID;
-            // Option 1 sends the line with friendly names and explicit item, site, quantity and
-            // UOM values. Any other option sends the plain document line. In both cases a missing
-            // unit price is sent as 0.
-            if (setup.UsrGetPriceOption == 1)
+            bool shouldRun = setup.VerifyRPMPricing();
+            if (shouldRun == true && currentLine != null)
             {
-                PricingHelper.AddDocumentLineFriendlyNames(service, setup, currentLine, "PRICEPREVIEW", customerId, currentLine.InventoryID, currentLine.SiteID, currencyCode, currentLine.Qty, currentLine.UOM, currentLine.UnitPrice ?? 0, ref doc);
+                RPMPricingDiagnosticsInq service = PXGraph.CreateInstance<RPMPricingDiagnosticsInq>();
+                XmlDocument doc = new XmlDocument();
+                XmlNode root = doc.CreateElement("Document");
+                doc.AppendChild(root);
+                var currencyCode = Base.CurrentServiceOrder.Current.CuryID;
+                int? customerId = Base.CurrentServiceOrder.Current.CustomerID;
+                // Option 1 sends the line with friendly names and explicit item, site, quantity and
+                // UOM values. Any other option sends the plain document line. In both cases a missing
+                // unit price is sent as 0.
+                if (setup.UsrGetPriceOption == 1)
+                {
+                    PricingHelper.AddDocumentLineFriendlyNames(service, setup, currentLine, "PRICEPREVIEW", customerId, currentLine.InventoryID, currentLine.SiteID, currencyCode, currentLine.Qty, currentLine.UOM, currentLine.CuryUnitPrice ?? 0, ref doc);
+                }
+                else
+                {
+                    PricingHelper.AddDocumentLine(service, setup, currentLine, currencyCode, currentLine.CuryUnitPrice ?? 0, customerId, ref doc, "PRICEPREVIEW");
+                }
+                PricingHelper.CallPricePreview(setup, doc);
             }
-            else
-            {
-                PricingHelper.AddDocumentLine(service, setup, currentLine, currencyCode, currentLine.UnitPrice ?? 0, customerId, ref doc, "PRICEPREVIEW");
-            }
-            PricingHelper.CallPricePreview(setup, doc);
             return adapter.Get();
         }
         /// <summary>
@@ -262,11 +266,12 @@ namespace PX.Objects.FS
                     FSSODetCache.SetValueExt<RPMFSSODetExtension.usrRPMMarginPercent>(line, marginPercent);
                 }
             }
-            // The same value is written to the currency price, the base price and the modified
-            // price, with no currency conversion.
+            // The same value is written to the currency price and the modified price; the base
+            // price takes it converted to the base currency.
             UnitPrice += adjustmentAmountDiff;
             FSSODetCache.SetValueExt<FSSODet.curyUnitPrice>(line, UnitPrice);
-            FSSODetCache.SetValueExt<FSSODet.unitPrice>(line, UnitPrice);
+            PXCurrencyAttribute.CuryConvBase(FSSODetCache, line, UnitPrice, out decimal baseUnitPrice);
+            FSSODetCache.SetValueExt<FSSODet.unitPrice>(line, baseUnitPrice);
             FSSODetCache.SetValueExt<RPMFSSODetExtension.usrRPMModifiedUnitPrice>(line, UnitPrice);
 
             FSSODetCache.IsDirty = true;
