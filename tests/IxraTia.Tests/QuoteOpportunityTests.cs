@@ -146,13 +146,15 @@ namespace IxraTia.Tests
         }
 
         [Theory]
-        [InlineData(Quote)]
-        [InlineData(Opportunity)]
-        public void PricePreviewShowsTheCandidates(string graph)
+        [InlineData(Quote, true)]
+        [InlineData(Opportunity, true)]
+        [InlineData(Quote, false)]
+        [InlineData(Opportunity, false)]
+        public void PricePreviewShowsTheCandidates(string graph, bool saved)
         {
             Settings();
             Document(graph, 1, 12);
-            Host.Press("Save");
+            if (saved) Host.Press("Save");
             Host.Press("RPMPricePreview");
             var lines = Host.Redirected.Views["RPMDocumentLines"].SelectMulti().Cast<RPMDocumentLine>().ToList();
             Assert.Equal(new[] { "Retail 10.75 True", "Wholesale 8.00 False" },

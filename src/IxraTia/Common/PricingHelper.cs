@@ -506,9 +506,9 @@ namespace IxraTia.Common
                     {
                         CROpportunity opunityHeaderForItem = PXSelect<CROpportunity, Where<CROpportunity.defQuoteID,
                                                         Equal<Required<CROpportunity.defQuoteID>>>>.Select(currentGraph, quoteId);
-                        // If no opportunity has this default quote either, the lookup returns null
-                        // and this line throws.
-                        date = opunityHeaderForItem.CloseDate;
+                        // If no opportunity has this default quote either (a document not saved
+                        // yet), no date is sent.
+                        date = opunityHeaderForItem?.CloseDate;
                     }
                     break;
                 case nameof(SOLine):
