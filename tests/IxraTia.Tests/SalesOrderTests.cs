@@ -1,12 +1,28 @@
+using System;
+using System.Collections.Generic;
 using System.Linq;
 using IxraTia.DACs;
 using PX.Data;
+using PX.Objects.AR;
 using PX.Objects.SO;
 using RPMService;
 using Xunit;
 
 namespace IxraTia.Tests
 {
+    /// <summary>The host's own sales prices by item, for the tests that set some (the stand-in keeps none).</summary>
+    public class BasePriceList : PXGraphExtension<ARSalesPriceMaint>
+    {
+        public static readonly Dictionary<int, decimal> Prices = new Dictionary<int, decimal>();
+
+        [PXOverride]
+        public ARSalesPriceMaint.SalesPriceItem FindSalesPrice(PXCache sender, string custPriceClass, int? customerID, int? inventoryID, string lotSerialNbr,
+            int? siteID, string baseCuryID, string curyID, decimal? quantity, string UOM, DateTime date, bool isFairValue, string taxCalcMode,
+            RPMARSalesPriceMaintExtension.FindSalesPriceDelegate baseMethod) =>
+            inventoryID != null && Prices.TryGetValue(inventoryID.Value, out decimal price) ? new ARSalesPriceMaint.SalesPriceItem(UOM, price, curyID)
+                : baseMethod(sender, custPriceClass, customerID, inventoryID, lotSerialNbr, siteID, baseCuryID, curyID, quantity, UOM, date, isFairValue, taxCalcMode);
+    }
+
     /// <summary>Sales orders priced by RPM (SOOrderEntry with the package's extensions).</summary>
     public class SalesOrderTests : HostTest
     {
@@ -54,8 +70,28 @@ namespace IxraTia.Tests
         public void ServiceErrorShowsOnThePriceClassField()
         {
             Settings(company: "NOPE");
-            Order(1, 1);
+            Order(1, 1, 2, 1);
             Assert.Contains("UsrRPMCustomerPriceClassID: Unknown company 'NOPE'.", Messages(Line<SOLine>(1)));
+            Host.Press("recalculateDiscountsAction");
+            Assert.Contains("[recalculateDiscountsAction] error: Unknown company 'NOPE'.", Output);
+        }
+
+        [Fact]
+        public void RecalculateAllSendsEachLineItsOwnBasePrice()
+        {
+            Settings();
+            BasePriceList.Prices[1] = 5m;
+            BasePriceList.Prices[2] = 7m;
+            try
+            {
+                Host.Open(nameof(SOOrderEntry));
+                Host.Insert("Document", V("CustomerID", 1, "OrderDate", "2025-12-31"));
+                Host.Insert("Transactions", V("InventoryID", 1, "OrderQty", 1));
+                Host.Insert("Transactions", V("InventoryID", 2, "OrderQty", 1));
+                Host.Press("recalculateDiscountsAction");
+                Assert.Equal(new decimal?[] { 5m, 7m }, new[] { Line<SOLine>(1).CuryUnitPrice, Line<SOLine>(2).CuryUnitPrice });
+            }
+            finally { BasePriceList.Prices.Clear(); }
         }
 
         [Fact]

@@ -185,16 +185,20 @@ namespace PX.Objects.AR
                                                     if (obj[0] != null)
                                                     {
                                                         var dLine = (IBqlTable)obj[0];
+                                                        // Each line goes out with its own base price, looked
+                                                        // up as the current line's was.
+                                                        decimal linePrice = baseMethod(sender, custPriceClass, customerID, dLine.GetPropertyValue<int?>("InventoryID"), dLine.GetPropertyValue<string>("LotSerialNbr"),
+                                                            dLine.GetPropertyValue<int?>("SiteID"), baseCuryID, prevCuryID, RetrieveLineQuantityAmount(dLine), dLine.GetPropertyValue<string>("UOM"), date, isFairValue, taxCalcMode0)?.Price ?? 0m;
                                                         // Option 1 sends readable codes (customer and item
                                                         // numbers, UOM name); any other value sends internal
                                                         // numeric IDs.
                                                         if (rpmSetting.UsrGetPriceOption == 1)
                                                         {
-                                                            AddDocumentLineFriendlyNames(currentGraph, rpmSetting, dLine, curyID, price, customerID, ref inputDoc);
+                                                            AddDocumentLineFriendlyNames(currentGraph, rpmSetting, dLine, curyID, linePrice, customerID, ref inputDoc);
                                                         }
                                                         else
                                                         {
-                                                            AddDocumentLine(currentGraph, rpmSetting, dLine, curyID, price, customerID, ref inputDoc);
+                                                            AddDocumentLine(currentGraph, rpmSetting, dLine, curyID, linePrice, customerID, ref inputDoc);
                                                         }
                                                     }
                                                 }
@@ -204,19 +208,19 @@ namespace PX.Objects.AR
 
                                             var response = RPMWebServicesHelper.CallGetPriceService(Xml, rpmSetting);
                                             _fullDocumentResponse = response.Content.ReadAsStringAsync().Result;
-                                            // The response is cached even when the status is an
-                                            // error, so later lines in the same recalculation do
-                                            // not retry the call.
+                                            // The response is cached, so later lines in the same
+                                            // recalculation do not retry the call.
                                             PXContext.SetSlot("RPMFullResponse", _fullDocumentResponse);
 
                                             // A failed call shows the parsed error on the
-                                            // price-class field and still goes on to parse the
-                                            // response body below.
+                                            // price-class field and stops the recalculation with
+                                            // it, so no line parses the error body as prices.
                                             if (!response.IsSuccessStatusCode)
                                             {
                                                 var message = RPMFormHelper.HandleJsonError(_fullDocumentResponse);
                                                 sender.RaiseExceptionHandling<RPMCROpportunityProductsExtensions.usrRPMCustomerPriceClassID>(currentDocument, false,
                                                     new PXSetPropertyException(currentDocument, message, PXErrorLevel.Error));
+                                                throw new PXException(message);
                                             }
                                         }
                                     }
@@ -963,7 +967,7 @@ namespace PX.Objects.AR
             if (!string.IsNullOrWhiteSpace(outputXML))
             {
                 var doc = new XmlDocument();
-                // Malformed XML, such as an error body that is not XML, throws here.
+                // Malformed XML throws here; the callers pass no error body.
                 doc.LoadXml(outputXML);
                 var root = doc.DocumentElement;
 
