@@ -960,7 +960,7 @@ namespace PX.Objects.AR
             var refNbr = RetrieveRefNbr(currentGraph, documentLine);
             // Existing adjustments for this line are deleted before parsing, so a repriced line
             // never keeps stale adjustments, even when the response is empty.
-            DeleteAdjustmentLines(refNbr, lineNbr);
+            DeleteAdjustmentLines(RetrieveTransactionType(documentLine), refNbr, lineNbr);
 
             decimal modifiedUnitPrice = new decimal();
             
@@ -1398,7 +1398,7 @@ namespace PX.Objects.AR
             {
                 case "ARTran":
                     var refNbr = documentLine.GetPropertyValue<string>("RefNbr");
-                    var invoice = (ARInvoice)PXSelect<ARInvoice, Where<ARInvoice.refNbr, Equal<Required<ARTran.refNbr>>>>.Select(currentGraph, refNbr);
+                    var invoice = (ARInvoice)PXSelect<ARInvoice, Where<ARInvoice.docType, Equal<Required<ARTran.tranType>>, And<ARInvoice.refNbr, Equal<Required<ARTran.refNbr>>>>>.Select(currentGraph, documentLine.GetPropertyValue<string>("TranType"), refNbr);
                     header = invoice;
                     break;
                 case "FSAppointmentDet":
@@ -1418,7 +1418,7 @@ namespace PX.Objects.AR
                     break;
                 case "SOLine":
                     var orderNbr = documentLine.GetPropertyValue<string>("OrderNbr");
-                    var sOOrder = (SOOrder)PXSelect<SOOrder, Where<SOOrder.orderNbr, Equal<Required<SOLine.orderNbr>>>>.Select(currentGraph, orderNbr);
+                    var sOOrder = (SOOrder)PXSelect<SOOrder, Where<SOOrder.orderType, Equal<Required<SOLine.orderType>>, And<SOOrder.orderNbr, Equal<Required<SOLine.orderNbr>>>>>.Select(currentGraph, documentLine.GetPropertyValue<string>("OrderType"), orderNbr);
                     header = sOOrder;
                     break;
             }
@@ -1506,13 +1506,13 @@ namespace PX.Objects.AR
         /// Deletes through the slot's view by reflection so the deletions land in the calling
         /// screen's cache. With no line number or ref number nothing is deleted.
         /// </summary>
-        private void DeleteAdjustmentLines(string refNbr, int? lineNumber)
+        private void DeleteAdjustmentLines(string tranType, string refNbr, int? lineNumber)
         {
             var dataView = PXContext.GetSlot<object>("RPMLineAdjustmentsDataView");
             if (lineNumber != null && !string.IsNullOrWhiteSpace(refNbr))
             {
                 var currentGraph = PXContext.GetSlot<PXGraph>("RPMCurrentGraph");
-                var RPMLineAdjustmentRecords = PXSelect<RPMLineAdjustment, Where<RPMLineAdjustment.refNbr, Equal<Required<RPMLineAdjustment.refNbr>>, And<RPMLineAdjustment.lineNbr, Equal<Required<RPMLineAdjustment.lineNbr>>>>>.Select(currentGraph, refNbr, lineNumber);
+                var RPMLineAdjustmentRecords = PXSelect<RPMLineAdjustment, Where<RPMLineAdjustment.tranType, Equal<Required<RPMLineAdjustment.tranType>>, And<RPMLineAdjustment.refNbr, Equal<Required<RPMLineAdjustment.refNbr>>, And<RPMLineAdjustment.lineNbr, Equal<Required<RPMLineAdjustment.lineNbr>>>>>>.Select(currentGraph, tranType, refNbr, lineNumber);
                 foreach (RPMLineAdjustment rPMLineAdjustmentRecord in RPMLineAdjustmentRecords)
                 {
                     var parameters = new object[] { rPMLineAdjustmentRecord };
