@@ -46,7 +46,7 @@ namespace PX.Objects.AR
         /// <summary>
         /// DataView to allow updating and deleting of Line Adjustment rows from within this screen
         /// </summary>
-        public SelectFrom<RPMLineAdjustment>.Where<RPMLineAdjustment.refNbr.IsEqual<ARTran.refNbr.FromCurrent>.And<RPMLineAdjustment.lineNbr.IsEqual<ARTran.lineNbr.FromCurrent>>>.View RPMLineAdjustments;
+        public SelectFrom<RPMLineAdjustment>.Where<RPMLineAdjustment.tranType.IsEqual<ARTran.tranType.FromCurrent>.And<RPMLineAdjustment.refNbr.IsEqual<ARTran.refNbr.FromCurrent>>.And<RPMLineAdjustment.lineNbr.IsEqual<ARTran.lineNbr.FromCurrent>>>.View RPMLineAdjustments;
 
         /// <summary>
         /// Prompt window used to ask the user what to do when using static pricing with RPM.
@@ -93,11 +93,11 @@ namespace PX.Objects.AR
                     // the base recalculation see the whole document and make one multiline call,
                     // instead of pricing each line on its own.
                     PXContext.SetSlot("RPMRecalcWithMultiLine", true);
-                    // Selects lines by RefNbr only, with no DocType filter, so every ARTran
-                    // carrying this reference number is included.
+                    // Selects the lines of this document, by its type and reference number.
                     PXResultset<ARTran> fullDocument = PXSelect<ARTran,
-                                                                Where<ARTran.refNbr, Equal<Required<ARInvoice.refNbr>>>>
-                                                                .Select(Base, Base.Document.Current.RefNbr);
+                                                                Where<ARTran.tranType, Equal<Required<ARInvoice.docType>>,
+                                                                    And<ARTran.refNbr, Equal<Required<ARInvoice.refNbr>>>>>
+                                                                .Select(Base, Base.Document.Current.DocType, Base.Document.Current.RefNbr);
 
                     PXContext.SetSlot<object>("RPMFullDocument", fullDocument);
                     _useMultiLine = true;
@@ -149,7 +149,7 @@ namespace PX.Objects.AR
                             if(recalculationOption.Equals("LNE"))
                             {
                                 ARTran line = Base.Transactions.Current;
-                                if(line.GetExtension<RPMARTranExtension>().UsrRPMCustomerPriceClassID == null)
+                                if(line != null && line.GetExtension<RPMARTranExtension>().UsrRPMCustomerPriceClassID == null)
                                 {
                                     // Keeping static prices needs a Customer Price Class on the
                                     // line. The error marks the field but does not stop the base
@@ -285,9 +285,8 @@ namespace PX.Objects.AR
 
             if (isSetupCorrectly)
             {
-                // The old value is read from the cache's current adjustment row rather than from
-                // e.Row.
-                RPMLineAdjustment adjustmentLine = cache1.Current as RPMLineAdjustment;
+                // The old value is read from the adjustment row being edited.
+                RPMLineAdjustment adjustmentLine = e.Row as RPMLineAdjustment;
                 decimal? oldValue = adjustmentLine?.AdjustmentAmount;
                 decimal? newValue = (decimal?)e.NewValue;
 
@@ -384,9 +383,12 @@ namespace PX.Objects.AR
             if (isSetupCorrectly)
             {
                 ARTran currentLine = Base.Transactions.Current;
-                // Reverting relies on the diagnostics ID on the line. Lines without one are left
-                // untouched.
-                DefaultLinePricesToOriginal(currentLine);
+                // Reverting relies on the diagnostics ID on the line. Lines without one, or no
+                // line, are left untouched.
+                if (currentLine != null)
+                {
+                    DefaultLinePricesToOriginal(currentLine);
+                }
             }
 
             return adapter.Get();
@@ -404,6 +406,10 @@ namespace PX.Objects.AR
                                             Where<RPMSetting.branchID, Equal<Current<AccessInfo.branchID>>>>
                                             .Select(Base);
             ARTran tran = Base.Transactions.Current;
+            if (!settings.VerifyRPMPricing() || tran == null)
+            {
+                return adapter.Get();
+            }
 
             RPMPricingDiagnosticsInq graph = PXGraph.CreateInstance<RPMPricingDiagnosticsInq>();
             XmlDocument doc = new XmlDocument();
@@ -415,13 +421,13 @@ namespace PX.Objects.AR
             // quantity and UOM values. Any other value sends the plain document line.
             if (settings.UsrGetPriceOption == 1)
             {
-                // Both builders receive the base-currency UnitPrice, with null treated as 0,
-                // together with the document's CuryID.
-                PricingHelper.AddDocumentLineFriendlyNames(graph, settings, tran, "PRICEPREVIEW", tran.CustomerID, tran.InventoryID, tran.SiteID, curyId, tran.Qty, tran.UOM, tran.UnitPrice.GetValueOrDefault(), ref doc);
+                // Both builders receive the document-currency CuryUnitPrice, with null treated as
+                // 0, together with the document's CuryID.
+                PricingHelper.AddDocumentLineFriendlyNames(graph, settings, tran, "PRICEPREVIEW", tran.CustomerID, tran.InventoryID, tran.SiteID, curyId, tran.Qty, tran.UOM, tran.CuryUnitPrice.GetValueOrDefault(), ref doc);
             }
             else
             {
-                PricingHelper.AddDocumentLine(graph, settings, tran, curyId, tran.UnitPrice.GetValueOrDefault(), tran.CustomerID, ref doc, "PRICEPREVIEW");
+                PricingHelper.AddDocumentLine(graph, settings, tran, curyId, tran.CuryUnitPrice.GetValueOrDefault(), tran.CustomerID, ref doc, "PRICEPREVIEW");
             }
 
             // Preview only calls the service. The line is not updated from the result here.
@@ -492,9 +498,10 @@ namespace PX.Objects.AR
             {
                 PXCache invoiceLineCache = Base.Transactions.Cache;
                 PXResultset<RPMLineAdjustment> adjustmentLines = PXSelect<RPMLineAdjustment,
-                                                                           Where<RPMLineAdjustment.refNbr, Equal<Required<ARTran.refNbr>>,
-                                                                               And<RPMLineAdjustment.lineNbr, Equal<Required<ARTran.lineNbr>>>>>
-                                                                           .Select(Base, currentLine.RefNbr, currentLine.LineNbr);
+                                                                           Where<RPMLineAdjustment.tranType, Equal<Required<ARTran.tranType>>,
+                                                                               And<RPMLineAdjustment.refNbr, Equal<Required<ARTran.refNbr>>,
+                                                                               And<RPMLineAdjustment.lineNbr, Equal<Required<ARTran.lineNbr>>>>>>
+                                                                           .Select(Base, currentLine.TranType, currentLine.RefNbr, currentLine.LineNbr);
                 foreach (PXResult<RPMLineAdjustment> result in adjustmentLines)
                 {
                     RPMLineAdjustment adjustmentLine = (RPMLineAdjustment)result;
@@ -523,9 +530,10 @@ namespace PX.Objects.AR
             Base.Transactions.Cache.Persist(newARTranLine, PXDBOperation.Update);
 
             PXResultset<RPMLineAdjustment> lineAdjustments = PXSelect<RPMLineAdjustment,
-                                                                      Where<RPMLineAdjustment.refNbr, Equal<Required<SOLine.orderNbr>>,
-                                                                          And<RPMLineAdjustment.lineNbr, Equal<Required<SOLine.lineNbr>>>>>
-                                                                         .Select(Base, originalLine.OrderNbr, originalLine.LineNbr);
+                                                                      Where<RPMLineAdjustment.tranType, Equal<Required<SOLine.orderType>>,
+                                                                          And<RPMLineAdjustment.refNbr, Equal<Required<SOLine.orderNbr>>,
+                                                                          And<RPMLineAdjustment.lineNbr, Equal<Required<SOLine.lineNbr>>>>>>
+                                                                         .Select(Base, originalLine.OrderType, originalLine.OrderNbr, originalLine.LineNbr);
 
             foreach (PXResult<RPMLineAdjustment> result in lineAdjustments)
             {
@@ -552,11 +560,11 @@ namespace PX.Objects.AR
             adjustmentLineCopy.DebitGLAccountID = adjustmentLine.DebitGLAccountID;
             adjustmentLineCopy.DebitSubaccount = adjustmentLine.DebitSubaccount;
             adjustmentLineCopy.IsEditable = adjustmentLine.IsEditable;
-            adjustmentLineCopy.LineNbr = adjustmentLine.LineNbr;
+            adjustmentLineCopy.LineNbr = newARTranLine.LineNbr;
             adjustmentLineCopy.ModifyUnitPrice = adjustmentLine.ModifyUnitPrice;
             adjustmentLineCopy.Name = adjustmentLine.Name;
-            // Key fields come from the current invoice so the copy belongs to it rather than to
-            // the order. LineNbr is kept, so invoice and order line numbers must match.
+            // Key fields come from the current invoice and its new line, so the copy belongs to
+            // them rather than to the order.
             adjustmentLineCopy.RefNbr = Base.Document.Current.RefNbr;
             adjustmentLineCopy.TranType = Base.Document.Current.DocType;
             adjustmentLineCopy.TrackAdjustments = adjustmentLine.TrackAdjustments;
@@ -564,7 +572,7 @@ namespace PX.Objects.AR
             // The copy is saved in its own graph right away, apart from the invoice's save.
             graph.Actions.PressSave();
 
-            PXParentAttribute.SetParent(Base.Document.Cache, adjustmentLineCopy, typeof(ARTran), newARTranLine);
+            PXParentAttribute.SetParent(RPMLineAdjustments.Cache, adjustmentLineCopy, typeof(ARTran), newARTranLine);
 
         }
 
@@ -603,8 +611,9 @@ namespace PX.Objects.AR
             if (lineNumber != null)
             {
                 PXResultset<RPMLineAdjustment> lineAdjustments = PXSelect<RPMLineAdjustment,
-                                                                      Where<RPMLineAdjustment.refNbr, Equal<Current<ARTran.refNbr>>,
-                                                                          And<RPMLineAdjustment.lineNbr, Equal<Required<ARTran.lineNbr>>>>>
+                                                                      Where<RPMLineAdjustment.tranType, Equal<Current<ARTran.tranType>>,
+                                                                          And<RPMLineAdjustment.refNbr, Equal<Current<ARTran.refNbr>>,
+                                                                          And<RPMLineAdjustment.lineNbr, Equal<Required<ARTran.lineNbr>>>>>>
                                                                          .Select(Base, lineNumber);
 
                 foreach (PXResult<RPMLineAdjustment> result in lineAdjustments)
