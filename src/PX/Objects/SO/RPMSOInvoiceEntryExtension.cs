@@ -20,9 +20,9 @@ namespace PX.Objects.SO
     public class RPMSOInvoiceEntryExtension: PXGraphExtension<SOInvoiceEntry>
     {
         /// <summary>
-        /// Adjustments for the current invoice line, matched by reference number and line number.
+        /// Adjustments for the current invoice line, matched by reference number, line number and type.
         /// </summary>
-        public FbqlSelect<SelectFromBase<RPMLineAdjustment,TypeArrayOf<IFbqlJoin>.Empty>.Where<BqlChainableConditionBase<TypeArrayOf<IBqlBinary>.FilledWith<And<Compare<RPMLineAdjustment.refNbr,Equal<BqlField<ARTran.refNbr,IBqlString>.FromCurrent>>>>>.And<BqlOperand<RPMLineAdjustment.lineNbr,IBqlInt>.IsEqual<BqlField<ARTran.lineNbr,IBqlInt>.FromCurrent>>>, RPMLineAdjustment>.View RPMLineAdjustments;
+        public FbqlSelect<SelectFromBase<RPMLineAdjustment,TypeArrayOf<IFbqlJoin>.Empty>.Where<BqlChainableConditionBase<TypeArrayOf<IBqlBinary>.FilledWith<And<Compare<RPMLineAdjustment.refNbr,Equal<BqlField<ARTran.refNbr,IBqlString>.FromCurrent>>>>>.And<BqlOperand<RPMLineAdjustment.lineNbr,IBqlInt>.IsEqual<BqlField<ARTran.lineNbr,IBqlInt>.FromCurrent>>.And<BqlOperand<RPMLineAdjustment.tranType,IBqlString>.IsEqual<BqlField<ARTran.tranType,IBqlString>.FromCurrent>>>, RPMLineAdjustment>.View RPMLineAdjustments;
 
         public PXAction<ARTran> RPMViewDiagnostics;
         public PXAction<ARTran> RPMRevertLinePrice;
@@ -59,7 +59,10 @@ namespace PX.Objects.SO
             {
                 var currLine = Base.Transactions.Current;
 
-                DefaultLinePricesToOriginal(currLine);
+                if (currLine != null)
+                {
+                    DefaultLinePricesToOriginal(currLine);
+                }
             }
             return adapter.Get();
         }
@@ -71,6 +74,10 @@ namespace PX.Objects.SO
             RPMSetting settings = PXSelect<RPMSetting, Where<RPMSetting.branchID, Equal<Current<AccessInfo.branchID>>>>.Select(Base);
 
             var currLine = Base.Transactions.Current;
+            if (!RPMSettingExtensions.VerifyRPMPricing(settings) || currLine == null)
+            {
+                return adapter.Get();
+            }
 
             RPMPricingDiagnosticsInq graph = PXGraph.CreateInstance<RPMPricingDiagnosticsInq>();
 
@@ -86,11 +93,11 @@ namespace PX.Objects.SO
             if (settings.UsrGetPriceOption == 1)
             {
                 PricingHelper.AddDocumentLineFriendlyNames(graph, settings, currLine, "PRICEPREVIEW"
-                    , currLine.CustomerID, currLine.InventoryID, currLine.SiteID, currencyID, currLine.Qty, currLine.UOM, currLine.UnitPrice.GetValueOrDefault(), ref item);
+                    , currLine.CustomerID, currLine.InventoryID, currLine.SiteID, currencyID, currLine.Qty, currLine.UOM, currLine.CuryUnitPrice.GetValueOrDefault(), ref item);
             }
             else
             {
-                PricingHelper.AddDocumentLine(graph, settings, currLine, currencyID, currLine.UnitPrice.GetValueOrDefault(), currLine.CustomerID, ref item, "PRICEPREVIEW");
+                PricingHelper.AddDocumentLine(graph, settings, currLine, currencyID, currLine.CuryUnitPrice.GetValueOrDefault(), currLine.CustomerID, ref item, "PRICEPREVIEW");
             }
 
             PricingHelper.CallPricePreview(settings, item);
@@ -119,9 +126,10 @@ namespace PX.Objects.SO
                 {
                     //search the sales order line and copy pricing info
                     SOLine localLine = PXSelect<SOLine,
-                        Where<SOLine.orderNbr, Equal<Required<SOLine.orderNbr>>,
-                         And<SOLine.lineNbr, Equal<Required<SOLine.lineNbr>>>>
-                        >.Select(Base, arTranSourceItem.SOOrderNbr, (int) arTranSourceItem.SOOrderLineNbr);
+                        Where<SOLine.orderType, Equal<Required<SOLine.orderType>>,
+                         And<SOLine.orderNbr, Equal<Required<SOLine.orderNbr>>,
+                         And<SOLine.lineNbr, Equal<Required<SOLine.lineNbr>>>>>
+                        >.Select(Base, arTranSourceItem.SOOrderType, arTranSourceItem.SOOrderNbr, (int) arTranSourceItem.SOOrderLineNbr);
 
                     // Order lines never priced by the engine carry no diagnostics ID and are not
                     // copied.
@@ -148,9 +156,10 @@ namespace PX.Objects.SO
 
                 PXResultset<RPMLineAdjustment> lineAdjustments = PXSelect<
                     RPMLineAdjustment, 
-                    Where<RPMLineAdjustment.refNbr, Equal<Required<ARTran.refNbr>>, 
-                          And<RPMLineAdjustment.lineNbr, Equal<Required<ARTran.lineNbr>>>>>
-                    .Select(Base, currentLine.RefNbr, currentLine.LineNbr);
+                    Where<RPMLineAdjustment.tranType, Equal<Required<ARTran.tranType>>,
+                          And<RPMLineAdjustment.refNbr, Equal<Required<ARTran.refNbr>>, 
+                          And<RPMLineAdjustment.lineNbr, Equal<Required<ARTran.lineNbr>>>>>>
+                    .Select(Base, currentLine.TranType, currentLine.RefNbr, currentLine.LineNbr);
 
                 foreach (RPMLineAdjustment adjustmentLine in lineAdjustments)
                 {
@@ -230,9 +239,10 @@ namespace PX.Objects.SO
 
             // also copy over any line adjustments
             PXResultset<RPMLineAdjustment> lineAdjustments = PXSelect<RPMLineAdjustment,
-                        Where<RPMLineAdjustment.refNbr, Equal<Required<SOLine.orderNbr>>,
-                         And<RPMLineAdjustment.lineNbr, Equal<Required<SOLine.lineNbr>>>>
-                        >.Select(Base, originalLine.OrderNbr, originalLine.LineNbr);
+                        Where<RPMLineAdjustment.tranType, Equal<Required<SOLine.orderType>>,
+                         And<RPMLineAdjustment.refNbr, Equal<Required<SOLine.orderNbr>>,
+                         And<RPMLineAdjustment.lineNbr, Equal<Required<SOLine.lineNbr>>>>>
+                        >.Select(Base, originalLine.OrderType, originalLine.OrderNbr, originalLine.LineNbr);
 
             foreach (RPMLineAdjustment adjustmentLine in lineAdjustments)
             {
@@ -264,7 +274,7 @@ namespace PX.Objects.SO
             lineToAdd.TrackAdjustments = adjustmentLine.TrackAdjustments;
 
             // Links the adjustment to its invoice line so parent-child handling applies to it.
-            PX.Data.PXParentAttribute.SetParent(Base.Transactions.Cache, lineToAdd, typeof(ARTran), newARTranLine);            
+            PX.Data.PXParentAttribute.SetParent(RPMLineAdjustments.Cache, lineToAdd, typeof(ARTran), newARTranLine);            
 
             RPMLineAdjustments.Cache.Insert(lineToAdd);
 
