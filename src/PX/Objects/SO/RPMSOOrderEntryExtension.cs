@@ -36,7 +36,8 @@ namespace PX.Objects.SO
         private string _fullDocumentResponse = null;
 
         public SelectFrom<RPMLineAdjustment>
-            .Where<RPMLineAdjustment.refNbr.IsEqual<SOLine.orderNbr.FromCurrent>
+            .Where<RPMLineAdjustment.tranType.IsEqual<SOLine.orderType.FromCurrent>
+            .And<RPMLineAdjustment.refNbr.IsEqual<SOLine.orderNbr.FromCurrent>>
             .And<RPMLineAdjustment.lineNbr.IsEqual<SOLine.lineNbr.FromCurrent>>>
             .View RPMLineAdjustments;
 
@@ -73,7 +74,7 @@ namespace PX.Objects.SO
                     {
                         PXContext.SetSlot<bool>("RPMRecalcWithMultiLine", true);
 
-                        var fullRecords = SelectFrom<SOLine>.Where<SOLine.orderNbr.IsEqual<SOOrder.orderNbr.FromCurrent>>.OrderBy<SOLine.lineNbr.Asc>.View.Select(Base);
+                        var fullRecords = SelectFrom<SOLine>.Where<SOLine.orderType.IsEqual<SOOrder.orderType.FromCurrent>.And<SOLine.orderNbr.IsEqual<SOOrder.orderNbr.FromCurrent>>>.OrderBy<SOLine.lineNbr.Asc>.View.Select(Base);
                         PXContext.SetSlot<object>("RPMFullDocument", fullRecords);
 
                         _useMultiLine = true;
@@ -117,7 +118,7 @@ namespace PX.Objects.SO
                                 {
                                     SOLine line = Base.Transactions.Current;
 
-                                    if (line.GetExtension<RPMSOLineExtension>().UsrRPMCustomerPriceClassID == null)
+                                    if (line != null && line.GetExtension<RPMSOLineExtension>().UsrRPMCustomerPriceClassID == null)
                                     {
                                         // RaiseExceptionHandling only marks the field with an
                                         // error. It does not stop the base recalculation from
@@ -270,7 +271,7 @@ namespace PX.Objects.SO
                     .View.Select(Base);
                 if (rpmSetting.VerifyRPMPricing())
                 {
-                    RPMLineAdjustment priceAdjustment = cache.Current as RPMLineAdjustment;
+                    RPMLineAdjustment priceAdjustment = e.Row as RPMLineAdjustment;
                     var currentAmount = priceAdjustment?.AdjustmentAmount;
                     var newAmount = (decimal?)e.NewValue;
                     if (currentAmount != newAmount)
@@ -343,7 +344,10 @@ namespace PX.Objects.SO
             {
                 SOLine currentLine = Base.Transactions.Current;
 
-                DefaultLinePricesToOriginal(currentLine);
+                if (currentLine != null)
+                {
+                    DefaultLinePricesToOriginal(currentLine);
+                }
             }
             return adapter.Get();
 
@@ -356,6 +360,10 @@ namespace PX.Objects.SO
                 .Where<RPMSetting.branchID.IsEqual<AccessInfo.branchID.FromCurrent>>
                 .View.Select(Base);
             SOLine currentLine = Base.Transactions.Current;
+            if (!rpmSetting.VerifyRPMPricing() || currentLine == null)
+            {
+                return adapter.Get();
+            }
             RPMPricingDiagnosticsInq inqGraph = PXGraph.CreateInstance<RPMPricingDiagnosticsInq>();
             XmlDocument doc = new XmlDocument();
             XmlNode docNode = doc.CreateElement("Document");
@@ -363,15 +371,15 @@ namespace PX.Objects.SO
             string curyID = Base.Document.Current.CuryID;
 
             // Option 1 builds the request with readable field names. Any other value builds the
-            // standard line request. A null UnitPrice is sent as 0.
+            // standard line request. A null CuryUnitPrice is sent as 0.
             if (rpmSetting.UsrGetPriceOption == 1)
             {
                 PricingHelper.AddDocumentLineFriendlyNames(inqGraph, rpmSetting, currentLine, "PRICEPREVIEW", currentLine.CustomerID, currentLine.InventoryID, currentLine.SiteID, 
-                                                                curyID, currentLine.Qty, currentLine.UOM, currentLine.UnitPrice ?? 0, ref doc);
+                                                                curyID, currentLine.Qty, currentLine.UOM, currentLine.CuryUnitPrice ?? 0, ref doc);
             }
             else
             {
-                PricingHelper.AddDocumentLine(inqGraph, rpmSetting, currentLine, curyID, currentLine.UnitPrice ?? 0, currentLine.CustomerID, ref doc, "PRICEPREVIEW");
+                PricingHelper.AddDocumentLine(inqGraph, rpmSetting, currentLine, curyID, currentLine.CuryUnitPrice ?? 0, currentLine.CustomerID, ref doc, "PRICEPREVIEW");
             }
 
             PricingHelper.CallPricePreview(rpmSetting, doc);
@@ -392,9 +400,10 @@ namespace PX.Objects.SO
             {
                 PXCache cache = Base.Transactions.Cache;
                 PXResultset<RPMLineAdjustment> priceAdjustments = SelectFrom<RPMLineAdjustment>
-                             .Where<RPMLineAdjustment.refNbr.IsEqual<SOOrder.orderNbr.Required>
+                             .Where<RPMLineAdjustment.tranType.IsEqual<SOOrder.orderType.Required>
+                             .And<RPMLineAdjustment.refNbr.IsEqual<SOOrder.orderNbr.Required>>
                              .And<RPMLineAdjustment.lineNbr.IsEqual<SOLine.lineNbr.Required>>>
-                             .View.Select(Base, currentLine.OrderNbr, currentLine.LineNbr);
+                             .View.Select(Base, currentLine.OrderType, currentLine.OrderNbr, currentLine.LineNbr);
                 foreach (RPMLineAdjustment priceAdjustment in priceAdjustments)
                 {
                     // Runs before AdjustmentAmount is reset, so the difference is measured from
@@ -525,14 +534,15 @@ namespace PX.Objects.SO
         }
 
         /// <summary>
-        /// A null line number deletes nothing. Matching uses the current line's order number.
+        /// A null line number deletes nothing. Matching uses the current line's order type and number.
         /// </summary>
         private void DeleteAdjustmentLines(int? lineNumber)
         {
             if (lineNumber != null)
             {
                 var adjustments = SelectFrom<RPMLineAdjustment>
-                        .Where<RPMLineAdjustment.refNbr.IsEqual<SOLine.orderNbr.FromCurrent>
+                        .Where<RPMLineAdjustment.tranType.IsEqual<SOLine.orderType.FromCurrent>
+                        .And<RPMLineAdjustment.refNbr.IsEqual<SOLine.orderNbr.FromCurrent>>
                         .And<RPMLineAdjustment.lineNbr.IsEqual<SOLine.lineNbr.Required>>>
                         .View.Select(Base, lineNumber);
                 foreach (RPMLineAdjustment adjustment in adjustments)
@@ -558,9 +568,10 @@ namespace PX.Objects.SO
             Base.Transactions.Cache.Persist(newsoLine, PXDBOperation.Update);
             
             PXResultset<RPMLineAdjustment> priceAdjustments = SelectFrom<RPMLineAdjustment>
-                            .Where<RPMLineAdjustment.refNbr.IsEqual<SOOrder.orderNbr.Required>
+                            .Where<RPMLineAdjustment.tranType.IsEqual<SOOrder.orderType.Required>
+                            .And<RPMLineAdjustment.refNbr.IsEqual<SOOrder.orderNbr.Required>>
                             .And<RPMLineAdjustment.lineNbr.IsEqual<SOLine.lineNbr.Required>>>
-                            .View.Select(Base, originalLine.OrderNbr, originalLine.LineNbr);
+                            .View.Select(Base, originalLine.OrderType, originalLine.OrderNbr, originalLine.LineNbr);
             foreach (RPMLineAdjustment priceAdjustment in priceAdjustments)
             {
                 //copy these DACs
@@ -582,11 +593,11 @@ namespace PX.Objects.SO
                 priceAdjustment.DebitGLAccountID = adjustmentLine.DebitGLAccountID;
                 priceAdjustment.DebitSubaccount = adjustmentLine.DebitSubaccount;
                 priceAdjustment.IsEditable = adjustmentLine.IsEditable;
-                priceAdjustment.LineNbr = adjustmentLine.LineNbr;
+                priceAdjustment.LineNbr = newSOLine.LineNbr;
                 priceAdjustment.ModifyUnitPrice = adjustmentLine.ModifyUnitPrice;
                 priceAdjustment.Name = adjustmentLine.Name;
-                // The reference number and type come from the target document. The line number is
-                // kept from the source adjustment.
+                // The reference number and type come from the target document, and the line
+                // number from the new line.
                 priceAdjustment.RefNbr = Base.Document.Current.RefNbr;
                 priceAdjustment.TranType = Base.Document.Current.DocType;
                 priceAdjustment.TrackAdjustments = adjustmentLine.TrackAdjustments;
@@ -595,7 +606,7 @@ namespace PX.Objects.SO
 
                 // Links the copied adjustment to the new line so it follows that line as its
                 // parent.
-                PXParentAttribute.SetParent(Base.Document.Cache, priceAdjustment, typeof(SOLine), newSOLine);
+                PXParentAttribute.SetParent(RPMLineAdjustments.Cache, priceAdjustment, typeof(SOLine), newSOLine);
         }
 
         #endregion
