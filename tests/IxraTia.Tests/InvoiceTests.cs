@@ -61,6 +61,23 @@ namespace IxraTia.Tests
         }
 
         [Fact]
+        public void RecalculateAllPricesOnlyTheLinesOfItsOwnDocumentType()
+        {
+            Settings();
+            Invoice(1, 12, 2, 1);
+            Host.Press("Save");
+            Host.Open(nameof(ARInvoiceEntry));
+            Host.Insert("Document", V("DocType", "CRM", "RefNbr", "AR000001", "CustomerID", 1));
+            Host.Insert("Transactions", V("InventoryID", 1, "Qty", 1));
+            int calls = ServiceHost.Calls.Count;
+            Host.Press("recalculateDiscountsAction");
+            Assert.Equal(new[] { "POST /api/RPMPrice CompanyID=IXR1 -> 200 1 line(s) in, 1 out" }, ServiceHost.Calls.Skip(calls));
+            Host.Open(nameof(ARInvoiceEntry));
+            Host.Select("Document", V("DocType", "INV", "RefNbr", "AR000001"));
+            Assert.Equal(new[] { "INV Freight", "INV Rebate Accrual" }, Adjustments(1).Select(a => $"{a.TranType} {a.Name}"));
+        }
+
+        [Fact]
         public void HybridRecalculateOkClearsThePriceClasses()
         {
             Settings(pricingMode: 2);
@@ -122,6 +139,24 @@ namespace IxraTia.Tests
                 lines.Select(l => $"{l.PriceScheduleName} {l.ModifiedUnitPrice:0.00} {l.DynamicChoice}").OrderBy(s => s));
         }
 
+        [Theory]
+        [InlineData(nameof(ARInvoiceEntry), "Qty")]
+        [InlineData(nameof(SOInvoiceEntry), "Qty")]
+        [InlineData(nameof(SOOrderEntry), "OrderQty")]
+        public void PricePreviewWithoutSettingsOrLineDoesNothing(string screen, string qty)
+        {
+            Host.Open(screen);
+            Host.Insert("Document", V("CustomerID", 1));
+            Host.Insert("Transactions", V("InventoryID", 1, qty, 1));
+            Host.Press("RPMPricePreview");
+            Settings();
+            Host.Open(screen);
+            Host.Insert("Document", V("CustomerID", 1));
+            Host.Press("RPMPricePreview");
+            Assert.DoesNotContain("[RPMPricePreview] error", Output);
+            Assert.Null(Host.Redirected);
+        }
+
         [Fact]
         public void ViewDiagnosticsShowsTheRunOrWarnsWithoutOne()
         {
@@ -172,6 +207,22 @@ namespace IxraTia.Tests
             Assert.NotNull(Ext(line).UsrRPMDiagnosticsID);
             Assert.Equal(new[] { "AR000001 INV Freight 1.25/1.25", "AR000001 INV Rebate Accrual 0.50/0.50" },
                 Adjustments(2).Select(a => $"{a.RefNbr} {a.TranType} {a.Name} {a.AdjustmentAmount:0.00}/{a.OriginalAdjustmentAmount:0.00}"));
+        }
+
+        [Fact]
+        public void SalesInvoiceLinesTakeThePricingOfTheirOwnOrderType()
+        {
+            Settings();
+            Host.Open(nameof(SOOrderEntry));
+            Host.Insert("Document", V("OrderType", "QT", "OrderNbr", "SO000001", "CustomerID", 1));
+            Host.Insert("Transactions", V("InventoryID", 2, "OrderQty", 1));
+            Host.Press("Save");
+            Order(1, 12);
+            Host.Press("Save");
+            var graph = (SOInvoiceEntry)Host.Open(nameof(SOInvoiceEntry));
+            Host.Run("invoice order", () => graph.InvoiceOrder("SO", "SO000001"));
+            Assert.Equal(10.75m, Ext(Line<ARTran>(1)).UsrRPMModifiedUnitPrice);
+            Assert.Equal(new[] { "Freight 1.25", "Rebate Accrual 0.50" }, Adjustments(1).Select(a => $"{a.Name} {a.AdjustmentAmount:0.00}"));
         }
 
         [Fact]
