@@ -185,16 +185,20 @@ namespace PX.Objects.AR
                                                     if (obj[0] != null)
                                                     {
                                                         var dLine = (IBqlTable)obj[0];
+                                                        // Each line goes out with its own base price, looked
+                                                        // up as the current line's was.
+                                                        decimal linePrice = baseMethod(sender, custPriceClass, customerID, dLine.GetPropertyValue<int?>("InventoryID"), dLine.GetPropertyValue<string>("LotSerialNbr"),
+                                                            dLine.GetPropertyValue<int?>("SiteID"), baseCuryID, prevCuryID, RetrieveLineQuantityAmount(dLine), dLine.GetPropertyValue<string>("UOM"), date, isFairValue, taxCalcMode0)?.Price ?? 0m;
                                                         // Option 1 sends readable codes (customer and item
                                                         // numbers, UOM name); any other value sends internal
                                                         // numeric IDs.
                                                         if (rpmSetting.UsrGetPriceOption == 1)
                                                         {
-                                                            AddDocumentLineFriendlyNames(currentGraph, rpmSetting, dLine, curyID, price, customerID, ref inputDoc);
+                                                            AddDocumentLineFriendlyNames(currentGraph, rpmSetting, dLine, curyID, linePrice, customerID, ref inputDoc);
                                                         }
                                                         else
                                                         {
-                                                            AddDocumentLine(currentGraph, rpmSetting, dLine, curyID, price, customerID, ref inputDoc);
+                                                            AddDocumentLine(currentGraph, rpmSetting, dLine, curyID, linePrice, customerID, ref inputDoc);
                                                         }
                                                     }
                                                 }
@@ -204,19 +208,19 @@ namespace PX.Objects.AR
 
                                             var response = RPMWebServicesHelper.CallGetPriceService(Xml, rpmSetting);
                                             _fullDocumentResponse = response.Content.ReadAsStringAsync().Result;
-                                            // The response is cached even when the status is an
-                                            // error, so later lines in the same recalculation do
-                                            // not retry the call.
+                                            // The response is cached, so later lines in the same
+                                            // recalculation do not retry the call.
                                             PXContext.SetSlot("RPMFullResponse", _fullDocumentResponse);
 
                                             // A failed call shows the parsed error on the
-                                            // price-class field and still goes on to parse the
-                                            // response body below.
+                                            // price-class field and stops the recalculation with
+                                            // it, so no line parses the error body as prices.
                                             if (!response.IsSuccessStatusCode)
                                             {
                                                 var message = RPMFormHelper.HandleJsonError(_fullDocumentResponse);
                                                 sender.RaiseExceptionHandling<RPMCROpportunityProductsExtensions.usrRPMCustomerPriceClassID>(currentDocument, false,
                                                     new PXSetPropertyException(currentDocument, message, PXErrorLevel.Error));
+                                                throw new PXException(message);
                                             }
                                         }
                                     }
@@ -956,14 +960,14 @@ namespace PX.Objects.AR
             var refNbr = RetrieveRefNbr(currentGraph, documentLine);
             // Existing adjustments for this line are deleted before parsing, so a repriced line
             // never keeps stale adjustments, even when the response is empty.
-            DeleteAdjustmentLines(refNbr, lineNbr);
+            DeleteAdjustmentLines(RetrieveTransactionType(documentLine), refNbr, lineNbr);
 
             decimal modifiedUnitPrice = new decimal();
             
             if (!string.IsNullOrWhiteSpace(outputXML))
             {
                 var doc = new XmlDocument();
-                // Malformed XML, such as an error body that is not XML, throws here.
+                // Malformed XML throws here; the callers pass no error body.
                 doc.LoadXml(outputXML);
                 var root = doc.DocumentElement;
 
@@ -1394,7 +1398,7 @@ namespace PX.Objects.AR
             {
                 case "ARTran":
                     var refNbr = documentLine.GetPropertyValue<string>("RefNbr");
-                    var invoice = (ARInvoice)PXSelect<ARInvoice, Where<ARInvoice.refNbr, Equal<Required<ARTran.refNbr>>>>.Select(currentGraph, refNbr);
+                    var invoice = (ARInvoice)PXSelect<ARInvoice, Where<ARInvoice.docType, Equal<Required<ARTran.tranType>>, And<ARInvoice.refNbr, Equal<Required<ARTran.refNbr>>>>>.Select(currentGraph, documentLine.GetPropertyValue<string>("TranType"), refNbr);
                     header = invoice;
                     break;
                 case "FSAppointmentDet":
@@ -1414,7 +1418,7 @@ namespace PX.Objects.AR
                     break;
                 case "SOLine":
                     var orderNbr = documentLine.GetPropertyValue<string>("OrderNbr");
-                    var sOOrder = (SOOrder)PXSelect<SOOrder, Where<SOOrder.orderNbr, Equal<Required<SOLine.orderNbr>>>>.Select(currentGraph, orderNbr);
+                    var sOOrder = (SOOrder)PXSelect<SOOrder, Where<SOOrder.orderType, Equal<Required<SOLine.orderType>>, And<SOOrder.orderNbr, Equal<Required<SOLine.orderNbr>>>>>.Select(currentGraph, documentLine.GetPropertyValue<string>("OrderType"), orderNbr);
                     header = sOOrder;
                     break;
             }
@@ -1502,13 +1506,13 @@ namespace PX.Objects.AR
         /// Deletes through the slot's view by reflection so the deletions land in the calling
         /// screen's cache. With no line number or ref number nothing is deleted.
         /// </summary>
-        private void DeleteAdjustmentLines(string refNbr, int? lineNumber)
+        private void DeleteAdjustmentLines(string tranType, string refNbr, int? lineNumber)
         {
             var dataView = PXContext.GetSlot<object>("RPMLineAdjustmentsDataView");
             if (lineNumber != null && !string.IsNullOrWhiteSpace(refNbr))
             {
                 var currentGraph = PXContext.GetSlot<PXGraph>("RPMCurrentGraph");
-                var RPMLineAdjustmentRecords = PXSelect<RPMLineAdjustment, Where<RPMLineAdjustment.refNbr, Equal<Required<RPMLineAdjustment.refNbr>>, And<RPMLineAdjustment.lineNbr, Equal<Required<RPMLineAdjustment.lineNbr>>>>>.Select(currentGraph, refNbr, lineNumber);
+                var RPMLineAdjustmentRecords = PXSelect<RPMLineAdjustment, Where<RPMLineAdjustment.tranType, Equal<Required<RPMLineAdjustment.tranType>>, And<RPMLineAdjustment.refNbr, Equal<Required<RPMLineAdjustment.refNbr>>, And<RPMLineAdjustment.lineNbr, Equal<Required<RPMLineAdjustment.lineNbr>>>>>>.Select(currentGraph, tranType, refNbr, lineNumber);
                 foreach (RPMLineAdjustment rPMLineAdjustmentRecord in RPMLineAdjustmentRecords)
                 {
                     var parameters = new object[] { rPMLineAdjustmentRecord };
