@@ -222,15 +222,16 @@ namespace IxraTia.Tests
         }
 
         [Fact]
-        public void PricePreviewOfALineWithoutACustomerReadsThePricesInACommaDecimalCulture()
+        public void ALineWithoutACustomerIsPricedAndPreviewedInACommaDecimalCulture()
         {
             Settings(priceOption: 1);
+            System.Globalization.CultureInfo.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
             Host.Open(nameof(SOOrderEntry));
             Host.Insert("Document", V("OrderDesc", "No customer"));
             Host.Insert("Transactions", V("InventoryID", 1, "OrderQty", 12));
-            System.Globalization.CultureInfo.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
             Host.Press("RPMPricePreview");
             System.Globalization.CultureInfo.CurrentCulture = System.Globalization.CultureInfo.InvariantCulture;
+            Assert.Equal((8m, 0.40m), (Line<SOLine>(1).CuryUnitPrice, Adjustments(1).First().AdjustmentAmount));
             var lines = Host.Redirected.Views["RPMDocumentLines"].SelectMulti().Cast<RPMDocumentLine>().ToList();
             Assert.Equal(new[] { "Retail 10.75", "Wholesale 8.00" }, lines.Select(l => $"{l.PriceScheduleName} {l.ModifiedUnitPrice:0.00}").OrderBy(s => s));
         }

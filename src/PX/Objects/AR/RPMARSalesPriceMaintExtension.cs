@@ -20,6 +20,7 @@ using Newtonsoft.Json.Linq;
 using PX.Objects.FS;
 using System.Text;
 using System.Linq;
+using System.Globalization;
 
 namespace PX.Objects.AR
 {
@@ -414,9 +415,8 @@ namespace PX.Objects.AR
             // will look like <DocumentLine><DocumentLineID><PriceScheduleID><CustomerID><ItemID><LocationID><UofMID>
 
             XmlNode qtyNode = inputDoc.CreateElement("Quantity");
-            // Decimal.ToString uses the current culture, so the decimal separator depends on the
-            // thread culture.
-            qtyNode.InnerText = quantity?.ToString() ?? string.Empty;
+            // Numbers and dates are written in the invariant culture, whatever the thread culture.
+            qtyNode.InnerText = quantity?.ToString(CultureInfo.InvariantCulture) ?? string.Empty;
             dLineNode.AppendChild(qtyNode);
             // will look like <DocumentLine><DocumentLineID><PriceScheduleID><CustomerID><ItemID><LocationID><UofMID><Quantity>
 
@@ -428,14 +428,14 @@ namespace PX.Objects.AR
             var dateTime = RetrieveDateBasedOnType(currentGraph, documentLine, rPMSetting);
 
             XmlNode dateNode = inputDoc.CreateElement("Date");
-            // A null date gives an empty string. A non-null date uses the culture-dependent
+            // A null date gives an empty string. A non-null date uses the invariant culture's
             // default format.
-            dateNode.InnerText = dateTime.ToString() ?? string.Empty;
+            dateNode.InnerText = dateTime?.ToString(CultureInfo.InvariantCulture) ?? string.Empty;
             dLineNode.AppendChild(dateNode);
             // will look like <DocumentLine><DocumentLineID><PriceScheduleID><CustomerID><ItemID><LocationID><UofMID><Quantity><CurrencyID><Date>
 
             XmlNode originalUnitPriceNode = inputDoc.CreateElement("OriginatingUnitPrice");
-            originalUnitPriceNode.InnerText = price.ToString() ?? string.Empty;
+            originalUnitPriceNode.InnerText = price.ToString(CultureInfo.InvariantCulture) ?? string.Empty;
             dLineNode.AppendChild(originalUnitPriceNode);
             // will look like <DocumentLine><DocumentLineID><PriceScheduleID><CustomerID><ItemID><LocationID><UofMID><Quantity><CurrencyID><Date><OriginatingUnitPrice>
 
@@ -574,7 +574,7 @@ namespace PX.Objects.AR
 
             var qty = RetrieveLineQuantityAmount(documentLine);
             XmlNode qtyNode = inputDoc.CreateElement("Quantity");
-            qtyNode.InnerText = qty?.ToString() ?? string.Empty;
+            qtyNode.InnerText = qty?.ToString(CultureInfo.InvariantCulture) ?? string.Empty;
             dLineNode.AppendChild(qtyNode);
             // will look like <DocumentLine><DocumentLineID><PriceScheduleID><CustomerID><ItemID><LocationID><UofMID><Quantity>
 
@@ -586,12 +586,12 @@ namespace PX.Objects.AR
             var date = RetrieveDateBasedOnType(currentGraph, documentLine, rPMSetting);
 
             XmlNode dateNode = inputDoc.CreateElement("Date");
-            dateNode.InnerText = date.ToString() ?? string.Empty;
+            dateNode.InnerText = date?.ToString(CultureInfo.InvariantCulture) ?? string.Empty;
             dLineNode.AppendChild(dateNode);
             // will look like <DocumentLine><DocumentLineID><PriceScheduleID><CustomerID><ItemID><LocationID><UofMID><Quantity><CurrencyID><Date>
 
             XmlNode originalUnitPriceNode = inputDoc.CreateElement("OriginatingUnitPrice");
-            originalUnitPriceNode.InnerText = price.ToString() ?? string.Empty;
+            originalUnitPriceNode.InnerText = price.ToString(CultureInfo.InvariantCulture) ?? string.Empty;
             dLineNode.AppendChild(originalUnitPriceNode);
             // will look like <DocumentLine><DocumentLineID><PriceScheduleID><CustomerID><ItemID><LocationID><UofMID><Quantity><CurrencyID><Date><OriginatingUnitPrice>
 
@@ -724,7 +724,7 @@ namespace PX.Objects.AR
             // will look like <DocumentLine><DocumentLineID><PriceScheduleID><CustomerID><ItemID><LocationID><UofMID>
 
             XmlNode qtyNode = inputDoc.CreateElement("Quantity");
-            qtyNode.InnerText = quantity?.ToString() ?? string.Empty;
+            qtyNode.InnerText = quantity?.ToString(CultureInfo.InvariantCulture) ?? string.Empty;
             dLineNode.AppendChild(qtyNode);
             // will look like <DocumentLine><DocumentLineID><PriceScheduleID><CustomerID><ItemID><LocationID><UofMID><Quantity>
 
@@ -736,12 +736,12 @@ namespace PX.Objects.AR
             var dateTime = RetrieveDateBasedOnType(currentGraph, documentLine, rPMSetting);
 
             XmlNode dateNode = inputDoc.CreateElement("Date");
-            dateNode.InnerText = dateTime.ToString() ?? string.Empty;
+            dateNode.InnerText = dateTime?.ToString(CultureInfo.InvariantCulture) ?? string.Empty;
             dLineNode.AppendChild(dateNode);
             // will look like <DocumentLine><DocumentLineID><PriceScheduleID><CustomerID><ItemID><LocationID><UofMID><Quantity><CurrencyID><Date>
 
             XmlNode originalUnitPriceNode = inputDoc.CreateElement("OriginatingUnitPrice");
-            originalUnitPriceNode.InnerText = price.ToString() ?? string.Empty;
+            originalUnitPriceNode.InnerText = price.ToString(CultureInfo.InvariantCulture) ?? string.Empty;
             dLineNode.AppendChild(originalUnitPriceNode);
             // will look like <DocumentLine><DocumentLineID><PriceScheduleID><CustomerID><ItemID><LocationID><UofMID><Quantity><CurrencyID><Date><OriginatingUnitPrice>
 
@@ -873,7 +873,7 @@ namespace PX.Objects.AR
 
             var qty = RetrieveLineQuantityAmount(documentLine);
             XmlNode qtyNode = inputDoc.CreateElement("Quantity");
-            qtyNode.InnerText = qty?.ToString() ?? string.Empty;
+            qtyNode.InnerText = qty?.ToString(CultureInfo.InvariantCulture) ?? string.Empty;
             dLineNode.AppendChild(qtyNode);
             // will look like <DocumentLine><DocumentLineID><PriceScheduleID><CustomerID><ItemID><LocationID><UofMID><Quantity>
 
@@ -885,12 +885,12 @@ namespace PX.Objects.AR
             var date = RetrieveDateBasedOnType(currentGraph, documentLine, rPMSetting);
 
             XmlNode dateNode = inputDoc.CreateElement("Date");
-            dateNode.InnerText = date.ToString() ?? string.Empty;
+            dateNode.InnerText = date?.ToString(CultureInfo.InvariantCulture) ?? string.Empty;
             dLineNode.AppendChild(dateNode);
             // will look like <DocumentLine><DocumentLineID><PriceScheduleID><CustomerID><ItemID><LocationID><UofMID><Quantity><CurrencyID><Date>
 
             XmlNode originalUnitPriceNode = inputDoc.CreateElement("OriginatingUnitPrice");
-            originalUnitPriceNode.InnerText = price.ToString() ?? string.Empty;
+            originalUnitPriceNode.InnerText = price.ToString(CultureInfo.InvariantCulture) ?? string.Empty;
             dLineNode.AppendChild(originalUnitPriceNode);
             // will look like <DocumentLine><DocumentLineID><PriceScheduleID><CustomerID><ItemID><LocationID><UofMID><Quantity><CurrencyID><Date><OriginatingUnitPrice>
 
@@ -993,7 +993,7 @@ namespace PX.Objects.AR
 
                         UpdateLineFields(cache, currentGraph, dl, documentLine, inventoryID, totalMarginAmount);
                         // If several nodes share the ID, the last one wins.
-                        modifiedUnitPrice = decimal.Parse(dl.SelectSingleNode("ModifiedUnitPrice").InnerText);
+                        modifiedUnitPrice = decimal.Parse(dl.SelectSingleNode("ModifiedUnitPrice").InnerText, CultureInfo.InvariantCulture);
                     }
                 }
                 // Marks the cache changed even when no line matched, so adjustment deletions are
@@ -1021,7 +1021,7 @@ namespace PX.Objects.AR
 
             decimal? amount = new decimal?();
 
-            if (Decimal.TryParse(priceAdjustment.SelectSingleNode("PriceAdjustmentAmount").InnerText, out var value))
+            if (Decimal.TryParse(priceAdjustment.SelectSingleNode("PriceAdjustmentAmount").InnerText, NumberStyles.Number, CultureInfo.InvariantCulture, out var value))
             {
                 amount = value;
                 // Only adjustments that affect margin but do not change the unit price add to the
@@ -1435,7 +1435,7 @@ namespace PX.Objects.AR
         private void UpdateLineFields(PXCache cache, PXGraph currentGraph, XmlNode documentLineNode, IBqlTable documentLine, int inventoryID, decimal totalMarginAmount)
         {
             // ModifiedUnitPrice and PricingDiagnosticRunID must be numeric, or Parse throws.
-            var newPrice = decimal.Parse(documentLineNode.SelectSingleNode("ModifiedUnitPrice").InnerText);
+            var newPrice = decimal.Parse(documentLineNode.SelectSingleNode("ModifiedUnitPrice").InnerText, CultureInfo.InvariantCulture);
             var PriceGroupId = documentLineNode.SelectSingleNode("PriceScheduleID").InnerText;
             var priceWasFound = documentLineNode.SelectSingleNode("PriceWasFound").InnerText == "1" ? true : false;
             var diagnosticsID = Int32.Parse(documentLineNode.SelectSingleNode("PricingDiagnosticRunID").InnerText);
