@@ -1403,12 +1403,12 @@ namespace PX.Objects.AR
                     break;
                 case "FSAppointmentDet":
                     var refNbrLine = documentLine.GetPropertyValue<string>("RefNbr");
-                    FSAppointment fSAppointment = PXSelect<FSAppointment, Where<FSAppointment.refNbr, Equal<Required<FSAppointmentDet.refNbr>>>>.Select(currentGraph, refNbrLine);
+                    FSAppointment fSAppointment = PXSelect<FSAppointment, Where<FSAppointment.srvOrdType, Equal<Required<FSAppointmentDet.srvOrdType>>, And<FSAppointment.refNbr, Equal<Required<FSAppointmentDet.refNbr>>>>>.Select(currentGraph, documentLine.GetPropertyValue<string>("SrvOrdType"), refNbrLine);
                     header = fSAppointment;
                     break;
                 case "FSSODet":
                     var orderNbrLine = documentLine.GetPropertyValue<string>("RefNbr");
-                    FSServiceOrder fSServiceOrder = PXSelect<FSServiceOrder, Where<FSServiceOrder.refNbr, Equal<Required<FSSODet.refNbr>>>>.Select(currentGraph, orderNbrLine);
+                    FSServiceOrder fSServiceOrder = PXSelect<FSServiceOrder, Where<FSServiceOrder.srvOrdType, Equal<Required<FSSODet.srvOrdType>>, And<FSServiceOrder.refNbr, Equal<Required<FSSODet.refNbr>>>>>.Select(currentGraph, documentLine.GetPropertyValue<string>("SrvOrdType"), orderNbrLine);
                     header = fSServiceOrder;
                     break;
                 case "CROpportunityProducts":
