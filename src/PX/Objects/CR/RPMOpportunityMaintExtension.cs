@@ -309,28 +309,29 @@ namespace PX.Objects.CR
             RPMSetting rpmConfiguration = PXSelect<RPMSetting, Where<RPMSetting.branchID, Equal<Current<AccessInfo.branchID>>>>.Select(Base);
             CROpportunityProducts currentLine = Base.Products.Current;
             bool shouldVerifyRPMPricing = rpmConfiguration.VerifyRPMPricing();
-            if (shouldVerifyRPMPricing && currentLine != null)
+            if (!shouldVerifyRPMPricing || currentLine == null)
             {
-                RPMPricingDiagnosticsInq graphInstance = PXGraph.CreateInstance<RPMPricingDiagnosticsInq>();
-                XmlDocument xmlDocument = new XmlDocument();
-                XmlNode node = xmlDocument.CreateElement("Document");
-                xmlDocument.AppendChild(node);
-
-                string CuryID = Base.Opportunity.Current.CuryID;
-                // Price option 1 sends the line with friendly names. Any other value, including null,
-                // uses the plain line format.
-                bool flag = rpmConfiguration.UsrGetPriceOption.GetValueOrDefault() == 1;
-                if (flag)
-                {
-                    PricingHelper.AddDocumentLineFriendlyNames(graphInstance, rpmConfiguration, currentLine, "PRICEPREVIEW", currentLine.CustomerID, currentLine.InventoryID, currentLine.SiteID, CuryID, currentLine.Qty, currentLine.UOM, currentLine.CuryUnitPrice.GetValueOrDefault(), ref xmlDocument);
-                }
-                else
-                {
-                    PricingHelper.AddDocumentLine(graphInstance, rpmConfiguration, currentLine, CuryID, currentLine.CuryUnitPrice.GetValueOrDefault(), currentLine.CustomerID, ref xmlDocument, "PRICEPREVIEW");
-                }
-
-                PricingHelper.CallPricePreview(rpmConfiguration, xmlDocument);
+                return adapter.Get();
             }
+            RPMPricingDiagnosticsInq graphInstance = PXGraph.CreateInstance<RPMPricingDiagnosticsInq>();
+            XmlDocument xmlDocument = new XmlDocument();
+            XmlNode node = xmlDocument.CreateElement("Document");
+            xmlDocument.AppendChild(node);
+
+            string CuryID = Base.Opportunity.Current.CuryID;
+            // Price option 1 sends the line with friendly names. Any other value, including null,
+            // uses the plain line format.
+            bool flag = rpmConfiguration.UsrGetPriceOption.GetValueOrDefault() == 1;
+            if (flag)
+            {
+                PricingHelper.AddDocumentLineFriendlyNames(graphInstance, rpmConfiguration, currentLine, "PRICEPREVIEW", currentLine.CustomerID, currentLine.InventoryID, currentLine.SiteID, CuryID, currentLine.Qty, currentLine.UOM, currentLine.CuryUnitPrice.GetValueOrDefault(), ref xmlDocument);
+            }
+            else
+            {
+                PricingHelper.AddDocumentLine(graphInstance, rpmConfiguration, currentLine, CuryID, currentLine.CuryUnitPrice.GetValueOrDefault(), currentLine.CustomerID, ref xmlDocument, "PRICEPREVIEW");
+            }
+
+            PricingHelper.CallPricePreview(rpmConfiguration, xmlDocument);
             return adapter.Get();
         }
 

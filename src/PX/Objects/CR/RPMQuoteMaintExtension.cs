@@ -373,34 +373,35 @@ namespace PX.Objects.CR
 
             CROpportunityProducts line = Base.Products.Current;
 
-            if (RPMSettingExtensions.VerifyRPMPricing(rpmSetting) && line != null)
+            if (!RPMSettingExtensions.VerifyRPMPricing(rpmSetting) || line == null)
             {
-                RPMPricingDiagnosticsInq pricingDiagnosticsGraph = PXGraph.CreateInstance<RPMPricingDiagnosticsInq>();
-
-                //Create document to hold the line details
-                XmlDocument document = new XmlDocument();
-                XmlNode documentNode = document.CreateElement("Document");
-                document.AppendChild(documentNode);
-
-                string currencyId = Base.QuoteCurrent.Current.CuryID;
-
-                // Option 1 sends line details with friendly names. Any other value uses the plain
-                // document-line format. A null unit price is sent as 0.
-                if (rpmSetting.UsrGetPriceOption == 1)
-                {
-                    PricingHelper.AddDocumentLineFriendlyNames(pricingDiagnosticsGraph, rpmSetting, line, "PRICEPREVIEW",
-                        line.CustomerID, line.InventoryID, line.SiteID, currencyId, line.Qty, line.UOM, line.CuryUnitPrice.GetValueOrDefault(),
-                        ref document);
-                }
-                else
-                {
-                    PricingHelper.AddDocumentLine(pricingDiagnosticsGraph, rpmSetting, line, currencyId, line.CuryUnitPrice.GetValueOrDefault(),
-                        line.CustomerID, ref document, "PRICEPREVIEW");
-                }
-
-                //Call Price Preview screen and display XML
-                PricingHelper.CallPricePreview(rpmSetting, document);
+                return adapter.Get();
             }
+            RPMPricingDiagnosticsInq pricingDiagnosticsGraph = PXGraph.CreateInstance<RPMPricingDiagnosticsInq>();
+
+            //Create document to hold the line details
+            XmlDocument document = new XmlDocument();
+            XmlNode documentNode = document.CreateElement("Document");
+            document.AppendChild(documentNode);
+
+            string currencyId = Base.QuoteCurrent.Current.CuryID;
+
+            // Option 1 sends line details with friendly names. Any other value uses the plain
+            // document-line format. A null unit price is sent as 0.
+            if (rpmSetting.UsrGetPriceOption == 1)
+            {
+                PricingHelper.AddDocumentLineFriendlyNames(pricingDiagnosticsGraph, rpmSetting, line, "PRICEPREVIEW",
+                    line.CustomerID, line.InventoryID, line.SiteID, currencyId, line.Qty, line.UOM, line.CuryUnitPrice.GetValueOrDefault(),
+                    ref document);
+            }
+            else
+            {
+                PricingHelper.AddDocumentLine(pricingDiagnosticsGraph, rpmSetting, line, currencyId, line.CuryUnitPrice.GetValueOrDefault(),
+                    line.CustomerID, ref document, "PRICEPREVIEW");
+            }
+
+            //Call Price Preview screen and display XML
+            PricingHelper.CallPricePreview(rpmSetting, document);
 
             return adapter.Get();
         }

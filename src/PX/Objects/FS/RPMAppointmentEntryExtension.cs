@@ -184,31 +184,32 @@ namespace PX.Objects.FS
 
             FSAppointmentDet currentLine = this.Base.AppointmentDetails.Current;
 
-            if (rpmSetting.VerifyRPMPricing() && currentLine != null)
+            if (!rpmSetting.VerifyRPMPricing() || currentLine == null)
             {
-                RPMPricingDiagnosticsInq pricingDiagInq = PXGraph.CreateInstance<RPMPricingDiagnosticsInq>();
-
-                XmlDocument doc = new XmlDocument();
-                XmlNode docNode = doc.CreateElement("Document");
-                doc.AppendChild(docNode);
-                string currency = this.Base.AppointmentRecords.Current.CuryID;
-                int? customerId = this.Base.AppointmentRecords.Current.CustomerID;
-
-                // Option 1 builds the request with friendly names; any other value uses the plain line
-                // format. Both use "PRICEPREVIEW" as the request tag.
-                if (rpmSetting.UsrGetPriceOption == 1)
-                {
-                    PricingHelper.AddDocumentLineFriendlyNames(pricingDiagInq, rpmSetting, currentLine, "PRICEPREVIEW", customerId, currentLine.InventoryID, currentLine.SiteID, currency,
-                                                                currentLine.Qty, currentLine.UOM, currentLine.CuryUnitPrice ?? 0.0m, ref doc);
-                }
-                else
-                {
-                    // A null unit price is sent as 0.
-                    PricingHelper.AddDocumentLine(pricingDiagInq, rpmSetting, currentLine, currency, currentLine.CuryUnitPrice ?? 0.0m, customerId, ref doc, "PRICEPREVIEW");
-                }
-
-                PricingHelper.CallPricePreview(rpmSetting, doc);
+                return adapter.Get();
             }
+            RPMPricingDiagnosticsInq pricingDiagInq = PXGraph.CreateInstance<RPMPricingDiagnosticsInq>();
+
+            XmlDocument doc = new XmlDocument();
+            XmlNode docNode = doc.CreateElement("Document");
+            doc.AppendChild(docNode);
+            string currency = this.Base.AppointmentRecords.Current.CuryID;
+            int? customerId = this.Base.AppointmentRecords.Current.CustomerID;
+
+            // Option 1 builds the request with friendly names; any other value uses the plain line
+            // format. Both use "PRICEPREVIEW" as the request tag.
+            if (rpmSetting.UsrGetPriceOption == 1)
+            {
+                PricingHelper.AddDocumentLineFriendlyNames(pricingDiagInq, rpmSetting, currentLine, "PRICEPREVIEW", customerId, currentLine.InventoryID, currentLine.SiteID, currency,
+                                                            currentLine.Qty, currentLine.UOM, currentLine.CuryUnitPrice ?? 0.0m, ref doc);
+            }
+            else
+            {
+                // A null unit price is sent as 0.
+                PricingHelper.AddDocumentLine(pricingDiagInq, rpmSetting, currentLine, currency, currentLine.CuryUnitPrice ?? 0.0m, customerId, ref doc, "PRICEPREVIEW");
+            }
+
+            PricingHelper.CallPricePreview(rpmSetting, doc);
 
             return adapter.Get();
         }

@@ -214,27 +214,28 @@ namespace PX.Objects.FS
             RPMSetting setup = PXSelect<RPMSetting, Where<RPMSetting.branchID, Equal<Current<AccessInfo.branchID>>>>.Select(this.Base);
             FSSODet currentLine = Base.ServiceOrderDetails.Current;
             bool shouldRun = setup.VerifyRPMPricing();
-            if (shouldRun == true && currentLine != null)
+            if (shouldRun != true || currentLine == null)
             {
-                RPMPricingDiagnosticsInq service = PXGraph.CreateInstance<RPMPricingDiagnosticsInq>();
-                XmlDocument doc = new XmlDocument();
-                XmlNode root = doc.CreateElement("Document");
-                doc.AppendChild(root);
-                var currencyCode = Base.CurrentServiceOrder.Current.CuryID;
-                int? customerId = Base.CurrentServiceOrder.Current.CustomerID;
-                // Option 1 sends the line with friendly names and explicit item, site, quantity and
-                // UOM values. Any other option sends the plain document line. In both cases a missing
-                // unit price is sent as 0.
-                if (setup.UsrGetPriceOption == 1)
-                {
-                    PricingHelper.AddDocumentLineFriendlyNames(service, setup, currentLine, "PRICEPREVIEW", customerId, currentLine.InventoryID, currentLine.SiteID, currencyCode, currentLine.Qty, currentLine.UOM, currentLine.CuryUnitPrice ?? 0, ref doc);
-                }
-                else
-                {
-                    PricingHelper.AddDocumentLine(service, setup, currentLine, currencyCode, currentLine.CuryUnitPrice ?? 0, customerId, ref doc, "PRICEPREVIEW");
-                }
-                PricingHelper.CallPricePreview(setup, doc);
+                return adapter.Get();
             }
+            RPMPricingDiagnosticsInq service = PXGraph.CreateInstance<RPMPricingDiagnosticsInq>();
+            XmlDocument doc = new XmlDocument();
+            XmlNode root = doc.CreateElement("Document");
+            doc.AppendChild(root);
+            var currencyCode = Base.CurrentServiceOrder.Current.CuryID;
+            int? customerId = Base.CurrentServiceOrder.Current.CustomerID;
+            // Option 1 sends the line with friendly names and explicit item, site, quantity and
+            // UOM values. Any other option sends the plain document line. In both cases a missing
+            // unit price is sent as 0.
+            if (setup.UsrGetPriceOption == 1)
+            {
+                PricingHelper.AddDocumentLineFriendlyNames(service, setup, currentLine, "PRICEPREVIEW", customerId, currentLine.InventoryID, currentLine.SiteID, currencyCode, currentLine.Qty, currentLine.UOM, currentLine.CuryUnitPrice ?? 0, ref doc);
+            }
+            else
+            {
+                PricingHelper.AddDocumentLine(service, setup, currentLine, currencyCode, currentLine.CuryUnitPrice ?? 0, customerId, ref doc, "PRICEPREVIEW");
+            }
+            PricingHelper.CallPricePreview(setup, doc);
             return adapter.Get();
         }
         /// <summary>
