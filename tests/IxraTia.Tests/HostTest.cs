@@ -80,6 +80,14 @@ namespace IxraTia.Tests
             return Host.Rows("RPMLineAdjustments").Cast<RPMLineAdjustment>().OrderBy(a => a.Name).ToList();
         }
 
+        /// <summary>The saved rows of a table, read by a graph of their own.</summary>
+        protected static List<T> Stored<T>() where T : class, IBqlTable, new()
+        {
+            var rows = new List<T>();
+            foreach (T row in PXSelect<T>.Select(PXGraph.CreateInstance<PXGraph>())) rows.Add(row);
+            return rows;
+        }
+
         /// <summary>The messages (errors and warnings) on a row's fields.</summary>
         protected string Messages(object row, string view = "Transactions") =>
             string.Join("; ", Host.Graph.Views[view].Cache.GetFieldMessages(row).Select(m => $"{m.Value.Level} {m.Key}: {m.Value.Message}"));

@@ -239,7 +239,7 @@ namespace IxraTia.Tests
             Host.Delete("Products", V("LineNbr", 1));
             Host.Press("Save");
             Assert.Equal(new[] { first + " 1 Freight 1.25", first + " 1 Rebate Accrual 0.50" },
-                Described(PXSelect<RPMLineAdjustment>.Select(PXGraph.CreateInstance<PXGraph>()).Select(r => (RPMLineAdjustment)r).OrderBy(a => a.Name)));
+                Described(Stored<RPMLineAdjustment>().OrderBy(a => a.Name)));
         }
 
         [Theory]

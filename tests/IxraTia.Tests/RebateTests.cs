@@ -45,14 +45,6 @@ namespace IxraTia.Tests
 
         RPMRebateBatch Current => (RPMRebateBatch)Host.Graph.Views["MasterView"].Cache.Current;
 
-        /// <summary>The saved rows of a table, read by a graph of their own.</summary>
-        static List<T> Stored<T>() where T : class, IBqlTable, new()
-        {
-            var rows = new List<T>();
-            foreach (T row in PXSelect<T>.Select(PXGraph.CreateInstance<PXGraph>())) rows.Add(row);
-            return rows;
-        }
-
         static string BatchOf(int adjustmentID) => Stored<RPMLineAdjustment>().Single(a => a.Id == adjustmentID).BatchNbrRef;
 
         [Theory]
