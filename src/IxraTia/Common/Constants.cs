@@ -15,7 +15,7 @@ namespace IxraTia.Common
 		public const string PropDiscountDate = "DiscDate";
 		public const string PropExecutionDate = "ExecutionDate";
 		public const string PropScheduledDateTimeBegin = "ScheduledDateTimeBegin";
-		public const string PorpOrderDate = "OrderDate";
+		public const string PropOrderDate = "OrderDate";
 		public const string PropRequestDate = "RequestDate";
 		public const string PropInvoiceDate = "InvoiceDate";
 		public const string PropShippedDate = "ShipDate";

@@ -489,7 +489,7 @@ namespace IxraTia.Common
                     switch (rPMSetting.UsrServiceOrderBasisDateID)
                     {
                         default:
-                            date = documentLine.GetPropertyValue<DateTime?>(Constants.PorpOrderDate);
+                            date = documentLine.GetPropertyValue<DateTime?>(Constants.PropOrderDate);
                             break;
                     }
                     break;
@@ -515,7 +515,7 @@ namespace IxraTia.Common
                     switch(rPMSetting.SalesOrderBasisDateID)
                     {
                         case SalesOrderBasisDateIDAttribute.OrderDate:
-                            date = documentLine.GetPropertyValue<DateTime?>(Constants.PorpOrderDate);
+                            date = documentLine.GetPropertyValue<DateTime?>(Constants.PropOrderDate);
                             break;
                         case SalesOrderBasisDateIDAttribute.RequestDate:
                             date = documentLine.GetPropertyValue<DateTime?>(Constants.PropRequestDate);
