@@ -407,28 +407,28 @@ namespace IxraTia.Common
             switch (linesType.Name)
             {
                 case nameof(ARTran):
-                    var customerPriceClassAR = ((ARTran)documentLine).GetExtension<RPMARTranExtension>();
-                    customerPriceClass = customerPriceClassAR.UsrRPMCustomerPriceClassID;
+                    var arTranExt = ((ARTran)documentLine).GetExtension<RPMARTranExtension>();
+                    customerPriceClass = arTranExt.UsrRPMCustomerPriceClassID;
                     break;
 
                 case nameof(FSAppointmentDet):
-                    var customerPriceClassFS = ((FSAppointmentDet)documentLine).GetExtension<RPMFSAppointmentDetExtension>();
-                    customerPriceClass = customerPriceClassFS.UsrRPMCustomerPriceClassID;
+                    var appointmentDetExt = ((FSAppointmentDet)documentLine).GetExtension<RPMFSAppointmentDetExtension>();
+                    customerPriceClass = appointmentDetExt.UsrRPMCustomerPriceClassID;
                     break;
 
                 case nameof(FSSODet):
-                    var customerPriceClassFSSO = ((FSSODet)documentLine).GetExtension<RPMFSSODetExtension>();
-                    customerPriceClass = customerPriceClassFSSO.UsrRPMCustomerPriceClassID;
+                    var soDetExt = ((FSSODet)documentLine).GetExtension<RPMFSSODetExtension>();
+                    customerPriceClass = soDetExt.UsrRPMCustomerPriceClassID;
                     break;
 
                 case nameof(CROpportunityProducts):
-                    var customerPriceClassCR = ((CROpportunityProducts)documentLine).GetExtension<RPMCROpportunityProductsExtensions>();
-                    customerPriceClass = customerPriceClassCR.UsrRPMCustomerPriceClassID;
+                    var productExt = ((CROpportunityProducts)documentLine).GetExtension<RPMCROpportunityProductsExtensions>();
+                    customerPriceClass = productExt.UsrRPMCustomerPriceClassID;
                     break;
 
                 case nameof(SOLine):
-                    var customerPriceClassS = ((SOLine)documentLine).GetExtension<RPMSOLineExtension>();
-                    customerPriceClass = customerPriceClassS.UsrRPMCustomerPriceClassID;
+                    var soLineExt = ((SOLine)documentLine).GetExtension<RPMSOLineExtension>();
+                    customerPriceClass = soLineExt.UsrRPMCustomerPriceClassID;
                     break;
             }
 
@@ -504,11 +504,11 @@ namespace IxraTia.Common
                         date = quote.DocumentDate;
                     else //The pricing is initiated from an opportunity's screen
                     {
-                        CROpportunity opunityHeaderForItem = PXSelect<CROpportunity, Where<CROpportunity.defQuoteID,
+                        CROpportunity opportunity = PXSelect<CROpportunity, Where<CROpportunity.defQuoteID,
                                                         Equal<Required<CROpportunity.defQuoteID>>>>.Select(currentGraph, quoteId);
                         // If no opportunity has this default quote either (a document not saved
                         // yet), no date is sent.
-                        date = opunityHeaderForItem?.CloseDate;
+                        date = opportunity?.CloseDate;
                     }
                     break;
                 case nameof(SOLine):
@@ -561,18 +561,18 @@ namespace IxraTia.Common
                     break;
 
                 case nameof(FSAppointmentDet):
-                    var invoiceNumberFS = documentLine.GetPropertyValue<string>(Constants.PropRefNbr);
+                    var appointmentNbr = documentLine.GetPropertyValue<string>(Constants.PropRefNbr);
                     FSAppointment appointment = PXSelect<FSAppointment, Where<FSAppointment.srvOrdType, Equal<Required<FSAppointmentDet.srvOrdType>>,
                                                         And<FSAppointment.refNbr, Equal<Required<FSAppointmentDet.refNbr>>>>>
-                                                        .Select(currentGraph, documentLine.GetPropertyValue<string>("SrvOrdType"), invoiceNumberFS);
+                                                        .Select(currentGraph, documentLine.GetPropertyValue<string>("SrvOrdType"), appointmentNbr);
                     documentHeader = appointment;
                     break;
 
                 case nameof(FSSODet):
-                    var invoiceNumberFSSO = documentLine.GetPropertyValue<string>(Constants.PropRefNbr);
+                    var serviceOrderNbr = documentLine.GetPropertyValue<string>(Constants.PropRefNbr);
                     FSServiceOrder serviceOrder = PXSelect<FSServiceOrder, Where<FSServiceOrder.srvOrdType, Equal<Required<FSSODet.srvOrdType>>,
                                                         And<FSServiceOrder.refNbr, Equal<Required<FSSODet.refNbr>>>>>
-                                                        .Select(currentGraph, documentLine.GetPropertyValue<string>("SrvOrdType"), invoiceNumberFSSO);
+                                                        .Select(currentGraph, documentLine.GetPropertyValue<string>("SrvOrdType"), serviceOrderNbr);
                     documentHeader = serviceOrder;
                     break;
 
@@ -586,10 +586,10 @@ namespace IxraTia.Common
                     break;
 
                 case nameof(SOLine):
-                    var invoiceNumberS = documentLine.GetPropertyValue<string>(Constants.PropOrderNbr);
+                    var orderNbr = documentLine.GetPropertyValue<string>(Constants.PropOrderNbr);
                     SOOrder salesOrder = PXSelect<SOOrder, Where<SOOrder.orderType, Equal<Required<SOLine.orderType>>,
                                                         And<SOOrder.orderNbr, Equal<Required<SOLine.orderNbr>>>>>
-                                                        .Select(currentGraph, documentLine.GetPropertyValue<string>("OrderType"), invoiceNumberS);
+                                                        .Select(currentGraph, documentLine.GetPropertyValue<string>("OrderType"), orderNbr);
                     documentHeader = salesOrder;
                     break;
             }
@@ -761,14 +761,14 @@ namespace IxraTia.Common
                 rPMPricePreviewInq.RPMDocumentLines.Cache.InsertAll(rPMDocumentLines);
 
                 //Redirect.
-                var redirectFilter = new PXRedirectRequiredException(rPMPricePreviewInq, "Price Preview")
+                var redirect = new PXRedirectRequiredException(rPMPricePreviewInq, "Price Preview")
                 {
                     Mode = PXBaseRedirectException.WindowMode.Popup
                 };
 
                 // In Acumatica, throwing PXRedirectRequiredException is how the popup is opened.
                 // Code placed after this point never runs.
-                throw redirectFilter;
+                throw redirect;
             }
             else
             {
