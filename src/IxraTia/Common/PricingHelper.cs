@@ -204,7 +204,6 @@ namespace IxraTia.Common
                     {
                         //Retrieve value either from document line or document header
                         object valueToSerialize = cache.GetValue(documentLine, fieldToRetrieve) ?? cache.GetValue(cache.Current, fieldToRetrieve);
-                        object currentValue = cache.GetValue(cache.Current, fieldToRetrieve);
                         //Set the attribute to the XML Document only if it has a value
                         if (valueToSerialize != null)
                         {
@@ -375,7 +374,6 @@ namespace IxraTia.Common
                         // The shared branch below works the same way as in
                         // AddDocumentLineFriendlyNames: built-in fields come from the line, then
                         // from the cache's Current record.
-                        object currentValue = cache.GetValue(cache.Current, fieldToRetrieve);
                         //Set the attribute to the XML Document only if it has a value
                         if (valueToSerialize != null)
                         {
@@ -444,7 +442,7 @@ namespace IxraTia.Common
         /// <returns></returns>
         private static DateTime? RetrieveDateBasedOnType(PXGraph currentGraph, IBqlTable documentLine, RPMSetting rPMSetting)
         {
-            DateTime? date = new DateTime?();
+            DateTime? date = null;
 
             var linesType = documentLine.GetType();
 
@@ -603,7 +601,7 @@ namespace IxraTia.Common
         /// <returns></returns>
         private static decimal? RetrieveLineQuantityAmount(IBqlTable documentLine)
         {
-            decimal? quantity = new decimal?();
+            decimal? quantity = null;
 
             var linesType = documentLine.GetType();
             switch (linesType.Name)
@@ -664,7 +662,7 @@ namespace IxraTia.Common
         public static void CallPricePreview(RPMSetting rPMSetting, XmlDocument inputDoc)
         {
             // The whole document is sent as one string with no XML declaration.
-            string inputString = inputDoc.OuterXml.ToString();
+            string inputString = inputDoc.OuterXml;
 
             //Call the service.
             HttpResponseMessage httpResponseMessage = RPMWebServicesHelper.CallPricePreviewService(inputString, rPMSetting);
@@ -748,13 +746,13 @@ namespace IxraTia.Common
 
                             // Adjustments go into the graph as they are read, before their lines
                             // are inserted in bulk below.
-                            var createdPricingAdjustment = rPMPricePreviewInq.RPMLineAdjustments.Insert(pricingAdjustment);
+                            rPMPricePreviewInq.RPMLineAdjustments.Insert(pricingAdjustment);
                         }
                     }
 
                     // The flag is set on the line just added above. It tells the screen whether
                     // this line has at least one adjustment.
-                    rPMDocumentLines[rPMDocumentLines.Count - 1].PriceAdjustments = pricingAdjustmentExists ? true : false;
+                    rPMDocumentLines[rPMDocumentLines.Count - 1].PriceAdjustments = pricingAdjustmentExists;
                     nextLineNumber++;
                 }
                 //Insert the lines into the graph view.
