@@ -16,7 +16,7 @@ namespace IxraTia.Common
         /// </summary>
         public static bool viewDiagnostics(RPMSetting rPMSetting, int? diagnosticID)
         {
-            var isSucccess = false;
+            var isSuccess = false;
 
             if (rPMSetting.VerifyRPMPricing())
                 {
@@ -31,29 +31,29 @@ namespace IxraTia.Common
                         {
                             // A "null" body yields a null list and the foreach throws; an empty
                             // list falls through and returns false.
-                            List<PricingDiagnosticObject> lstPricingDiagnostic = JsonConvert.DeserializeObject<List<PricingDiagnosticObject>>(content);
+                            List<PricingDiagnosticObject> pricingDiagnostics = JsonConvert.DeserializeObject<List<PricingDiagnosticObject>>(content);
 
                             // Unpack the records
 
-                            foreach (PricingDiagnosticObject data in lstPricingDiagnostic)
+                            foreach (PricingDiagnosticObject data in pricingDiagnostics)
                             {
                                 // A fresh graph per record, but the redirect thrown below means
                                 // only the first record is ever shown.
                                 var rpmPricingDiagnosticsInq = PXGraph.CreateInstance<RPMPricingDiagnosticsInq>();
-                                RPMPricingDiagnostic RPMPricingDiagnostic = new RPMPricingDiagnostic();
-                                RPMPricingDiagnostic.ResultData = data.ResultData;
-                                RPMPricingDiagnostic.ResultSummary = data.ResultSummary;
-                                RPMPricingDiagnostic.RunDateTime = data.RunDateTime;
-                                rpmPricingDiagnosticsInq.RPMPricingDiagnostics.Insert(RPMPricingDiagnostic);
-                                isSucccess = true;
+                                RPMPricingDiagnostic pricingDiagnostic = new RPMPricingDiagnostic();
+                                pricingDiagnostic.ResultData = data.ResultData;
+                                pricingDiagnostic.ResultSummary = data.ResultSummary;
+                                pricingDiagnostic.RunDateTime = data.RunDateTime;
+                                rpmPricingDiagnosticsInq.RPMPricingDiagnostics.Insert(pricingDiagnostic);
+                                isSuccess = true;
 
-                                PXRedirectRequiredException exNbr = new PXRedirectRequiredException(rpmPricingDiagnosticsInq, "View Diagnostics")
+                                PXRedirectRequiredException redirect = new PXRedirectRequiredException(rpmPricingDiagnosticsInq, "View Diagnostics")
                                 {
                                     Mode = PXBaseRedirectException.WindowMode.New
                                 };
                                 // Acumatica navigates by throwing this exception, so the method
                                 // never returns true and later records are never reached.
-                                throw exNbr;
+                                throw redirect;
                             }
                         }
                         else
@@ -65,7 +65,7 @@ namespace IxraTia.Common
                     }
                 }
 
-            return isSucccess;
+            return isSuccess;
         }
 
         public static void DeleteExistingPriceAdjustments(string lineNumber, string docType, string refNbr)
