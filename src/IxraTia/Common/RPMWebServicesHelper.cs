@@ -36,8 +36,7 @@ namespace IxraTia.Common
             var content = new StringContent(filteredRequest, Encoding.UTF8, "application/json");
             // Blocks synchronously on the request; HTTP error statuses are returned rather than
             // thrown.
-            var response = client.PostAsync(webServiceURL, content).Result;		//make the webservice call
-            return response;			//return response
+            return client.PostAsync(webServiceURL, content).Result;		//make the webservice call
 
         }
 
@@ -58,8 +57,7 @@ namespace IxraTia.Common
             var client = new HttpClient();
             client.DefaultRequestHeaders.Add("CompanyID", authenticationToken);
             var content = new StringContent(filteredRequest, Encoding.UTF8, "application/json");
-            var response = client.PostAsync(webServiceURL, content).Result; //make the webservice call
-            return response;           //return response
+            return client.PostAsync(webServiceURL, content).Result; //make the webservice call
         }
 
         /// <summary>
@@ -107,8 +105,7 @@ namespace IxraTia.Common
 
             var client = new HttpClient();
             client.DefaultRequestHeaders.Add("CompanyID", companyID);
-            var response = client.GetAsync(webServiceURL).Result;
-            return response;
+            return client.GetAsync(webServiceURL).Result;
         }
 
         /// <summary>
@@ -121,8 +118,7 @@ namespace IxraTia.Common
 
             var client = new HttpClient();
             client.DefaultRequestHeaders.Add("CompanyID", companyID);
-            var response = client.GetAsync(webServiceURL).Result;
-            return response;
+            return client.GetAsync(webServiceURL).Result;
         }
     }
 }
