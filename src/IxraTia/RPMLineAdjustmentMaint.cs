@@ -49,19 +49,19 @@ namespace IxraTia
         {
             // Reads the settings row for the user's current branch; a branch without a settings row
             // counts as pricing off, and nothing is shown.
-            RPMSetting set = PXSelect<RPMSetting, Where<RPMSetting.branchID, Equal<Current<AccessInfo.branchID>>>>.Select(this);
+            RPMSetting setting = PXSelect<RPMSetting, Where<RPMSetting.branchID, Equal<Current<AccessInfo.branchID>>>>.Select(this);
             
-            if (set.VerifyRPMPricing())
+            if (setting.VerifyRPMPricing())
             {
                 // Selects a line so Current is set before it is read; Current can still be null,
                 // which the null-conditional below passes on as a null run ID.
                 RPMDocumentLines.View.SelectSingle();
 
-                RPMDocumentLine item = RPMDocumentLines.Current;
+                RPMDocumentLine line = RPMDocumentLines.Current;
 
                 // A false result, including for a null line or missing run ID, raises the warning
                 // instead of opening diagnostics.
-                if (!RPMFormHelper.viewDiagnostics(set, item?.PricingDiagnosticRunID))
+                if (!RPMFormHelper.viewDiagnostics(setting, line?.PricingDiagnosticRunID))
                 {
                     RPMDocumentLines.Ask("Warning", "Diagnostics are not available for the line selected.", MessageButtons.OK, MessageIcon.Warning, true);
                 }
