@@ -139,7 +139,7 @@ namespace IxraTia
                     case 1:   // Sales quote
                         var soEntryQuote = PXGraph.CreateInstance<SOOrderEntry>();
 
-                        var calcDoc = new SOOrder
+                        var quoteDoc = new SOOrder
                         {
                             OrderDate = DateTime.Now,
                             RequestDate = DateTime.Now,
@@ -149,9 +149,9 @@ namespace IxraTia
                             CustomerLocationID = ((Location)PXSelect<Location,
                                 Where<Location.bAccountID, Equal<Required<Location.bAccountID>>>>.Select(soEntryQuote, rebateBatch.CustomerID)).LocationID
                         };
-                        calcDoc = soEntryQuote.Document.Insert(calcDoc);
+                        quoteDoc = soEntryQuote.Document.Insert(quoteDoc);
 
-                        var calcLine = new SOLine
+                        var quoteLine = new SOLine
                         {
                             InventoryID = rebateBatch.InventoryItemID,
                             Qty = docCount + 1,
@@ -159,11 +159,11 @@ namespace IxraTia
                             CuryUnitPrice = rebateBatch.BatchTotal,
                             ManualPrice = true
                         };
-                        soEntryQuote.Transactions.Update(calcLine);
+                        soEntryQuote.Transactions.Update(quoteLine);
 
-                        soEntryQuote.Document.Update(calcDoc);
+                        soEntryQuote.Document.Update(quoteDoc);
                         soEntryQuote.Actions.PressSave();
-                        processedDocument = (calcDoc.RefNbr, calcDoc.OrderType);
+                        processedDocument = (quoteDoc.RefNbr, quoteDoc.OrderType);
 
                         break;
                     case 2:  // Sales order
@@ -305,16 +305,16 @@ namespace IxraTia
         /// </summary>
         private void ProcessRebatesProcess()
         {
-            RPMRebateBatch doc = MasterView.Current;
+            RPMRebateBatch batch = MasterView.Current;
 
             (string docNbr, string docTranType)? processedDocument = CreateFinancialDocument();
 
             if (processedDocument != null)
             {
-                MasterView.Cache.SetValueExt<RPMRebateBatch.status>(doc, "Processed");
-                MasterView.Cache.SetValueExt<RPMRebateBatch.batchDocRefNbr>(doc, processedDocument.Value.docNbr);
-                MasterView.Cache.SetValueExt<RPMRebateBatch.batchDocTranType>(doc, processedDocument.Value.docTranType);
-                MasterView.Cache.Update(doc);
+                MasterView.Cache.SetValueExt<RPMRebateBatch.status>(batch, "Processed");
+                MasterView.Cache.SetValueExt<RPMRebateBatch.batchDocRefNbr>(batch, processedDocument.Value.docNbr);
+                MasterView.Cache.SetValueExt<RPMRebateBatch.batchDocTranType>(batch, processedDocument.Value.docTranType);
+                MasterView.Cache.Update(batch);
 
 
                 Save.Press();
@@ -368,11 +368,11 @@ namespace IxraTia
                     break;
                 case 1:   // Sales quote
                 case 2:   // Sales order
-                    var demoOrder = (SOOrder)PXSelect<SOOrder,
+                    var salesOrder = (SOOrder)PXSelect<SOOrder,
                         Where<SOOrder.orderType, Equal<Required<SOOrder.orderType>>,
                             And<SOOrder.orderNbr, Equal<Required<SOOrder.orderNbr>>>>>.Select(this, docType, refNbr);
                     var graph = PXGraph.CreateInstance<SOOrderEntry>();
-                    graph.Document.Current = demoOrder;
+                    graph.Document.Current = salesOrder;
                     if (graph.Document.Current != null)
                     {
                         throw new PXRedirectRequiredException(graph, true, "Sales Order");
@@ -380,11 +380,11 @@ namespace IxraTia
                     }
                     break;
                 case 3:   // Sales Invoice
-                    var demoInvoice = (SOOrder)PXSelect<SOOrder,
+                    var salesInvoice = (SOOrder)PXSelect<SOOrder,
                         Where<SOOrder.orderType, Equal<Required<SOOrder.orderType>>,
                             And<SOOrder.orderNbr, Equal<Required<SOOrder.orderNbr>>>>>.Select(this, docType, refNbr);
                     var invGraph = PXGraph.CreateInstance<SOOrderEntry>();
-                    invGraph.Document.Current = demoInvoice;
+                    invGraph.Document.Current = salesInvoice;
                     if (invGraph.Document.Current != null)
                     {
                         throw new PXRedirectRequiredException(invGraph, true, "Invoices");
@@ -434,11 +434,11 @@ namespace IxraTia
                     }
                     break;
                 case "SO":
-                    var demoOrder = (SOOrder)PXSelect<SOOrder,
+                    var salesOrder = (SOOrder)PXSelect<SOOrder,
                         Where<SOOrder.orderType, Equal<Required<SOOrder.orderType>>,
                             And<SOOrder.orderNbr, Equal<Required<SOOrder.orderNbr>>>>>.Select(this, docType, refNbr);
                     var graph = PXGraph.CreateInstance<SOOrderEntry>();
-                    graph.Document.Current = demoOrder;
+                    graph.Document.Current = salesOrder;
                     if (graph.Document.Current != null)
                     {
                         throw new PXRedirectRequiredException(graph, true, "Sales Order");
@@ -487,16 +487,16 @@ namespace IxraTia
 
                 // Update the child rows
                 var otherRows = RPMBatchLineAdjustments.Cache.Updated;
-                foreach (RPMLineAdjustment r in otherRows)
+                foreach (RPMLineAdjustment adjustment in otherRows)
                 {
-                    RPMBatchLineAdjustments.Cache.SetValue<RPMLineAdjustment.batchNbrRef>(r, batchNbr);
+                    RPMBatchLineAdjustments.Cache.SetValue<RPMLineAdjustment.batchNbrRef>(adjustment, batchNbr);
                     RPMBatchLineAdjustments.Cache.IsDirty = true;
-                    RPMBatchLineAdjustments.Cache.Update(r);
+                    RPMBatchLineAdjustments.Cache.Update(adjustment);
 
                     // Persisted directly, because the graph's normal persist of these rows has
                     // already run with the placeholder.
                     if (e.TranStatus == PXTranStatus.Open)
-                    { RPMBatchLineAdjustments.Cache.Persist(r, PXDBOperation.Update); }
+                    { RPMBatchLineAdjustments.Cache.Persist(adjustment, PXDBOperation.Update); }
 
                 }
 
@@ -684,9 +684,9 @@ namespace IxraTia
 
             if (RPMBatchLineAdjustments.Select().Count > 0)
             {
-                string s = "Changing the GL Account will remove all of the Line Adjustments from the current batch. Do you wish to continue?";
-                WebDialogResult w = MasterView.Ask("Warning", s, MessageButtons.YesNo, MessageIcon.Warning, false);
-                if (w == WebDialogResult.Yes)
+                string message = "Changing the GL Account will remove all of the Line Adjustments from the current batch. Do you wish to continue?";
+                WebDialogResult answer = MasterView.Ask("Warning", message, MessageButtons.YesNo, MessageIcon.Warning, false);
+                if (answer == WebDialogResult.Yes)
                 {
                     //remove batch from adjustments
                     RemoveBatchNbrFromAdjustments();
@@ -700,7 +700,7 @@ namespace IxraTia
                         MasterView.UpdateCurrent();
                     }
                 }
-                else if (w == WebDialogResult.No)
+                else if (answer == WebDialogResult.No)
                 {
                     process = false;
                     MasterView.ClearDialog();
@@ -734,17 +734,17 @@ namespace IxraTia
         /// </summary>
         protected decimal UpdateBatchTotal()
         {
-            decimal val = 0;
+            decimal total = 0;
 
             foreach (RPMLineAdjustment row in RPMBatchLineAdjustments.Select())
             {
                 if (row.SelectedRebate == true)
                 {
-                    val += UpdateBatchTotal(row);
+                    total += UpdateBatchTotal(row);
                 }
             }
 
-            return val;
+            return total;
         }
 
         /// <summary>
@@ -754,7 +754,7 @@ namespace IxraTia
         private decimal UpdateBatchTotal(RPMLineAdjustment row)
         {
             int multiplicand = -1;
-            decimal val = 0;
+            decimal amount = 0;
             // An action other than 0 or 1 makes every row add 0.
             int batchDebitCreditActionID = MasterView.Current.DebitCreditActionID ?? 0;
             int? batchGLAccountFilterID = MasterView.Current.GLAccountFilterID;
@@ -767,11 +767,11 @@ namespace IxraTia
             {
                 if (batchDebitCreditActionID == 0)
                 {
-                    val = row.AdjustmentAmount ?? 0;
+                    amount = row.AdjustmentAmount ?? 0;
                 }
                 else if (batchDebitCreditActionID == 1)
                 {
-                    val = multiplicand * (row.AdjustmentAmount ?? 0);
+                    amount = multiplicand * (row.AdjustmentAmount ?? 0);
                 }
             }
             // Add it when it is a credit
@@ -779,15 +779,15 @@ namespace IxraTia
             {
                 if (batchDebitCreditActionID == 0)
                 {
-                    val = multiplicand * (row.AdjustmentAmount ?? 0);
+                    amount = multiplicand * (row.AdjustmentAmount ?? 0);
                 }
                 else if (batchDebitCreditActionID == 1)
                 {
-                    val = row.AdjustmentAmount ?? 0;
+                    amount = row.AdjustmentAmount ?? 0;
                 }
             }
 
-            return val;
+            return amount;
 
         }
 
@@ -797,36 +797,36 @@ namespace IxraTia
         /// </summary>
         private (string docNbr, string docTranType)? CreateFinancialDocument()
         {
-            RPMRebateBatch doc = MasterView.Current;
+            RPMRebateBatch batch = MasterView.Current;
 
             (string docNbr, string docTranType)? processedDocument = null;
 
-            switch (doc.DocumentToCreateID)
+            switch (batch.DocumentToCreateID)
             {
                 case 0:  // Receivables
-                    processedDocument = CreateReceivablesInvoice(doc);
+                    processedDocument = CreateReceivablesInvoice(batch);
                     break;
                 case 1:   // Sales quote
-                    processedDocument = CreateSalesQuote(doc);
+                    processedDocument = CreateSalesQuote(batch);
                     break;
                 case 2:   // Sales order
-                    processedDocument = CreateSalesOrder(doc);
+                    processedDocument = CreateSalesOrder(batch);
                     break;
                 case 3:   // Sales Invoice
-                    processedDocument = CreateSalesInvoice(doc);
+                    processedDocument = CreateSalesInvoice(batch);
                     break;
                 case 4:   // Payables
-                    processedDocument = CreatePayablesInvoice(doc);
+                    processedDocument = CreatePayablesInvoice(batch);
                     break;
                 case 5:   // Credit Memo
-                    processedDocument = CreateCreditMemo(doc);
+                    processedDocument = CreateCreditMemo(batch);
                     break;                
             }
 
             return processedDocument;
         }
 
-        protected (string fieldValue, string TransactionType) CreateReceivablesInvoice(RPMRebateBatch currentBatch)
+        protected (string docNbr, string docTranType) CreateReceivablesInvoice(RPMRebateBatch currentBatch)
         {
             int docCount = 1;
 
@@ -857,13 +857,13 @@ namespace IxraTia
             return (doc.RefNbr, doc.DocType);
         }
 
-        protected (string fieldValue, string TransactionType) CreateSalesQuote(RPMRebateBatch currentBatch)
+        protected (string docNbr, string docTranType) CreateSalesQuote(RPMRebateBatch currentBatch)
         {
             int docCount = 1;
 
             var soEntryQuote = PXGraph.CreateInstance<SOOrderEntry>();
 
-            var calcDoc = new SOOrder
+            var quoteDoc = new SOOrder
             {
                 OrderDate = DateTime.Now,
                 RequestDate = DateTime.Now,
@@ -873,9 +873,9 @@ namespace IxraTia
                 CustomerLocationID = ((Location)PXSelect<Location,
                     Where<Location.bAccountID, Equal<Required<Location.bAccountID>>>>.Select(soEntryQuote, currentBatch.CustomerID)).LocationID
             };
-            calcDoc = soEntryQuote.Document.Insert(calcDoc);
+            quoteDoc = soEntryQuote.Document.Insert(quoteDoc);
 
-            var calcLine = new SOLine
+            var quoteLine = new SOLine
             {
                 InventoryID = currentBatch.InventoryItemID,
                 Qty = docCount,
@@ -883,15 +883,15 @@ namespace IxraTia
                 CuryUnitPrice = currentBatch.BatchTotal,
                 ManualPrice = true
             };
-            soEntryQuote.Transactions.Update(calcLine);
+            soEntryQuote.Transactions.Update(quoteLine);
 
-            soEntryQuote.Document.Update(calcDoc);
+            soEntryQuote.Document.Update(quoteDoc);
             soEntryQuote.Actions.PressSave();
             
-            return (calcDoc.RefNbr, calcDoc.OrderType);
+            return (quoteDoc.RefNbr, quoteDoc.OrderType);
         }
 
-        protected (string fieldValue, string TransactionType) CreateSalesOrder(RPMRebateBatch currentBatch)
+        protected (string docNbr, string docTranType) CreateSalesOrder(RPMRebateBatch currentBatch)
         {
             int docCount = 1;
 
@@ -923,7 +923,7 @@ namespace IxraTia
             return (orderDoc.RefNbr, orderDoc.OrderType);
         }
 
-        protected (string fieldValue, string TransactionType) CreateSalesInvoice(RPMRebateBatch currentBatch)
+        protected (string docNbr, string docTranType) CreateSalesInvoice(RPMRebateBatch currentBatch)
         {
             int docCount = 1;
 
@@ -957,7 +957,7 @@ namespace IxraTia
             return (invDoc.RefNbr, invDoc.OrderType);
         }
 
-        protected (string fieldValue, string TransactionType) CreatePayablesInvoice(RPMRebateBatch currentBatch)
+        protected (string docNbr, string docTranType) CreatePayablesInvoice(RPMRebateBatch currentBatch)
         {
             int docCount = 1;
 
@@ -993,7 +993,7 @@ namespace IxraTia
             return (payInvoice.RefNbr, payInvoice.DocType);
         }
 
-        protected (string fieldValue, string TransactionType) CreateCreditMemo(RPMRebateBatch currentBatch)
+        protected (string docNbr, string docTranType) CreateCreditMemo(RPMRebateBatch currentBatch)
         {
             int docCount = 1;
 
