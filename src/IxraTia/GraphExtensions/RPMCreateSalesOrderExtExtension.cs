@@ -57,11 +57,11 @@ namespace IxraTia.GraphExtensions
             {
                 g.RowInserting.AddHandler<ARTran>((cache, args) => 
                 {
-                    var slotCheck = PXContext.GetSlot<bool?>("RPMRecalculatePrice");
+                    var recalculatePrice = PXContext.GetSlot<bool?>("RPMRecalculatePrice");
 
                     // The handler acts only when the slot was set to false. With no slot, or with
                     // true, the default pricing applies.
-                    if (slotCheck != null && slotCheck == false)
+                    if (recalculatePrice != null && recalculatePrice == false)
                     {
                         ARTran row = (ARTran)args.Row;
                         // Marking the line price as manual keeps the quoted price from being
@@ -102,9 +102,9 @@ namespace IxraTia.GraphExtensions
             {
                 g.RowInserting.AddHandler<SOLine>((cache, args) =>
                 {
-                    var slotCheck = PXContext.GetSlot<bool?>("RPMRecalculatePrice");
+                    var recalculatePrice = PXContext.GetSlot<bool?>("RPMRecalculatePrice");
 
-                    if (slotCheck != null && slotCheck == false)
+                    if (recalculatePrice != null && recalculatePrice == false)
                     {
                         SOLine row = (SOLine)args.Row;
                         cache.SetValue<SOLine.manualPrice>(row, true);
