@@ -90,10 +90,8 @@ namespace IxraTia.Subscribers
                             // First() throws on an empty row. The value of the first field becomes
                             // the record ID, so field order in the event decides which key is
                             // queued.
-                            KeyValuePair<string, object> key = dict.First();
-                            entityRecordID = key.Value?.ToString();
-                            string entityType = _notificationTemplate.Subject;
-                            InsertQueues.Add(CreateSyncQueue(graph, entityID, entityRecordID, entityType));
+                            entityRecordID = dict.First().Value?.ToString();
+                            InsertQueues.Add(CreateSyncQueue(graph, entityID, entityRecordID, _notificationTemplate.Subject));
                         }
                         else
                         {
@@ -127,13 +125,12 @@ namespace IxraTia.Subscribers
                                     string noteID = dict.FirstOrDefault(a => a.Key.Contains("NoteIdFieldOfTheRecord")).Value.ToString();
                                     if (Guid.TryParse(noteID, out var noteIDsearchable))
                                     {
-                                        BAccount result = PXSelect<BAccount,
+                                        BAccount account = PXSelect<BAccount,
                                                     Where<BAccount.noteID, Equal<Required<BAccount.noteID>>>>
                                                 .Select(graph, noteIDsearchable);
-                                        if (result != null)
+                                        if (account != null)
                                         {
-                                            int? customerID = result.BAccountID;
-                                            entityRecordID = customerID.ToString();
+                                            entityRecordID = account.BAccountID.ToString();
                                         }
                                     }
                                 }
@@ -148,10 +145,10 @@ namespace IxraTia.Subscribers
                                 break;
 
                             case "RPM Data Sync - GL Account":
-                                // The literal 3 is EntityType.GLAccount. At most one GL account
+                                // At most one GL account
                                 // row is queued while any exists. Its record ID stays the empty
                                 // string, which still passes the null check below.
-                                PXResultset<RPMSyncQueue> accounts = PXSelect<RPMSyncQueue, Where<RPMSyncQueue.entityID, Equal<Required<RPMSyncQueue.entityID>>>>.Select(graph, 3);
+                                PXResultset<RPMSyncQueue> accounts = PXSelect<RPMSyncQueue, Where<RPMSyncQueue.entityID, Equal<Required<RPMSyncQueue.entityID>>>>.Select(graph, (int)EntityType.GLAccount);
 
                                 if (!accounts.Any())
                                 {
@@ -178,7 +175,7 @@ namespace IxraTia.Subscribers
                             // them to the web service instead of inserting a new row.
                             case "RPM Sync Queue":
                                 RPMSyncQueue newSyncQueue = new RPMSyncQueue();
-                                string preEntityRecordID = dict.FirstOrDefault(a => a.Key.Contains("RPMSyncQueue_entityID"))
+                                string entityIDReference = dict.FirstOrDefault(a => a.Key.Contains("RPMSyncQueue_entityID"))
                                               .Value?.ToString()
                                           ?? string.Empty;
 
@@ -212,7 +209,7 @@ namespace IxraTia.Subscribers
                                 DateTime createdDateTimeAsDateTime = DateTime.Parse(createdDateTime);
                                 // A text entity name is translated to the numeric ID used by the
                                 // pricing system. See GetSyncQueueEntityIDForRPM.
-                                newSyncQueue.EntityID = GetSyncQueueEntityIDForRPM(preEntityRecordID);
+                                newSyncQueue.EntityID = GetSyncQueueEntityIDForRPM(entityIDReference);
                                 newSyncQueue.Status = GetSyncQueueStatusForRPM(statusReference);
                                 newSyncQueue.EntityRecordID = entityRecordReference;
                                 newSyncQueue.CreatedDateTime = createdDateTimeAsDateTime;
@@ -235,7 +232,7 @@ namespace IxraTia.Subscribers
                     {
                         foreach (RPMSyncQueue item in InsertQueues)
                         {
-                            string entityRecordReference = string.Empty;
+                            string noteText = string.Empty;
 
                             // A null record ID aborts the whole event. The empty string is
                             // allowed.
@@ -249,16 +246,16 @@ namespace IxraTia.Subscribers
                             if (item.EntityID == (int)EntityType.CustomEntity && string.IsNullOrWhiteSpace(_notificationTemplate.Body))
                             {
                                 item.Status = 2;
-                                entityRecordReference = "Currently, if you are using a Custom Entity you must set the Sync Set Entity Type ID as the To of the Business Event Custom Subscriber Template.";
+                                noteText = "Currently, if you are using a Custom Entity you must set the Sync Set Entity Type ID as the To of the Business Event Custom Subscriber Template.";
                             }
 
-                            RPMSyncQueue theRef = graph.RPMSyncQueues.Insert(item);
+                            RPMSyncQueue insertedQueue = graph.RPMSyncQueues.Insert(item);
                             graph.Actions.PressSave();
 
-                            if (!string.IsNullOrWhiteSpace(entityRecordReference))
+                            if (!string.IsNullOrWhiteSpace(noteText))
                             {
-                                PXNoteAttribute.SetNote(graph.GetPrimaryCache(), theRef, entityRecordReference);
-                                graph.RPMSyncQueues.Update(theRef);
+                                PXNoteAttribute.SetNote(graph.GetPrimaryCache(), insertedQueue, noteText);
+                                graph.RPMSyncQueues.Update(insertedQueue);
                                 graph.Actions.PressSave();
                             }
                         }
@@ -273,15 +270,15 @@ namespace IxraTia.Subscribers
         /// New rows always start with status 0, which maps to "Processing". The syncQueueGraph
         /// argument is not used here.
         /// </summary>
-        public RPMSyncQueue CreateSyncQueue(RPMSyncQueueMaint syncQueueGraph, int? entityID, string entityRecordID, string entityTpe = "")
+        public RPMSyncQueue CreateSyncQueue(RPMSyncQueueMaint syncQueueGraph, int? entityID, string entityRecordID, string entityType = "")
         {
-            RPMSyncQueue theRef = new RPMSyncQueue();
-            theRef.EntityID = entityID;
-            theRef.EntityRecordID = entityRecordID;
-            theRef.Status = 0;
-            theRef.UsrEntityType = entityTpe;
+            RPMSyncQueue syncQueue = new RPMSyncQueue();
+            syncQueue.EntityID = entityID;
+            syncQueue.EntityRecordID = entityRecordID;
+            syncQueue.Status = 0;
+            syncQueue.UsrEntityType = entityType;
 
-            return theRef;
+            return syncQueue;
         }
 
         /// <summary>
@@ -300,23 +297,23 @@ namespace IxraTia.Subscribers
                     .TopFirst;
 
                 //check to see if the settings exist for the queue row's branch in the ERP
-                var theRef = SelectFrom<RPMSetting>.Where<RPMSetting.branchID.IsEqual<P.AsInt>>
+                var setting = SelectFrom<RPMSetting>.Where<RPMSetting.branchID.IsEqual<P.AsInt>>
                     .View
                     .Select(syncQueueGraph, newSyncQueue.BranchID)
                     .TopFirst;
 
                 //if the alrovan setting don't exist for the branch, try to default to the any alrovan settings where branch ID = null
-                if (theRef == null || theRef.RPMCompanyID == null || theRef?.WebServiceURL == null)
+                if (setting == null || setting.RPMCompanyID == null || setting?.WebServiceURL == null)
                 {
                     // This falls back to the first setting row returned, whatever its branch.
                     // Completeness is checked again below.
-                    theRef = SelectFrom<RPMSetting>.View
+                    setting = SelectFrom<RPMSetting>.View
                         .Select(syncQueueGraph)
                         .TopFirst;
                 }
 
                 //if the alrovan settings exist at all for a given branch within Acumatica
-                if (theRef != null && theRef.RPMCompanyID != null && theRef?.WebServiceURL != null)
+                if (setting != null && setting.RPMCompanyID != null && setting?.WebServiceURL != null)
                 {
                     int createdForEntityType;
                     // Entity IDs 100 and 141 ("GL Account" and "All" in the mapping below) are
@@ -346,14 +343,14 @@ namespace IxraTia.Subscribers
                     string jsonRequest = JsonConvert.SerializeObject(detailLine);
 
                     //use webservice to push to RPM syncqueue
-                    HttpResponseMessage response = RPMWebServicesHelper.PostSyncQueueService(jsonRequest, theRef).Result;
+                    HttpResponseMessage response = RPMWebServicesHelper.PostSyncQueueService(jsonRequest, setting).Result;
 
                     // On failure the local row is kept, marked Failed (2), and the response body
                     // is stored in its note. On success the local row is deleted.
                     if (response == null || response.IsSuccessStatusCode == false)
                     {
-                        string requestException = response?.Content.ReadAsStringAsync().Result;
-                        PXNoteAttribute.SetNote(syncQueueGraph.GetPrimaryCache(), syncQueueRecord, "Error occurred calling the web service: " + requestException);
+                        string responseBody = response?.Content.ReadAsStringAsync().Result;
+                        PXNoteAttribute.SetNote(syncQueueGraph.GetPrimaryCache(), syncQueueRecord, "Error occurred calling the web service: " + responseBody);
 
                         //Error occurred processing from Acumatica to RPM, set status to Failed.
                         syncQueueRecord.Status = 2;
@@ -370,8 +367,8 @@ namespace IxraTia.Subscribers
                 else
                 {
                     // The note names the queue row's branch by its code.
-                    string graphBranchID = PXAccess.GetBranchCD(newSyncQueue.BranchID);
-                    PXNoteAttribute.SetNote(syncQueueGraph.GetPrimaryCache(), syncQueueRecord, "Alrovan Settings found for Branch named " + graphBranchID + " could not be found or are incomplete.");
+                    string branchCD = PXAccess.GetBranchCD(newSyncQueue.BranchID);
+                    PXNoteAttribute.SetNote(syncQueueGraph.GetPrimaryCache(), syncQueueRecord, "Alrovan Settings found for Branch named " + branchCD + " could not be found or are incomplete.");
                     //RPM Settings not initialized properly, either settings missing or company ID missing.
                     syncQueueRecord.Status = 2;
                     syncQueueGraph.RPMSyncQueues.Update(syncQueueRecord);
