@@ -69,12 +69,11 @@ namespace IxraTia.Subscribers
                 if (row.NewRow != null)
                 {
                     // Extract all key-value pairs of filtered row and convert dictionary
-                    var items = row.NewRow
+                    IDictionary<string, object> dictValues = row.NewRow
                         .GroupBy(c => c.Key.FieldName)
                         .ToDictionary(g => g.Key, g => g.First().Value);
                     // Keys are field names only, so of two fields with the same name from
                     // different tables the first one in row order is kept.
-                    IDictionary<string, object> dictValues = items;
 
                     // We don't care about the key name, we just get the first value from the row.
                     object entityRecordID = dictValues.First().Value;
@@ -110,7 +109,7 @@ namespace IxraTia.Subscribers
                     }
 
                     // Entity id used for the queue
-                    int? entityID = 13;
+                    int? entityID = (int)CustomEventAction.EntityType.CustomEntity;
 
                     // Use configured subscriber metadata for entity type and sync set
                     string entityType = _syncSubscriber.SyncEntityType;
@@ -133,7 +132,7 @@ namespace IxraTia.Subscribers
                 {
                     // Entries are only held in the cache until the save below, so one failing
                     // insert or save stores none of the batch.
-                    RPMSyncQueue constructedItem = graph.RPMSyncQueues.Insert(entry);
+                    graph.RPMSyncQueues.Insert(entry);
                 }
                 // Commit the changes outside the loop. 
                 graph.Actions.PressSave();
@@ -164,7 +163,7 @@ namespace IxraTia.Subscribers
                 entityRecordID = "'" + entityRecordID + "'";
             }
             // use object property initializer to set all values at once
-            var queueItem = new RPMSyncQueue
+            return new RPMSyncQueue
             {
                 EntityID = entityID,
                 EntityRecordID = entityRecordID.ToString(),
@@ -172,8 +171,6 @@ namespace IxraTia.Subscribers
                 UsrEntityType = entityType,
                 UsrSyncSetName = syncSetName
             };
-
-            return queueItem;
         }
 
         /// <summary>

@@ -45,11 +45,9 @@ namespace IxraTia.Subscribers
                 RPMSyncSubscriber,
                 Where<RPMSyncSubscriber.noteid, Equal<Required<RPMSyncSubscriber.noteid>>>
             >.Select(graph, handlerId).AsEnumerable().SingleOrDefault();
-            var handler = new RPMCustomEventAction(
+            return new RPMCustomEventAction(
                 handlerId,
                 syncSubscriber);
-
-            return handler;
         }
 
         /// <summary>
@@ -138,12 +136,12 @@ namespace IxraTia.Subscribers
                     return adapter.Get();
 
                 var graph = PXGraph.CreateInstance<RPMSyncSubscriberMaint>();
-                var maintGraphExt = graph.Caches<RPMSyncSubscriber>();
+                var subscriberCache = graph.Caches<RPMSyncSubscriber>();
 
                 // The note ID is assigned while the row is initialized, so it is available below
                 // as the handler ID for the event link.
-                var newRow = maintGraphExt.InitNewRow(maintGraphExt.CreateInstance() as RPMSyncSubscriber);
-                maintGraphExt.Insert(newRow);
+                var newRow = subscriberCache.InitNewRow(subscriberCache.CreateInstance() as RPMSyncSubscriber);
+                subscriberCache.Insert(newRow);
 
                 var subscriber = maintGraph.Subscribers.Cache.InitNewRow(new BPEventSubscriber());
                 subscriber.Type = Type;
