@@ -42,7 +42,6 @@ namespace IxraTia.DataProviders
         //Builds the json object which contains the values entered for each columns of the screen.
         private string BuildJsonBody(string objectName, PXSYTable table, PXGraph graph)
         {
-            int mb = 1;
             var objectToExport = string.Empty;
 
             switch (objectName)
@@ -172,28 +171,28 @@ namespace IxraTia.DataProviders
                         Sub subaccount = PXSelectBase<Sub, PXSelect<Sub,
                             Where<Sub.subID, Equal<Required<Sub.subID>>>>.Config>.Select(graph, AcctCD);
 
-                        var FeatureInstalled = PXAccess.FeatureInstalled<FeaturesSet.subAccount>();
+                        var subAccountInstalled = PXAccess.FeatureInstalled<FeaturesSet.subAccount>();
 
                         // Accounts without a code, ID or description are skipped because the
                         // number and name are built from them.
                         if (account != null && !string.IsNullOrWhiteSpace(account.AccountCD) && account.AccountID != null && !string.IsNullOrWhiteSpace(account.Description))
                         {
-                            if (FeatureInstalled)
+                            if (subAccountInstalled)
                             {
                                 var subAccounts = PXSelectBase<Sub, PXSelect<Sub>.Config>.Select(graph);
-                                foreach (Sub subaccts in subAccounts)
+                                foreach (Sub sub in subAccounts)
                                 {
-                                    if (subaccts != null && !string.IsNullOrWhiteSpace(subaccts.SubCD) && subaccts.SubID != null && !string.IsNullOrWhiteSpace(subaccts.Description))
+                                    if (sub != null && !string.IsNullOrWhiteSpace(sub.SubCD) && sub.SubID != null && !string.IsNullOrWhiteSpace(sub.Description))
                                     {
                                         // With subaccounts enabled, one GL entry is made for every
                                         // valid subaccount paired with this account; the pair
                                         // forms the ERP ID, e.g. account 10 with subaccount 5
                                         // gives "10|5".
-                                        ERPID = account.AccountID + "|" + subaccts.SubID;
+                                        ERPID = account.AccountID + "|" + sub.SubID;
                                       
-                                        Number = account.AccountCD + "|" + subaccts.SubCD;
+                                        Number = account.AccountCD + "|" + sub.SubCD;
 
-                                        Name = account.Description + " | " + subaccts.Description;
+                                        Name = account.Description + " | " + sub.Description;
 
                                         var gLAccount = new GLAccountExport
                                         {
@@ -222,19 +221,19 @@ namespace IxraTia.DataProviders
                                 gLAccounts.Add(gLAccount);
                             }
                         }
-                        else if (subaccount != null && FeatureInstalled && !string.IsNullOrWhiteSpace(subaccount.SubCD) && subaccount.SubID != null && !string.IsNullOrWhiteSpace(subaccount.Description))
+                        else if (subaccount != null && subAccountInstalled && !string.IsNullOrWhiteSpace(subaccount.SubCD) && subaccount.SubID != null && !string.IsNullOrWhiteSpace(subaccount.Description))
                         {
                             var accounts = PXSelectBase<Account, PXSelect<Account>.Config>.Select(graph);
 
-                            foreach (Account accts in accounts)
+                            foreach (Account acct in accounts)
                             {
-                                if (accts != null && !string.IsNullOrWhiteSpace(accts.AccountCD) && accts.AccountID != null && !string.IsNullOrWhiteSpace(accts.Description))
+                                if (acct != null && !string.IsNullOrWhiteSpace(acct.AccountCD) && acct.AccountID != null && !string.IsNullOrWhiteSpace(acct.Description))
                                 {
-                                    ERPID = accts.AccountID + "|" + subaccount.SubID;
+                                    ERPID = acct.AccountID + "|" + subaccount.SubID;
 
-                                    Number = accts.AccountCD + "|" + subaccount.SubCD;
+                                    Number = acct.AccountCD + "|" + subaccount.SubCD;
 
-                                    Name = accts.Description + " | " + subaccount.Description;
+                                    Name = acct.Description + " | " + subaccount.Description;
 
                                     var gLAccount = new GLAccountExport
                                     {
@@ -367,7 +366,7 @@ namespace IxraTia.DataProviders
                                     if (invtUnit.UnitMultDiv == "M")
                                         { QtyInBase = invtUnit.UnitRate ?? 1.0M; }
                                     else if (invtUnit.UnitMultDiv == "D")
-                                        { QtyInBase = mb / invtUnit.UnitRate ?? 1.0M; }
+                                        { QtyInBase = 1 / invtUnit.UnitRate ?? 1.0M; }
                                 }
 
                                 UofMs.Add(new UofMExport
@@ -494,7 +493,7 @@ namespace IxraTia.DataProviders
                                 }
                                 else if (invtUnit.UnitMultDiv == "D" && invtUnit.UnitRate != 0)
                                 {
-                                    conversionFactor = mb / invtUnit.UnitRate ?? 1.0M;
+                                    conversionFactor = 1 / invtUnit.UnitRate ?? 1.0M;
                                 }
                             }
 
@@ -697,9 +696,8 @@ namespace IxraTia.DataProviders
         PXFieldState[] IPXSYProvider.GetSchemaFields(string objectName)
         {
             var fields = new List<PXFieldState>();
-            var obj = objectName;
 
-            switch (obj)
+            switch (objectName)
             {
                 #region RPMCurrency
                 case "RPMCurrency":
@@ -786,17 +784,17 @@ namespace IxraTia.DataProviders
             return fields.ToArray();
         }
 
-        protected PXFieldState CreateFieldState(SchemaFieldInfo fieled)
+        protected PXFieldState CreateFieldState(SchemaFieldInfo field)
         {
-            var filter = PXFieldState.CreateInstance(
+            return PXFieldState.CreateInstance(
                 null,
-                fieled.DataType, false,
+                field.DataType, false,
                 true,
                 null,
-                null, fieled.Length,
+                null, field.Length,
                 null /* defaultValue*/,
-                fieled.Name,
-                fieled.Name, fieled.Name,
+                field.Name,
+                field.Name, field.Name,
                 null, PXErrorLevel.Undefined,
                 null /* visible*/,
                 null /* readOnly*/,
@@ -805,7 +803,6 @@ namespace IxraTia.DataProviders
                 null /* className*/,
                 null /* allowedValues*/,
                 null /* allowedLabels*/);
-            return filter;
         }
 
         #region IPXSYProvider Members
@@ -979,9 +976,9 @@ namespace IxraTia.DataProviders
                 PXSelect<RPMSyncQueue, Where<RPMSyncQueue.noteid, Equal<Required<RPMSyncQueue.noteid>>>>.Select(syncQueueGraph, newSyncQueue.Noteid);
 
             // Send to RPM sync queue table
-            var results = RPMWebServicesHelper.PostSyncQueueService(queueJsonObject, rPMSetting).Result;
+            var response = RPMWebServicesHelper.PostSyncQueueService(queueJsonObject, rPMSetting).Result;
 
-            if (results != null && results.IsSuccessStatusCode)
+            if (response != null && response.IsSuccessStatusCode)
             {
                 // The entry is deleted and saved only after the service has accepted it, so a
                 // failed post leaves it for the next run.
