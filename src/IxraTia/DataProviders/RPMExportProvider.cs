@@ -288,25 +288,25 @@ namespace IxraTia.DataProviders
 
                             // The customer cell is tried first as an internal account ID, then as
                             // the customer code.
-                            Customer cusByID = PXSelectBase<Customer, PXSelect<Customer,
+                            Customer customer = PXSelectBase<Customer, PXSelect<Customer,
                                 Where<Customer.bAccountID, Equal<Required<Customer.bAccountID>>>>.Config>.Select(graph, row[indexCusERPID]);
 
-                            if (cusByID == null)
+                            if (customer == null)
                             {
-                                cusByID = PXSelectBase<Customer, PXSelect<Customer,
+                                customer = PXSelectBase<Customer, PXSelect<Customer,
                                     Where<Customer.acctCD, Equal<Required<Customer.acctCD>>>>.Config>.Select(graph, row[indexCusERPID]);
                             }
 
                             // Sales for an unknown customer or item are dropped from the batch
                             // without an error.
-                            if (cusByID != null && item != null)
+                            if (customer != null && item != null)
                             {
                                 var historicalSale = new HistoricalSalesExport
                                 {
                                     ERPID = ERPID,
                                     DocReference = row[indexDocNumber],
                                     DocLineReference = row[indexDocLineNumber],
-                                    CustomerERPID = cusByID.BAccountID.ToString(),
+                                    CustomerERPID = customer.BAccountID.ToString(),
                                     ItemERPID = item.InventoryID.ToString(),
                                     QuantityInBase = qtyInBase,
                                     ExtendedPriceAmount = extendedPriceAmount,
@@ -376,7 +376,7 @@ namespace IxraTia.DataProviders
                                     IsBase = IsBase.ToString(),
                                     QuantityInBase = QtyInBase.ToString(),
                                     ERPID = ERPID
-                                }); ;
+                                });
                             }
 
                             var ERPId = InvtItem.InventoryID.ToString();
@@ -393,7 +393,7 @@ namespace IxraTia.DataProviders
                                 Description = Description,
                                 UofMScheduleERPID = UofMScheduleERPId,
                                 ERPID = ERPId
-                            }); ;
+                            });
                         }
                     }
 
