@@ -382,13 +382,13 @@ namespace IxraTia.DataProviders
                             var ERPId = InvtItem.InventoryID.ToString();
                             // The item name uses the description and falls back to the inventory
                             // code when it is empty.
-                            var Number = InvtItem.Descr ?? InvtItem.InventoryCD;
+                            var itemName = InvtItem.Descr ?? InvtItem.InventoryCD;
                             var Description = InvtItem.Descr;
                             var UofMScheduleERPId = InvtItem.InventoryID.ToString();
                             
                             items.Add(new ExportObjects.ItemExport
                             {
-                                Name = Number,
+                                Name = itemName,
                                 Number = row[1] ?? InvtItem.InventoryCD,
                                 Description = Description,
                                 UofMScheduleERPID = UofMScheduleERPId,
