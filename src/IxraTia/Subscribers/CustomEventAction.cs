@@ -145,9 +145,9 @@ namespace IxraTia.Subscribers
                                 break;
 
                             case "RPM Data Sync - GL Account":
-                                // At most one GL account
-                                // row is queued while any exists. Its record ID stays the empty
-                                // string, which still passes the null check below.
+                                // At most one GL account row is queued while any exists. Its
+                                // record ID stays the empty string, which still passes the null
+                                // check below.
                                 PXResultset<RPMSyncQueue> accounts = PXSelect<RPMSyncQueue, Where<RPMSyncQueue.entityID, Equal<Required<RPMSyncQueue.entityID>>>>.Select(graph, (int)EntityType.GLAccount);
 
                                 if (!accounts.Any())
