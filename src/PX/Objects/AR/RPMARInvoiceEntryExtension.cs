@@ -31,7 +31,7 @@ namespace PX.Objects.AR
         /// <summary>
         /// Indicates that we are recalculating using the option provide in the Recalculate panel.
         /// </summary>
-        private bool _recalcFromDiaglog = false;
+        private bool _recalcFromDialog = false;
 
         /// <summary>
         /// Keep track of the current line beign processed
@@ -81,7 +81,7 @@ namespace PX.Objects.AR
 
             if (settings.VerifyRPMPricing())
             {
-                _recalcFromDiaglog = true;
+                _recalcFromDialog = true;
 
                 // RecalcTarget comes from the standard Recalculate Prices dialog. "ALL" means
                 // every line and "LNE" means only the current line; any other value gets neither
@@ -133,9 +133,9 @@ namespace PX.Objects.AR
                                 //using static pricing.  We need to clear out CustomerPriceClassID on each line
                                 //before passing it back to avoid overwriting the Customer's price class when
                                 //doing a recalculate on all lines.
-                                foreach (PXResult<ARTran> result1 in Base.Transactions.Select())
+                                foreach (PXResult<ARTran> lineResult in Base.Transactions.Select())
                                 {
-                                    ARTran line = (ARTran)result1;
+                                    ARTran line = (ARTran)lineResult;
                                     // Every line is cleared before the base recalculation runs, so
                                     // the service prices all lines without a stale class on any of
                                     // them.
@@ -159,9 +159,9 @@ namespace PX.Objects.AR
                             }
                             else
                             {
-                                foreach (PXResult<ARTran> result1 in Base.Transactions.Select())
+                                foreach (PXResult<ARTran> lineResult in Base.Transactions.Select())
                                 {
-                                    ARTran line = (ARTran)result1;
+                                    ARTran line = (ARTran)lineResult;
                                     if (line.GetExtension<RPMARTranExtension>()?.UsrRPMCustomerPriceClassID == null)
                                     {
                                         PXUIFieldAttribute.SetError<RPMARTranExtension.usrRPMCustomerPriceClassID>(Base.Transactions.Cache, line, "When using Static pricing with RPM, a Customer Price Class is required.");
@@ -191,23 +191,23 @@ namespace PX.Objects.AR
             ARTran line = e.Row as ARTran;
             // Each slot is filled only when it is empty, so a value an outer caller has already
             // placed stays in use for this defaulting pass.
-            IBqlTable line1 = PXContext.GetSlot<IBqlTable>("RPMDocumentLine");
-            if (line1 == null)
+            IBqlTable documentLine = PXContext.GetSlot<IBqlTable>("RPMDocumentLine");
+            if (documentLine == null)
             {
                 PXContext.SetSlot<IBqlTable>("RPMDocumentLine", line);
             }
-            object rPMLineAdjustmentsDataView = PXContext.GetSlot<object>("RPMLineAdjustmentsDataView");
-            if (rPMLineAdjustmentsDataView == null)
+            object dataView = PXContext.GetSlot<object>("RPMLineAdjustmentsDataView");
+            if (dataView == null)
             {
                 PXContext.SetSlot("RPMLineAdjustmentsDataView", this.RPMLineAdjustments);
             }
-            PXGraph rPMCurrentGraph = PXContext.GetSlot<PXGraph>("RPMCurrentGraph");
-            if (rPMCurrentGraph == null)
+            PXGraph currentGraph = PXContext.GetSlot<PXGraph>("RPMCurrentGraph");
+            if (currentGraph == null)
             {
                 PXContext.SetSlot("RPMCurrentGraph", this.Base);
             }
-            string rPMCurrencyCode = PXContext.GetSlot<string>("RPMCurrencyCode");
-            if (rPMCurrencyCode == null)
+            string currencyCode = PXContext.GetSlot<string>("RPMCurrencyCode");
+            if (currencyCode == null)
             {
                 PXContext.SetSlot("RPMCurrencyCode", Base.Document.Current.CuryID);
             }
@@ -276,7 +276,7 @@ namespace PX.Objects.AR
         /// Adds in additional logic to the method that updates the Unit Price and Margin on the ARTran screen
         /// when the AdjustmentAmount on the Line Adjustment screen changes.
         /// </summary>
-        protected void RPMLineAdjustment_AdjustmentAmount_FieldUpdating(PXCache cache1, PXFieldUpdatingEventArgs e, PXFieldUpdating InvokeBaseHandler)
+        protected void RPMLineAdjustment_AdjustmentAmount_FieldUpdating(PXCache cache, PXFieldUpdatingEventArgs e, PXFieldUpdating InvokeBaseHandler)
         {
             RPMSetting settings = PXSelect<RPMSetting,
                                             Where<RPMSetting.branchID, Equal<Current<AccessInfo.branchID>>>>
@@ -308,18 +308,18 @@ namespace PX.Objects.AR
                     {
                         // The base handler runs only after the user confirms, so a declined edit
                         // never reaches it.
-                        if (InvokeBaseHandler != null) { InvokeBaseHandler(cache1, e); }
+                        if (InvokeBaseHandler != null) { InvokeBaseHandler(cache, e); }
 
                         ARTran invoiceLine = Base.Transactions.Current;
-                        PXCache cache = Base.Transactions.Cache;
+                        PXCache lineCache = Base.Transactions.Cache;
                         // ManualPrice is set first so that the engine does not default the price
                         // again and overwrite the adjusted unit price written below.
-                        cache.SetValueExt<ARTran.manualPrice>(invoiceLine, true);
+                        lineCache.SetValueExt<ARTran.manualPrice>(invoiceLine, true);
                         // newValue cannot be null at this point, because a null paired with an
                         // existing value returned earlier and null equal to null never passes the
                         // change check.
-                        UpdateMarginAndUnitPrice(cache, adjustmentLine, (decimal)newValue);
-                        cache.Update(invoiceLine);
+                        UpdateMarginAndUnitPrice(lineCache, adjustmentLine, (decimal)newValue);
+                        lineCache.Update(invoiceLine);
                     }
                     else if (result == WebDialogResult.No)
                     {
@@ -356,10 +356,10 @@ namespace PX.Objects.AR
                 // The diagnostics ID links the line to its pricing diagnostics. With no current
                 // line or no ID, a null is passed and the helper decides whether anything can be
                 // shown.
-                int? diagnosticsFlagID = tran?.GetExtension<RPMARTranExtension>()?.UsrRPMDiagnosticsID;
+                int? diagnosticsID = tran?.GetExtension<RPMARTranExtension>()?.UsrRPMDiagnosticsID;
                 // The warning is shown only when the helper returns false. The dialog result is
                 // not used.
-                if (!RPMFormHelper.viewDiagnostics(settings, diagnosticsFlagID))
+                if (!RPMFormHelper.viewDiagnostics(settings, diagnosticsID))
                 {
                     //no diagnostics
                     WebDialogResult result = Base.Document.Ask("Warning", "Diagnostics are not available for the line selected.", MessageButtons.OK, MessageIcon.Warning, true);
