@@ -86,7 +86,7 @@ namespace PX.Objects.AR
                 // RecalcTarget comes from the standard Recalculate Prices dialog. "ALL" means
                 // every line and "LNE" means only the current line; any other value gets neither
                 // the multiline setup nor the line-only branches below.
-                string recalculationOption = ((PXSelectBase<RecalcDiscountsParamFilter>)Base.recalcdiscountsfilter).Current.RecalcTarget;
+                string recalculationOption = Base.recalcdiscountsfilter.Current.RecalcTarget;
                 if (recalculationOption.Equals("ALL"))
                 {
                     // The slots set here are context-wide. They let pricing code running inside
@@ -105,7 +105,7 @@ namespace PX.Objects.AR
 
                 // Since RPM is turned on, and the pricing option is set to static, we want to determine 
                 // if the user wants to recalculate pricing from the RPM web service.
-                if (settings.PricingModeID == 2)
+                if (settings.PricingModeID == RPMPricingMode.Hybrid)
                 {
                     // The prompt is shown only while the "RPMRecalculatePrice" slot has no value.
                     // Once that slot holds a value, the choice stands and the user is not asked
@@ -248,7 +248,7 @@ namespace PX.Objects.AR
             {
                 // Mode 1 takes the price class from the ship-to location. Mode 2 is static
                 // pricing, where the class is handled by the recalculation prompt instead.
-                if (settings.PricingModeID == 1)
+                if (settings.PricingModeID == PricingModeIDAttribute.CustomerPriceClass)
                 {
                     // .Value throws when the document has no customer or location yet, so lines
                     // are expected to be inserted only after both are set.
@@ -362,7 +362,7 @@ namespace PX.Objects.AR
                 if (!RPMFormHelper.viewDiagnostics(settings, diagnosticsID))
                 {
                     //no diagnostics
-                    WebDialogResult result = Base.Document.Ask("Warning", "Diagnostics are not available for the line selected.", MessageButtons.OK, MessageIcon.Warning, true);
+                    Base.Document.Ask("Warning", "Diagnostics are not available for the line selected.", MessageButtons.OK, MessageIcon.Warning, true);
                 }
             }
             return adapter.Get();
