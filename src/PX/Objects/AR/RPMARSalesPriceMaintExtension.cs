@@ -76,7 +76,7 @@ namespace PX.Objects.AR
         /// <param name="UOM"></param>
         /// <param name="date"></param>
         /// <param name="isFairValue"></param>
-        /// <param name="taxCalcMode0"></param>
+        /// <param name="taxCalcMode"></param>
         /// <param name="baseMethod"></param>
         /// <returns>SalesPriceItem</returns>
         [PXOverride]
@@ -94,12 +94,12 @@ namespace PX.Objects.AR
                 string UOM,
                 DateTime date,
                 bool isFairValue,
-                string taxCalcMode0,
+                string taxCalcMode,
                 FindSalesPriceDelegate baseMethod)
         {
             // handle base call initially so we have the information from that if needed.
             ARSalesPriceMaint.SalesPriceItem baseReturn = baseMethod(sender, custPriceClass, customerID, inventoryID, lotSerialNbr, siteID,
-                baseCuryID, curyID, quantity, UOM, date, isFairValue, taxCalcMode0);
+                baseCuryID, curyID, quantity, UOM, date, isFairValue, taxCalcMode);
             // The graph of the screen that started pricing, taken from a slot. Queries below run
             // against it, so a lookup reached without this slot set would fail on the first
             // select.
@@ -117,17 +117,17 @@ namespace PX.Objects.AR
             {
                 // Only lines placed on this slot by the calling screen get external pricing;
                 // without it the base result is returned unchanged.
-                var currentDocument = PXContext.GetSlot<IBqlTable>("RPMDocumentLine");
-                if (currentDocument != null)
+                var documentLine = PXContext.GetSlot<IBqlTable>("RPMDocumentLine");
+                if (documentLine != null)
                 {
                     // A null ManualPrice counts as not manual. A manually priced line keeps its
                     // base price and the service is never called.
-                    bool manualPrice = ((bool?)currentDocument.GetPropertyValue<object>("ManualPrice")).GetValueOrDefault();
+                    bool manualPrice = ((bool?)documentLine.GetPropertyValue<object>("ManualPrice")).GetValueOrDefault();
                     if (!manualPrice)
                     {
                         // Branch resolution order: the line's own branch, then the calling graph's
                         // branch, then this graph's branch.
-                        var branchId = (int?)currentDocument.GetPropertyValue<object>("BranchID") ?? currentGraph.Accessinfo?.BranchID ?? Base.Accessinfo.BranchID;
+                        var branchId = (int?)documentLine.GetPropertyValue<object>("BranchID") ?? currentGraph.Accessinfo?.BranchID ?? Base.Accessinfo.BranchID;
 
                         if (branchId != null)
                         {
@@ -157,8 +157,8 @@ namespace PX.Objects.AR
 
                                 // Multi-line mode prices the whole document in one request and
                                 // reuses the cached response for every following line.
-                                var recalcWithMutliline = PXContext.GetSlot<bool?>("RPMRecalcWithMultiLine");
-                                if (recalcWithMutliline == true)
+                                var recalcWithMultiLine = PXContext.GetSlot<bool?>("RPMRecalcWithMultiLine");
+                                if (recalcWithMultiLine == true)
                                 {
                                     // The first line in a recalculation builds and sends the
                                     // request; later lines find the response already in the slot
@@ -176,20 +176,20 @@ namespace PX.Objects.AR
                                             XmlDocument inputDoc = new XmlDocument();
                                             XmlNode dNode = inputDoc.CreateElement("Document");
                                             inputDoc.AppendChild(dNode);
-                                            foreach (var e in enumerable)
+                                            foreach (var item in enumerable)
                                             {
                                                 // Each item is cast to PXResult; element 0 is taken
                                                 // as the document line to send.
-                                                var obj = (PXResult)e;
-                                                if (obj != null)
+                                                var result = (PXResult)item;
+                                                if (result != null)
                                                 {
-                                                    if (obj[0] != null)
+                                                    if (result[0] != null)
                                                     {
-                                                        var dLine = (IBqlTable)obj[0];
+                                                        var dLine = (IBqlTable)result[0];
                                                         // Each line goes out with its own base price, looked
                                                         // up as the current line's was.
                                                         decimal linePrice = baseMethod(sender, custPriceClass, customerID, dLine.GetPropertyValue<int?>("InventoryID"), dLine.GetPropertyValue<string>("LotSerialNbr"),
-                                                            dLine.GetPropertyValue<int?>("SiteID"), baseCuryID, prevCuryID, RetrieveLineQuantityAmount(dLine), dLine.GetPropertyValue<string>("UOM"), date, isFairValue, taxCalcMode0)?.Price ?? 0m;
+                                                            dLine.GetPropertyValue<int?>("SiteID"), baseCuryID, prevCuryID, RetrieveLineQuantityAmount(dLine), dLine.GetPropertyValue<string>("UOM"), date, isFairValue, taxCalcMode)?.Price ?? 0m;
                                                         // Option 1 sends readable codes (customer and item
                                                         // numbers, UOM name); any other value sends internal
                                                         // numeric IDs.
@@ -219,20 +219,20 @@ namespace PX.Objects.AR
                                             if (!response.IsSuccessStatusCode)
                                             {
                                                 var message = RPMFormHelper.HandleJsonError(_fullDocumentResponse);
-                                                sender.RaiseExceptionHandling<RPMCROpportunityProductsExtensions.usrRPMCustomerPriceClassID>(currentDocument, false,
-                                                    new PXSetPropertyException(currentDocument, message, PXErrorLevel.Error));
+                                                sender.RaiseExceptionHandling<RPMCROpportunityProductsExtensions.usrRPMCustomerPriceClassID>(documentLine, false,
+                                                    new PXSetPropertyException(documentLine, message, PXErrorLevel.Error));
                                                 throw new PXException(message);
                                             }
                                         }
                                     }
                                     // Pulls this line's price out of the full response by LineNbr.
                                     // A line missing from the response gets a price of zero.
-                                    price = ProcessResponse(sender, currentGraph, _fullDocumentResponse, currentDocument, inventoryID.Value);
+                                    price = ProcessResponse(sender, currentGraph, _fullDocumentResponse, documentLine, inventoryID.Value);
                                 }
                                 else
                                 {
                                     // Single-line mode sends a request for this line alone.
-                                    price = GetPriceForSingleLine(sender, currentGraph, rpmSetting, currentDocument, custPriceClass,
+                                    price = GetPriceForSingleLine(sender, currentGraph, rpmSetting, documentLine, custPriceClass,
                                     customerID, inventoryID, siteID, curyID, quantity, UOM, date, price);
                                     // The value is read but not used.
                                     var recalcFromDialog = PXContext.GetSlot<bool?>("RPMRecalcFromDialog");
@@ -985,9 +985,9 @@ namespace PX.Objects.AR
                         var priceAdjustments = dl.SelectNodes("PriceAdjustments/PriceAdjustment");
                         if (priceAdjustments != null && priceAdjustments.Count > 0)
                         {
-                            foreach (XmlNode a in priceAdjustments)
+                            foreach (XmlNode priceAdjustment in priceAdjustments)
                             {
-                                CreateAdjustmentLine(currentGraph, a, documentLine, ref totalMarginAmount);
+                                CreateAdjustmentLine(currentGraph, priceAdjustment, documentLine, ref totalMarginAmount);
                             }
                         }
 
