@@ -205,9 +205,7 @@ namespace PX.Objects.AR
                                                 }
                                             }
 
-                                            var Xml = inputDoc.OuterXml.ToString();
-
-                                            var response = RPMWebServicesHelper.CallGetPriceService(Xml, rpmSetting);
+                                            var response = RPMWebServicesHelper.CallGetPriceService(inputDoc.OuterXml, rpmSetting);
                                             _fullDocumentResponse = response.Content.ReadAsStringAsync().Result;
                                             // The response is cached, so later lines in the same
                                             // recalculation do not retry the call.
@@ -309,10 +307,8 @@ namespace PX.Objects.AR
                 AddDocumentLine(currentGraph, rPMSetting, documentLine, custPriceClass, customerID, inventoryID, siteID, curyID, quantity, uOM, date, price, ref inputDoc);
             }
 
-            var Xml = inputDoc.OuterXml.ToString();
-
             // call web service
-            var response = RPMWebServicesHelper.CallGetPriceService(Xml, rPMSetting);
+            var response = RPMWebServicesHelper.CallGetPriceService(inputDoc.OuterXml, rPMSetting);
 
             // The response is read synchronously by blocking on the task result.
             _fullDocumentResponse = response.Content.ReadAsStringAsync().Result;
@@ -483,8 +479,6 @@ namespace PX.Objects.AR
                         // Standard mappings read the raw value from the line, falling back to the
                         // cache's Current record when the line's value is null.
                         var val = dataClassCache.GetValue(documentLine, dataField) ?? dataClassCache.GetValue(dataClassCache.Current, dataField);
-                        // This value is not used.
-                        var cur = dataClassCache.GetValue(dataClassCache.Current, dataField);
                         if (val != null)
                         {
 
@@ -632,7 +626,6 @@ namespace PX.Objects.AR
                     else
                     {
                         var val = dataClassCache.GetValue(documentLine, dataField) ?? dataClassCache.GetValue(dataClassCache.Current, dataField);
-                        var cur = dataClassCache.GetValue(dataClassCache.Current, dataField);
                         if (val != null)
                         {
 
@@ -931,7 +924,6 @@ namespace PX.Objects.AR
                     else
                     {
                         var val = dataClassCache.GetValue(documentLine, dataField) ?? dataClassCache.GetValue(dataClassCache.Current, dataField);
-                        var cur = dataClassCache.GetValue(dataClassCache.Current, dataField);
                         if (val != null)
                         {
 
@@ -977,7 +969,7 @@ namespace PX.Objects.AR
                     var documentLineId = dl.SelectSingleNode("DocumentLineID").InnerText;
                     // int.Parse throws on a non-numeric ID. A null lineNbr never matches, so
                     // nothing is applied.
-                    if (!string.IsNullOrWhiteSpace(documentLineId) && int.Parse(documentLineId) == (lineNbr ?? null))
+                    if (!string.IsNullOrWhiteSpace(documentLineId) && int.Parse(documentLineId) == lineNbr)
                     {
                         decimal totalMarginAmount = 0.00m;
                         // Margin-only adjustments are summed while the adjustment records are
@@ -1014,9 +1006,9 @@ namespace PX.Objects.AR
         {
             var name = priceAdjustment.SelectSingleNode("PriceAdjustmentName").InnerText;
             // Flags are true only for the exact text "1".
-            var isEditable = priceAdjustment.SelectSingleNode("UserCanEdit").InnerText == "1" ? true : false;
-            var affectsMargin = priceAdjustment.SelectSingleNode("AdjustmentAffectsMargins").InnerText == "1" ? true : false;
-            var modifiesUnitPrice = priceAdjustment.SelectSingleNode("AdjustmentModifiesUnitPrice").InnerText == "1" ? true : false;
+            var isEditable = priceAdjustment.SelectSingleNode("UserCanEdit").InnerText == "1";
+            var affectsMargin = priceAdjustment.SelectSingleNode("AdjustmentAffectsMargins").InnerText == "1";
+            var modifiesUnitPrice = priceAdjustment.SelectSingleNode("AdjustmentModifiesUnitPrice").InnerText == "1";
             var trackAdjustments = false;
 
             decimal? amount = new decimal?();
@@ -1077,28 +1069,28 @@ namespace PX.Objects.AR
 
             RPMLineAdjustment newAdjustmentLine = new RPMLineAdjustment();
 
-            if (amount != null && amount != null)
+            if (amount != null)
             {
                 newAdjustmentLine.AdjustmentAmount = amount;
                 newAdjustmentLine.OriginalAdjustmentAmount = amount;
             }
             newAdjustmentLine.AffectsMargin = affectsMargin;
-            if (creditGLAcct != null && creditGLAcct != null)
+            if (creditGLAcct != null)
             {
                 newAdjustmentLine.CreditGLAccountID = creditGLAcct;
                 // Adjustments are tracked whenever either a debit or a credit account parsed.
                 trackAdjustments = true;
             }
-            if (creditSubaccount != null && creditSubaccount != null)
+            if (creditSubaccount != null)
             {
                 newAdjustmentLine.CreditSubaccount = creditSubaccount;
             }
-            if (debitGLAcct != null && debitGLAcct != null)
+            if (debitGLAcct != null)
             {
                 newAdjustmentLine.DebitGLAccountID = debitGLAcct;
                 trackAdjustments = true;
             }
-            if (debitSubaccount != null && debitSubaccount != null)
+            if (debitSubaccount != null)
             {
                 newAdjustmentLine.DebitSubaccount = debitSubaccount;
             }
@@ -1117,10 +1109,9 @@ namespace PX.Objects.AR
             var dataView = PXContext.GetSlot<object>("RPMLineAdjustmentsDataView");
             var parameters = new object[] { newAdjustmentLine  };
             MethodInfo theMethod = dataView.GetType().GetMethod("Insert", new Type[] { typeof(RPMLineAdjustment) });
-            var ret = theMethod.Invoke(dataView, parameters);
+            var insertedObject = theMethod.Invoke(dataView, parameters);
 
-            var insertedObject = ret as RPMLineAdjustment;
-            return insertedObject;
+            return insertedObject as RPMLineAdjustment;
         }
 
         /// <summary>
@@ -1437,7 +1428,7 @@ namespace PX.Objects.AR
             // ModifiedUnitPrice and PricingDiagnosticRunID must be numeric, or Parse throws.
             var newPrice = decimal.Parse(documentLineNode.SelectSingleNode("ModifiedUnitPrice").InnerText, CultureInfo.InvariantCulture);
             var PriceGroupId = documentLineNode.SelectSingleNode("PriceScheduleID").InnerText;
-            var priceWasFound = documentLineNode.SelectSingleNode("PriceWasFound").InnerText == "1" ? true : false;
+            var priceWasFound = documentLineNode.SelectSingleNode("PriceWasFound").InnerText == "1";
             var diagnosticsID = Int32.Parse(documentLineNode.SelectSingleNode("PricingDiagnosticRunID").InnerText);
 
             INItemCost inventoryCost = PXSelect<INItemCost, Where<INItemCost.inventoryID, Equal<Required<ARTran.inventoryID>>>>.Select(currentGraph, inventoryID);
