@@ -285,7 +285,7 @@ namespace PX.Objects.AR
             custPriceClass = RetrieveCustomerPriceClass(documentLine);
             // Pricing mode 1 needs a price class. Without one, a warning is queued and zero is
             // returned with no service call.
-            if (rPMSetting.PricingModeID == 1 && String.IsNullOrWhiteSpace(custPriceClass))
+            if (rPMSetting.PricingModeID == PricingModeIDAttribute.CustomerPriceClass && String.IsNullOrWhiteSpace(custPriceClass))
             {
                 SetErrorMessageSlot("Warning", "When using Static pricing with RPM, a Customer Price Class is required.");
                 return modifiedPrice;
@@ -366,10 +366,10 @@ namespace PX.Objects.AR
             // other mode omits the text but still adds the element.
             switch (rPMSetting.PricingModeID)
             {
-                case 0:
+                case PricingModeIDAttribute.Customer:
                     priceGroupIDNode.InnerText = string.Empty;
                     break;
-                case 1:
+                case PricingModeIDAttribute.CustomerPriceClass:
                     if (string.IsNullOrEmpty(custPriceClass))
                     {
                         // Drops the half-built line so the request holds no line without a
@@ -380,7 +380,7 @@ namespace PX.Objects.AR
 
                     priceGroupIDNode.InnerText = custPriceClass;
                     break;
-                case 2:
+                case PricingModeIDAttribute.Warehouse:
                     priceGroupIDNode.InnerText = custPriceClass;
                     break;
             }
@@ -522,10 +522,10 @@ namespace PX.Objects.AR
             var custPriceClass = RetrieveCustomerPriceClass(documentLine);
             switch (rPMSetting.PricingModeID)
             {
-                case 0:
+                case PricingModeIDAttribute.Customer:
                     priceGroupIDNode.InnerText = string.Empty;
                     break;
-                case 1:
+                case PricingModeIDAttribute.CustomerPriceClass:
                     if (string.IsNullOrEmpty(custPriceClass))
                     {
                         dNode.RemoveChild(dLineNode);
@@ -534,7 +534,7 @@ namespace PX.Objects.AR
 
                     priceGroupIDNode.InnerText = custPriceClass;
                     break;
-                case 2:
+                case PricingModeIDAttribute.Warehouse:
                     priceGroupIDNode.InnerText = custPriceClass;
                     break;
             }
@@ -675,10 +675,10 @@ namespace PX.Objects.AR
             XmlNode priceGroupIDNode = inputDoc.CreateElement("PriceScheduleID");
             switch (rPMSetting.PricingModeID)
             {
-                case 0:
+                case PricingModeIDAttribute.Customer:
                     priceGroupIDNode.InnerText = string.Empty;
                     break;
-                case 1:
+                case PricingModeIDAttribute.CustomerPriceClass:
                     if (string.IsNullOrEmpty(custPriceClass))
                     {
                         dNode.RemoveChild(dLineNode);
@@ -687,7 +687,7 @@ namespace PX.Objects.AR
 
                     priceGroupIDNode.InnerText = custPriceClass;
                     break;
-                case 2:
+                case PricingModeIDAttribute.Warehouse:
 
                     priceGroupIDNode.InnerText = custPriceClass;
                     break;
@@ -820,10 +820,10 @@ namespace PX.Objects.AR
             var custPriceClass = RetrieveCustomerPriceClass(documentLine);
             switch (rPMSetting.PricingModeID)
             {
-                case 0:
+                case PricingModeIDAttribute.Customer:
                     priceGroupIDNode.InnerText = string.Empty;
                     break;
-                case 1:
+                case PricingModeIDAttribute.CustomerPriceClass:
                     if (string.IsNullOrEmpty(custPriceClass))
                     {
                         dNode.RemoveChild(dLineNode);
@@ -832,7 +832,7 @@ namespace PX.Objects.AR
 
                     priceGroupIDNode.InnerText = custPriceClass;
                     break;
-                case 2:
+                case PricingModeIDAttribute.Warehouse:
                     priceGroupIDNode.InnerText = custPriceClass;
                     break;
             }
@@ -1264,13 +1264,13 @@ namespace PX.Objects.AR
                 case "ARTran":
                     switch (rPMSetting.InvoiceBasisDateID)
                     {
-                        case 0:
+                        case InvoiceBasisDateIDAttribute.InvoiceDate:
                             documentDate = documentLine.GetPropertyValue<DateTime?>("DocDate");
                             break;
-                        case 1:
+                        case InvoiceBasisDateIDAttribute.InvoiceDueDate:
                             documentDate = documentLine.GetPropertyValue<DateTime?>("DueDate");
                             break;
-                        case 2:
+                        case InvoiceBasisDateIDAttribute.DiscountDate:
                             documentDate = documentLine.GetPropertyValue<DateTime?>("DiscDate");
                             break;
                         default:
@@ -1281,7 +1281,7 @@ namespace PX.Objects.AR
                 case "FSAppointmentDet":
                     switch (rPMSetting.UsrServiceOrderBasisDateID)
                     {
-                        case 1:
+                        case ServiceOrderBasisDateIDAttribute.ScheduledDate:
                             documentDate = documentLine.GetPropertyValue<DateTime?>("ScheduledDateTimeBegin");
                             break;
                         default:
@@ -1317,19 +1317,19 @@ namespace PX.Objects.AR
                 case "SOLine":
                     switch (rPMSetting.SalesOrderBasisDateID)
                     {
-                        case 0:
+                        case SalesOrderBasisDateIDAttribute.OrderDate:
                             documentDate = documentLine.GetPropertyValue<DateTime?>("OrderDate");
                             break;
-                        case 1:
+                        case SalesOrderBasisDateIDAttribute.RequestDate:
                             documentDate = documentLine.GetPropertyValue<DateTime?>("RequestDate");
                             break;
-                        case 2:
+                        case SalesOrderBasisDateIDAttribute.DueDate:
                             documentDate = documentLine.GetPropertyValue<DateTime?>("DueDate");
                             break;
-                        case 3:
+                        case SalesOrderBasisDateIDAttribute.InvoiceDate:
                             documentDate = documentLine.GetPropertyValue<DateTime?>("InvoiceDate");
                             break;
-                        case 4:
+                        case SalesOrderBasisDateIDAttribute.ShipDate:
                             documentDate = documentLine.GetPropertyValue<DateTime?>("ShipDate");
                             break;
                         default:
