@@ -81,10 +81,10 @@ namespace PX.Objects.SO
 
             RPMPricingDiagnosticsInq graph = PXGraph.CreateInstance<RPMPricingDiagnosticsInq>();
 
-            XmlDocument item = new XmlDocument();
+            XmlDocument doc = new XmlDocument();
 
-            XmlNode documentXml = item.CreateElement("Document");
-            item.AppendChild(documentXml);
+            XmlNode documentXml = doc.CreateElement("Document");
+            doc.AppendChild(documentXml);
 
             var currencyID = Base.Document.Current.CuryID;
 
@@ -93,30 +93,30 @@ namespace PX.Objects.SO
             if (settings.UsrGetPriceOption == 1)
             {
                 PricingHelper.AddDocumentLineFriendlyNames(graph, settings, currLine, "PRICEPREVIEW"
-                    , currLine.CustomerID, currLine.InventoryID, currLine.SiteID, currencyID, currLine.Qty, currLine.UOM, currLine.CuryUnitPrice.GetValueOrDefault(), ref item);
+                    , currLine.CustomerID, currLine.InventoryID, currLine.SiteID, currencyID, currLine.Qty, currLine.UOM, currLine.CuryUnitPrice.GetValueOrDefault(), ref doc);
             }
             else
             {
-                PricingHelper.AddDocumentLine(graph, settings, currLine, currencyID, currLine.CuryUnitPrice.GetValueOrDefault(), currLine.CustomerID, ref item, "PRICEPREVIEW");
+                PricingHelper.AddDocumentLine(graph, settings, currLine, currencyID, currLine.CuryUnitPrice.GetValueOrDefault(), currLine.CustomerID, ref doc, "PRICEPREVIEW");
             }
 
-            PricingHelper.CallPricePreview(settings, item);
+            PricingHelper.CallPricePreview(settings, doc);
             return adapter.Get();
         }
 
         protected void ARTran_RowInserted(PXCache cache, PXRowInsertedEventArgs e)
         {
-            ARTran arTranSourceItem = (ARTran)e.Row;
+            ARTran invoiceLine = (ARTran)e.Row;
 
-            if (arTranSourceItem == null)
+            if (invoiceLine == null)
                 return;
 
             // Lines already carrying a diagnostics ID are left as they are, so reinserting does
             // not copy twice.
-            int? diagnosticCode = arTranSourceItem.GetExtension<RPMARTranExtension>().UsrRPMDiagnosticsID;
+            int? diagnosticCode = invoiceLine.GetExtension<RPMARTranExtension>().UsrRPMDiagnosticsID;
 
             // Only lines built from a sales order line have both order number and line number.
-            if (arTranSourceItem.SOOrderLineNbr.HasValue && arTranSourceItem.SOOrderNbr != null && !diagnosticCode.HasValue)
+            if (invoiceLine.SOOrderLineNbr.HasValue && invoiceLine.SOOrderNbr != null && !diagnosticCode.HasValue)
             {
                 // Get the Pricing Settings
                 // Verify the Settings Are OK
@@ -125,17 +125,17 @@ namespace PX.Objects.SO
                 if (RPMSettingExtensions.VerifyRPMPricing(settings))
                 {
                     //search the sales order line and copy pricing info
-                    SOLine localLine = PXSelect<SOLine,
+                    SOLine orderLine = PXSelect<SOLine,
                         Where<SOLine.orderType, Equal<Required<SOLine.orderType>>,
                          And<SOLine.orderNbr, Equal<Required<SOLine.orderNbr>>,
                          And<SOLine.lineNbr, Equal<Required<SOLine.lineNbr>>>>>
-                        >.Select(Base, arTranSourceItem.SOOrderType, arTranSourceItem.SOOrderNbr, (int) arTranSourceItem.SOOrderLineNbr);
+                        >.Select(Base, invoiceLine.SOOrderType, invoiceLine.SOOrderNbr, (int) invoiceLine.SOOrderLineNbr);
 
                     // Order lines never priced by the engine carry no diagnostics ID and are not
                     // copied.
-                    if (localLine != null && localLine.GetExtension<RPMSOLineExtension>().UsrRPMDiagnosticsID.HasValue)
+                    if (orderLine != null && orderLine.GetExtension<RPMSOLineExtension>().UsrRPMDiagnosticsID.HasValue)
                     {
-                        CopyRPMFields(arTranSourceItem, localLine);
+                        CopyRPMFields(invoiceLine, orderLine);
                     }
                 }
 
@@ -190,11 +190,11 @@ namespace PX.Objects.SO
             // current.
             ARTran invoiceLine = Base.Transactions.Current;
             decimal currentAdjustmentValue = currentAdjustment?.AdjustmentAmount ?? 0;
-            decimal modificatorValue = 0;
+            decimal changeInValue = 0;
 
             if (currentAdjustmentValue != newAdjustmentValue)
             {
-                modificatorValue = newAdjustmentValue - currentAdjustmentValue;
+                changeInValue = newAdjustmentValue - currentAdjustmentValue;
             }
 
             decimal currentLinePrice = invoiceLine.CuryUnitPrice.GetValueOrDefault();
@@ -203,19 +203,19 @@ namespace PX.Objects.SO
             // either way.
             if (currentAdjustment.AffectsMargin == true)
             {
-                decimal usrItemRPMItemCost = invoiceLine.GetExtension<RPMARTranExtension>().UsrRPMItemCost.GetValueOrDefault();
-                decimal usrRPMUnitPriceMarginCalculation = invoiceLine.GetExtension<RPMARTranExtension>().UsrRPMUnitPriceMarginCalculation.GetValueOrDefault() + modificatorValue;
+                decimal itemCost = invoiceLine.GetExtension<RPMARTranExtension>().UsrRPMItemCost.GetValueOrDefault();
+                decimal unitPriceMargin = invoiceLine.GetExtension<RPMARTranExtension>().UsrRPMUnitPriceMarginCalculation.GetValueOrDefault() + changeInValue;
 
-                if (usrRPMUnitPriceMarginCalculation != 0) // Prevent divide by zero error, if margin is zero then zero the margin % but leave the unit price alone
+                if (unitPriceMargin != 0) // Prevent divide by zero error, if margin is zero then zero the margin % but leave the unit price alone
                 {
                     // Example: cost 60, margin price 80 gives (80 - 60) / 80 = 0.25.
-                    decimal ItemPriceMargin = (usrRPMUnitPriceMarginCalculation - usrItemRPMItemCost) / usrRPMUnitPriceMarginCalculation;
-                    invoiceLineCache.SetValueExt<RPMARTranExtension.usrRPMUnitPriceMarginCalculation>(invoiceLine, usrRPMUnitPriceMarginCalculation);
-                    invoiceLineCache.SetValueExt<RPMARTranExtension.usrRPMMarginPercent>(invoiceLine, ItemPriceMargin);
+                    decimal margin = (unitPriceMargin - itemCost) / unitPriceMargin;
+                    invoiceLineCache.SetValueExt<RPMARTranExtension.usrRPMUnitPriceMarginCalculation>(invoiceLine, unitPriceMargin);
+                    invoiceLineCache.SetValueExt<RPMARTranExtension.usrRPMMarginPercent>(invoiceLine, margin);
                 }
             }
 
-            currentLinePrice += modificatorValue;
+            currentLinePrice += changeInValue;
             // SetValue skips field events, so the unit price changes without triggering repricing.
             invoiceLineCache.SetValue<ARTran.curyUnitPrice>(invoiceLine, currentLinePrice);
             invoiceLineCache.SetValueExt<RPMARTranExtension.usrRPMModifiedUnitPrice>(invoiceLine, (decimal)currentLinePrice);
