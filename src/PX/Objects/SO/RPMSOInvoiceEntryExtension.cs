@@ -42,7 +42,7 @@ namespace PX.Objects.SO
             // settings and code.
             if (!RPMFormHelper.viewDiagnostics(settings, diagnosticCode))
             {
-                var result = Base.Document.Ask("Warning", "Diagnostics are not available for the line selected.", MessageButtons.OK, MessageIcon.Warning, true);
+                Base.Document.Ask("Warning", "Diagnostics are not available for the line selected.", MessageButtons.OK, MessageIcon.Warning, true);
 
             }
 
@@ -218,7 +218,7 @@ namespace PX.Objects.SO
             currentLinePrice += changeInValue;
             // SetValue skips field events, so the unit price changes without triggering repricing.
             invoiceLineCache.SetValue<ARTran.curyUnitPrice>(invoiceLine, currentLinePrice);
-            invoiceLineCache.SetValueExt<RPMARTranExtension.usrRPMModifiedUnitPrice>(invoiceLine, (decimal)currentLinePrice);
+            invoiceLineCache.SetValueExt<RPMARTranExtension.usrRPMModifiedUnitPrice>(invoiceLine, currentLinePrice);
             invoiceLineCache.IsDirty = true;
 
 
