@@ -106,9 +106,9 @@ namespace PX.Objects.SO
                                 }
                                 else
                                 {
-                                    foreach (SOLine sOLine in Base.Transactions.Select())
+                                    foreach (SOLine line in Base.Transactions.Select())
                                     {
-                                        Base.Transactions.Cache.SetValueExt<RPMSOLineExtension.usrRPMCustomerPriceClassID>(sOLine, null);
+                                        Base.Transactions.Cache.SetValueExt<RPMSOLineExtension.usrRPMCustomerPriceClassID>(line, null);
                                     }
                                 }
                             }
@@ -328,7 +328,7 @@ namespace PX.Objects.SO
             int? diagnosticsRecordID = currentLine?.GetExtension<RPMSOLineExtension>()?.UsrRPMDiagnosticsID;
             if(!RPMFormHelper.viewDiagnostics(rpmSetting, diagnosticsRecordID))
             {
-                var result = Base.Document.Ask("Warning", "Diagnostics are not available for the line selected.", MessageButtons.OK, MessageIcon.Warning);
+                Base.Document.Ask("Warning", "Diagnostics are not available for the line selected.", MessageButtons.OK, MessageIcon.Warning);
             }
             return adapter.Get();
         }
