@@ -279,7 +279,7 @@ namespace PX.Objects.AR
           string uOM, DateTime date, decimal price)
         {
             // Stays zero on every path that gets no usable price.
-            decimal modifiedPrice = new decimal();
+            decimal modifiedPrice = 0m;
 
             // The price class passed in is replaced by the one stored on the line's extension.
             custPriceClass = RetrieveCustomerPriceClass(documentLine);
@@ -954,7 +954,7 @@ namespace PX.Objects.AR
             // never keeps stale adjustments, even when the response is empty.
             DeleteAdjustmentLines(RetrieveTransactionType(documentLine), refNbr, lineNbr);
 
-            decimal modifiedUnitPrice = new decimal();
+            decimal modifiedUnitPrice = 0m;
             
             if (!string.IsNullOrWhiteSpace(outputXML))
             {
@@ -1011,7 +1011,7 @@ namespace PX.Objects.AR
             var modifiesUnitPrice = priceAdjustment.SelectSingleNode("AdjustmentModifiesUnitPrice").InnerText == "1";
             var trackAdjustments = false;
 
-            decimal? amount = new decimal?();
+            decimal? amount = null;
 
             if (Decimal.TryParse(priceAdjustment.SelectSingleNode("PriceAdjustmentAmount").InnerText, NumberStyles.Number, CultureInfo.InvariantCulture, out var value))
             {
@@ -1042,26 +1042,26 @@ namespace PX.Objects.AR
                 creditSU = creditGL[1];
             }
 
-            int? debitGLAcct = new int?();
+            int? debitGLAcct = null;
             // Non-numeric account text leaves the ID null and the field unset.
             if (Int32.TryParse(debitAccount, out var debitGLAcctId))
             {
                 debitGLAcct = debitGLAcctId;
             }
 
-            int? debitSubaccount = new int?();
+            int? debitSubaccount = null;
             if (Int32.TryParse(debitSU, out var debitSubaccountId))
             {
                 debitSubaccount = debitSubaccountId;
             }
 
-            int? creditGLAcct = new int?();
+            int? creditGLAcct = null;
             if (Int32.TryParse(creditAccount, out var creditGLAcctId))
             {
                 creditGLAcct = creditGLAcctId;
             }
 
-            int? creditSubaccount = new int?();
+            int? creditSubaccount = null;
             if (Int32.TryParse(creditSU, out var creditSubaccountId))
             {
                 creditSubaccount = creditSubaccountId;
@@ -1224,7 +1224,7 @@ namespace PX.Objects.AR
         /// <returns></returns>
         private decimal? RetrieveLineQuantityAmount(IBqlTable documentLine)
         {
-            decimal? Qty = new decimal?();
+            decimal? Qty = null;
 
             var name = documentLine.GetType()?.Name;
             switch (name)
@@ -1256,7 +1256,7 @@ namespace PX.Objects.AR
         /// <returns></returns>
         private DateTime? RetrieveDateBasedOnType(PXGraph currentGraph, IBqlTable documentLine, RPMSetting rPMSetting)
         {
-            DateTime? documentDate = new DateTime?();
+            DateTime? documentDate = null;
 
             var name = documentLine.GetType()?.Name;
             switch (name)
@@ -1432,7 +1432,7 @@ namespace PX.Objects.AR
             var diagnosticsID = Int32.Parse(documentLineNode.SelectSingleNode("PricingDiagnosticRunID").InnerText);
 
             INItemCost inventoryCost = PXSelect<INItemCost, Where<INItemCost.inventoryID, Equal<Required<ARTran.inventoryID>>>>.Select(currentGraph, inventoryID);
-            decimal marginPct = new decimal();
+            decimal marginPct = 0m;
             decimal lastCost = inventoryCost?.LastCost ?? 0.00m;
             // Margin base is the price less the margin-only adjustments. For example, price 20.00
             // with 3.50 in adjustments and cost 10.00 gives 16.50 and (16.50 - 10.00) / 16.50 ≈
