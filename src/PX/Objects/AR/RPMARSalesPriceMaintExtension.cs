@@ -76,7 +76,7 @@ namespace PX.Objects.AR
         /// <param name="UOM"></param>
         /// <param name="date"></param>
         /// <param name="isFairValue"></param>
-        /// <param name="taxCalcMode0"></param>
+        /// <param name="taxCalcMode"></param>
         /// <param name="baseMethod"></param>
         /// <returns>SalesPriceItem</returns>
         [PXOverride]
@@ -94,12 +94,12 @@ namespace PX.Objects.AR
                 string UOM,
                 DateTime date,
                 bool isFairValue,
-                string taxCalcMode0,
+                string taxCalcMode,
                 FindSalesPriceDelegate baseMethod)
         {
             // handle base call initially so we have the information from that if needed.
             ARSalesPriceMaint.SalesPriceItem baseReturn = baseMethod(sender, custPriceClass, customerID, inventoryID, lotSerialNbr, siteID,
-                baseCuryID, curyID, quantity, UOM, date, isFairValue, taxCalcMode0);
+                baseCuryID, curyID, quantity, UOM, date, isFairValue, taxCalcMode);
             // The graph of the screen that started pricing, taken from a slot. Queries below run
             // against it, so a lookup reached without this slot set would fail on the first
             // select.
@@ -117,17 +117,17 @@ namespace PX.Objects.AR
             {
                 // Only lines placed on this slot by the calling screen get external pricing;
                 // without it the base result is returned unchanged.
-                var currentDocument = PXContext.GetSlot<IBqlTable>("RPMDocumentLine");
-                if (currentDocument != null)
+                var documentLine = PXContext.GetSlot<IBqlTable>("RPMDocumentLine");
+                if (documentLine != null)
                 {
                     // A null ManualPrice counts as not manual. A manually priced line keeps its
                     // base price and the service is never called.
-                    bool manualPrice = ((bool?)currentDocument.GetPropertyValue<object>("ManualPrice")).GetValueOrDefault();
+                    bool manualPrice = ((bool?)documentLine.GetPropertyValue<object>("ManualPrice")).GetValueOrDefault();
                     if (!manualPrice)
                     {
                         // Branch resolution order: the line's own branch, then the calling graph's
                         // branch, then this graph's branch.
-                        var branchId = (int?)currentDocument.GetPropertyValue<object>("BranchID") ?? currentGraph.Accessinfo?.BranchID ?? Base.Accessinfo.BranchID;
+                        var branchId = (int?)documentLine.GetPropertyValue<object>("BranchID") ?? currentGraph.Accessinfo?.BranchID ?? Base.Accessinfo.BranchID;
 
                         if (branchId != null)
                         {
@@ -157,8 +157,8 @@ namespace PX.Objects.AR
 
                                 // Multi-line mode prices the whole document in one request and
                                 // reuses the cached response for every following line.
-                                var recalcWithMutliline = PXContext.GetSlot<bool?>("RPMRecalcWithMultiLine");
-                                if (recalcWithMutliline == true)
+                                var recalcWithMultiLine = PXContext.GetSlot<bool?>("RPMRecalcWithMultiLine");
+                                if (recalcWithMultiLine == true)
                                 {
                                     // The first line in a recalculation builds and sends the
                                     // request; later lines find the response already in the slot
@@ -176,20 +176,20 @@ namespace PX.Objects.AR
                                             XmlDocument inputDoc = new XmlDocument();
                                             XmlNode dNode = inputDoc.CreateElement("Document");
                                             inputDoc.AppendChild(dNode);
-                                            foreach (var e in enumerable)
+                                            foreach (var item in enumerable)
                                             {
                                                 // Each item is cast to PXResult; element 0 is taken
                                                 // as the document line to send.
-                                                var obj = (PXResult)e;
-                                                if (obj != null)
+                                                var result = (PXResult)item;
+                                                if (result != null)
                                                 {
-                                                    if (obj[0] != null)
+                                                    if (result[0] != null)
                                                     {
-                                                        var dLine = (IBqlTable)obj[0];
+                                                        var dLine = (IBqlTable)result[0];
                                                         // Each line goes out with its own base price, looked
                                                         // up as the current line's was.
                                                         decimal linePrice = baseMethod(sender, custPriceClass, customerID, dLine.GetPropertyValue<int?>("InventoryID"), dLine.GetPropertyValue<string>("LotSerialNbr"),
-                                                            dLine.GetPropertyValue<int?>("SiteID"), baseCuryID, prevCuryID, RetrieveLineQuantityAmount(dLine), dLine.GetPropertyValue<string>("UOM"), date, isFairValue, taxCalcMode0)?.Price ?? 0m;
+                                                            dLine.GetPropertyValue<int?>("SiteID"), baseCuryID, prevCuryID, RetrieveLineQuantityAmount(dLine), dLine.GetPropertyValue<string>("UOM"), date, isFairValue, taxCalcMode)?.Price ?? 0m;
                                                         // Option 1 sends readable codes (customer and item
                                                         // numbers, UOM name); any other value sends internal
                                                         // numeric IDs.
@@ -205,9 +205,7 @@ namespace PX.Objects.AR
                                                 }
                                             }
 
-                                            var Xml = inputDoc.OuterXml.ToString();
-
-                                            var response = RPMWebServicesHelper.CallGetPriceService(Xml, rpmSetting);
+                                            var response = RPMWebServicesHelper.CallGetPriceService(inputDoc.OuterXml, rpmSetting);
                                             _fullDocumentResponse = response.Content.ReadAsStringAsync().Result;
                                             // The response is cached, so later lines in the same
                                             // recalculation do not retry the call.
@@ -219,20 +217,20 @@ namespace PX.Objects.AR
                                             if (!response.IsSuccessStatusCode)
                                             {
                                                 var message = RPMFormHelper.HandleJsonError(_fullDocumentResponse);
-                                                sender.RaiseExceptionHandling<RPMCROpportunityProductsExtensions.usrRPMCustomerPriceClassID>(currentDocument, false,
-                                                    new PXSetPropertyException(currentDocument, message, PXErrorLevel.Error));
+                                                sender.RaiseExceptionHandling<RPMCROpportunityProductsExtensions.usrRPMCustomerPriceClassID>(documentLine, false,
+                                                    new PXSetPropertyException(documentLine, message, PXErrorLevel.Error));
                                                 throw new PXException(message);
                                             }
                                         }
                                     }
                                     // Pulls this line's price out of the full response by LineNbr.
                                     // A line missing from the response gets a price of zero.
-                                    price = ProcessResponse(sender, currentGraph, _fullDocumentResponse, currentDocument, inventoryID.Value);
+                                    price = ProcessResponse(sender, currentGraph, _fullDocumentResponse, documentLine, inventoryID.Value);
                                 }
                                 else
                                 {
                                     // Single-line mode sends a request for this line alone.
-                                    price = GetPriceForSingleLine(sender, currentGraph, rpmSetting, currentDocument, custPriceClass,
+                                    price = GetPriceForSingleLine(sender, currentGraph, rpmSetting, documentLine, custPriceClass,
                                     customerID, inventoryID, siteID, curyID, quantity, UOM, date, price);
                                     // The value is read but not used.
                                     var recalcFromDialog = PXContext.GetSlot<bool?>("RPMRecalcFromDialog");
@@ -281,13 +279,13 @@ namespace PX.Objects.AR
           string uOM, DateTime date, decimal price)
         {
             // Stays zero on every path that gets no usable price.
-            decimal modifiedPrice = new decimal();
+            decimal modifiedPrice = 0m;
 
             // The price class passed in is replaced by the one stored on the line's extension.
             custPriceClass = RetrieveCustomerPriceClass(documentLine);
             // Pricing mode 1 needs a price class. Without one, a warning is queued and zero is
             // returned with no service call.
-            if (rPMSetting.PricingModeID == 1 && String.IsNullOrWhiteSpace(custPriceClass))
+            if (rPMSetting.PricingModeID == PricingModeIDAttribute.CustomerPriceClass && String.IsNullOrWhiteSpace(custPriceClass))
             {
                 SetErrorMessageSlot("Warning", "When using Static pricing with RPM, a Customer Price Class is required.");
                 return modifiedPrice;
@@ -309,10 +307,8 @@ namespace PX.Objects.AR
                 AddDocumentLine(currentGraph, rPMSetting, documentLine, custPriceClass, customerID, inventoryID, siteID, curyID, quantity, uOM, date, price, ref inputDoc);
             }
 
-            var Xml = inputDoc.OuterXml.ToString();
-
             // call web service
-            var response = RPMWebServicesHelper.CallGetPriceService(Xml, rPMSetting);
+            var response = RPMWebServicesHelper.CallGetPriceService(inputDoc.OuterXml, rPMSetting);
 
             // The response is read synchronously by blocking on the task result.
             _fullDocumentResponse = response.Content.ReadAsStringAsync().Result;
@@ -370,10 +366,10 @@ namespace PX.Objects.AR
             // other mode omits the text but still adds the element.
             switch (rPMSetting.PricingModeID)
             {
-                case 0:
+                case PricingModeIDAttribute.Customer:
                     priceGroupIDNode.InnerText = string.Empty;
                     break;
-                case 1:
+                case PricingModeIDAttribute.CustomerPriceClass:
                     if (string.IsNullOrEmpty(custPriceClass))
                     {
                         // Drops the half-built line so the request holds no line without a
@@ -384,7 +380,7 @@ namespace PX.Objects.AR
 
                     priceGroupIDNode.InnerText = custPriceClass;
                     break;
-                case 2:
+                case PricingModeIDAttribute.Warehouse:
                     priceGroupIDNode.InnerText = custPriceClass;
                     break;
             }
@@ -483,8 +479,6 @@ namespace PX.Objects.AR
                         // Standard mappings read the raw value from the line, falling back to the
                         // cache's Current record when the line's value is null.
                         var val = dataClassCache.GetValue(documentLine, dataField) ?? dataClassCache.GetValue(dataClassCache.Current, dataField);
-                        // This value is not used.
-                        var cur = dataClassCache.GetValue(dataClassCache.Current, dataField);
                         if (val != null)
                         {
 
@@ -528,10 +522,10 @@ namespace PX.Objects.AR
             var custPriceClass = RetrieveCustomerPriceClass(documentLine);
             switch (rPMSetting.PricingModeID)
             {
-                case 0:
+                case PricingModeIDAttribute.Customer:
                     priceGroupIDNode.InnerText = string.Empty;
                     break;
-                case 1:
+                case PricingModeIDAttribute.CustomerPriceClass:
                     if (string.IsNullOrEmpty(custPriceClass))
                     {
                         dNode.RemoveChild(dLineNode);
@@ -540,7 +534,7 @@ namespace PX.Objects.AR
 
                     priceGroupIDNode.InnerText = custPriceClass;
                     break;
-                case 2:
+                case PricingModeIDAttribute.Warehouse:
                     priceGroupIDNode.InnerText = custPriceClass;
                     break;
             }
@@ -632,7 +626,6 @@ namespace PX.Objects.AR
                     else
                     {
                         var val = dataClassCache.GetValue(documentLine, dataField) ?? dataClassCache.GetValue(dataClassCache.Current, dataField);
-                        var cur = dataClassCache.GetValue(dataClassCache.Current, dataField);
                         if (val != null)
                         {
 
@@ -682,10 +675,10 @@ namespace PX.Objects.AR
             XmlNode priceGroupIDNode = inputDoc.CreateElement("PriceScheduleID");
             switch (rPMSetting.PricingModeID)
             {
-                case 0:
+                case PricingModeIDAttribute.Customer:
                     priceGroupIDNode.InnerText = string.Empty;
                     break;
-                case 1:
+                case PricingModeIDAttribute.CustomerPriceClass:
                     if (string.IsNullOrEmpty(custPriceClass))
                     {
                         dNode.RemoveChild(dLineNode);
@@ -694,7 +687,7 @@ namespace PX.Objects.AR
 
                     priceGroupIDNode.InnerText = custPriceClass;
                     break;
-                case 2:
+                case PricingModeIDAttribute.Warehouse:
 
                     priceGroupIDNode.InnerText = custPriceClass;
                     break;
@@ -827,10 +820,10 @@ namespace PX.Objects.AR
             var custPriceClass = RetrieveCustomerPriceClass(documentLine);
             switch (rPMSetting.PricingModeID)
             {
-                case 0:
+                case PricingModeIDAttribute.Customer:
                     priceGroupIDNode.InnerText = string.Empty;
                     break;
-                case 1:
+                case PricingModeIDAttribute.CustomerPriceClass:
                     if (string.IsNullOrEmpty(custPriceClass))
                     {
                         dNode.RemoveChild(dLineNode);
@@ -839,7 +832,7 @@ namespace PX.Objects.AR
 
                     priceGroupIDNode.InnerText = custPriceClass;
                     break;
-                case 2:
+                case PricingModeIDAttribute.Warehouse:
                     priceGroupIDNode.InnerText = custPriceClass;
                     break;
             }
@@ -931,7 +924,6 @@ namespace PX.Objects.AR
                     else
                     {
                         var val = dataClassCache.GetValue(documentLine, dataField) ?? dataClassCache.GetValue(dataClassCache.Current, dataField);
-                        var cur = dataClassCache.GetValue(dataClassCache.Current, dataField);
                         if (val != null)
                         {
 
@@ -962,7 +954,7 @@ namespace PX.Objects.AR
             // never keeps stale adjustments, even when the response is empty.
             DeleteAdjustmentLines(RetrieveTransactionType(documentLine), refNbr, lineNbr);
 
-            decimal modifiedUnitPrice = new decimal();
+            decimal modifiedUnitPrice = 0m;
             
             if (!string.IsNullOrWhiteSpace(outputXML))
             {
@@ -977,7 +969,7 @@ namespace PX.Objects.AR
                     var documentLineId = dl.SelectSingleNode("DocumentLineID").InnerText;
                     // int.Parse throws on a non-numeric ID. A null lineNbr never matches, so
                     // nothing is applied.
-                    if (!string.IsNullOrWhiteSpace(documentLineId) && int.Parse(documentLineId) == (lineNbr ?? null))
+                    if (!string.IsNullOrWhiteSpace(documentLineId) && int.Parse(documentLineId) == lineNbr)
                     {
                         decimal totalMarginAmount = 0.00m;
                         // Margin-only adjustments are summed while the adjustment records are
@@ -985,9 +977,9 @@ namespace PX.Objects.AR
                         var priceAdjustments = dl.SelectNodes("PriceAdjustments/PriceAdjustment");
                         if (priceAdjustments != null && priceAdjustments.Count > 0)
                         {
-                            foreach (XmlNode a in priceAdjustments)
+                            foreach (XmlNode priceAdjustment in priceAdjustments)
                             {
-                                CreateAdjustmentLine(currentGraph, a, documentLine, ref totalMarginAmount);
+                                CreateAdjustmentLine(currentGraph, priceAdjustment, documentLine, ref totalMarginAmount);
                             }
                         }
 
@@ -1014,12 +1006,12 @@ namespace PX.Objects.AR
         {
             var name = priceAdjustment.SelectSingleNode("PriceAdjustmentName").InnerText;
             // Flags are true only for the exact text "1".
-            var isEditable = priceAdjustment.SelectSingleNode("UserCanEdit").InnerText == "1" ? true : false;
-            var affectsMargin = priceAdjustment.SelectSingleNode("AdjustmentAffectsMargins").InnerText == "1" ? true : false;
-            var modifiesUnitPrice = priceAdjustment.SelectSingleNode("AdjustmentModifiesUnitPrice").InnerText == "1" ? true : false;
+            var isEditable = priceAdjustment.SelectSingleNode("UserCanEdit").InnerText == "1";
+            var affectsMargin = priceAdjustment.SelectSingleNode("AdjustmentAffectsMargins").InnerText == "1";
+            var modifiesUnitPrice = priceAdjustment.SelectSingleNode("AdjustmentModifiesUnitPrice").InnerText == "1";
             var trackAdjustments = false;
 
-            decimal? amount = new decimal?();
+            decimal? amount = null;
 
             if (Decimal.TryParse(priceAdjustment.SelectSingleNode("PriceAdjustmentAmount").InnerText, NumberStyles.Number, CultureInfo.InvariantCulture, out var value))
             {
@@ -1050,26 +1042,26 @@ namespace PX.Objects.AR
                 creditSU = creditGL[1];
             }
 
-            int? debitGLAcct = new int?();
+            int? debitGLAcct = null;
             // Non-numeric account text leaves the ID null and the field unset.
             if (Int32.TryParse(debitAccount, out var debitGLAcctId))
             {
                 debitGLAcct = debitGLAcctId;
             }
 
-            int? debitSubaccount = new int?();
+            int? debitSubaccount = null;
             if (Int32.TryParse(debitSU, out var debitSubaccountId))
             {
                 debitSubaccount = debitSubaccountId;
             }
 
-            int? creditGLAcct = new int?();
+            int? creditGLAcct = null;
             if (Int32.TryParse(creditAccount, out var creditGLAcctId))
             {
                 creditGLAcct = creditGLAcctId;
             }
 
-            int? creditSubaccount = new int?();
+            int? creditSubaccount = null;
             if (Int32.TryParse(creditSU, out var creditSubaccountId))
             {
                 creditSubaccount = creditSubaccountId;
@@ -1077,28 +1069,28 @@ namespace PX.Objects.AR
 
             RPMLineAdjustment newAdjustmentLine = new RPMLineAdjustment();
 
-            if (amount != null && amount != null)
+            if (amount != null)
             {
                 newAdjustmentLine.AdjustmentAmount = amount;
                 newAdjustmentLine.OriginalAdjustmentAmount = amount;
             }
             newAdjustmentLine.AffectsMargin = affectsMargin;
-            if (creditGLAcct != null && creditGLAcct != null)
+            if (creditGLAcct != null)
             {
                 newAdjustmentLine.CreditGLAccountID = creditGLAcct;
                 // Adjustments are tracked whenever either a debit or a credit account parsed.
                 trackAdjustments = true;
             }
-            if (creditSubaccount != null && creditSubaccount != null)
+            if (creditSubaccount != null)
             {
                 newAdjustmentLine.CreditSubaccount = creditSubaccount;
             }
-            if (debitGLAcct != null && debitGLAcct != null)
+            if (debitGLAcct != null)
             {
                 newAdjustmentLine.DebitGLAccountID = debitGLAcct;
                 trackAdjustments = true;
             }
-            if (debitSubaccount != null && debitSubaccount != null)
+            if (debitSubaccount != null)
             {
                 newAdjustmentLine.DebitSubaccount = debitSubaccount;
             }
@@ -1117,10 +1109,9 @@ namespace PX.Objects.AR
             var dataView = PXContext.GetSlot<object>("RPMLineAdjustmentsDataView");
             var parameters = new object[] { newAdjustmentLine  };
             MethodInfo theMethod = dataView.GetType().GetMethod("Insert", new Type[] { typeof(RPMLineAdjustment) });
-            var ret = theMethod.Invoke(dataView, parameters);
+            var insertedObject = theMethod.Invoke(dataView, parameters);
 
-            var insertedObject = ret as RPMLineAdjustment;
-            return insertedObject;
+            return insertedObject as RPMLineAdjustment;
         }
 
         /// <summary>
@@ -1233,7 +1224,7 @@ namespace PX.Objects.AR
         /// <returns></returns>
         private decimal? RetrieveLineQuantityAmount(IBqlTable documentLine)
         {
-            decimal? Qty = new decimal?();
+            decimal? Qty = null;
 
             var name = documentLine.GetType()?.Name;
             switch (name)
@@ -1265,7 +1256,7 @@ namespace PX.Objects.AR
         /// <returns></returns>
         private DateTime? RetrieveDateBasedOnType(PXGraph currentGraph, IBqlTable documentLine, RPMSetting rPMSetting)
         {
-            DateTime? documentDate = new DateTime?();
+            DateTime? documentDate = null;
 
             var name = documentLine.GetType()?.Name;
             switch (name)
@@ -1273,13 +1264,13 @@ namespace PX.Objects.AR
                 case "ARTran":
                     switch (rPMSetting.InvoiceBasisDateID)
                     {
-                        case 0:
+                        case InvoiceBasisDateIDAttribute.InvoiceDate:
                             documentDate = documentLine.GetPropertyValue<DateTime?>("DocDate");
                             break;
-                        case 1:
+                        case InvoiceBasisDateIDAttribute.InvoiceDueDate:
                             documentDate = documentLine.GetPropertyValue<DateTime?>("DueDate");
                             break;
-                        case 2:
+                        case InvoiceBasisDateIDAttribute.DiscountDate:
                             documentDate = documentLine.GetPropertyValue<DateTime?>("DiscDate");
                             break;
                         default:
@@ -1290,7 +1281,7 @@ namespace PX.Objects.AR
                 case "FSAppointmentDet":
                     switch (rPMSetting.UsrServiceOrderBasisDateID)
                     {
-                        case 1:
+                        case ServiceOrderBasisDateIDAttribute.ScheduledDate:
                             documentDate = documentLine.GetPropertyValue<DateTime?>("ScheduledDateTimeBegin");
                             break;
                         default:
@@ -1326,19 +1317,19 @@ namespace PX.Objects.AR
                 case "SOLine":
                     switch (rPMSetting.SalesOrderBasisDateID)
                     {
-                        case 0:
+                        case SalesOrderBasisDateIDAttribute.OrderDate:
                             documentDate = documentLine.GetPropertyValue<DateTime?>("OrderDate");
                             break;
-                        case 1:
+                        case SalesOrderBasisDateIDAttribute.RequestDate:
                             documentDate = documentLine.GetPropertyValue<DateTime?>("RequestDate");
                             break;
-                        case 2:
+                        case SalesOrderBasisDateIDAttribute.DueDate:
                             documentDate = documentLine.GetPropertyValue<DateTime?>("DueDate");
                             break;
-                        case 3:
+                        case SalesOrderBasisDateIDAttribute.InvoiceDate:
                             documentDate = documentLine.GetPropertyValue<DateTime?>("InvoiceDate");
                             break;
-                        case 4:
+                        case SalesOrderBasisDateIDAttribute.ShipDate:
                             documentDate = documentLine.GetPropertyValue<DateTime?>("ShipDate");
                             break;
                         default:
@@ -1437,11 +1428,11 @@ namespace PX.Objects.AR
             // ModifiedUnitPrice and PricingDiagnosticRunID must be numeric, or Parse throws.
             var newPrice = decimal.Parse(documentLineNode.SelectSingleNode("ModifiedUnitPrice").InnerText, CultureInfo.InvariantCulture);
             var PriceGroupId = documentLineNode.SelectSingleNode("PriceScheduleID").InnerText;
-            var priceWasFound = documentLineNode.SelectSingleNode("PriceWasFound").InnerText == "1" ? true : false;
+            var priceWasFound = documentLineNode.SelectSingleNode("PriceWasFound").InnerText == "1";
             var diagnosticsID = Int32.Parse(documentLineNode.SelectSingleNode("PricingDiagnosticRunID").InnerText);
 
             INItemCost inventoryCost = PXSelect<INItemCost, Where<INItemCost.inventoryID, Equal<Required<ARTran.inventoryID>>>>.Select(currentGraph, inventoryID);
-            decimal marginPct = new decimal();
+            decimal marginPct = 0m;
             decimal lastCost = inventoryCost?.LastCost ?? 0.00m;
             // Margin base is the price less the margin-only adjustments. For example, price 20.00
             // with 3.50 in adjustments and cost 10.00 gives 16.50 and (16.50 - 10.00) / 16.50 ≈
