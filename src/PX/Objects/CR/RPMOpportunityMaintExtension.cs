@@ -37,12 +37,10 @@ namespace PX.Objects.CR
             // recalculation.
             PXContext.SetSlot<string>("RPMFullResponse", string.Empty);
             RPMSetting rpmConfiguration = PXSelect<RPMSetting, Where<RPMSetting.branchID, Equal<Current<AccessInfo.branchID>>>>.Select(Base);
-            bool shouldVerifyRPMPricing = rpmConfiguration.VerifyRPMPricing();
-            if (shouldVerifyRPMPricing)
+            if (rpmConfiguration.VerifyRPMPricing())
             {
                 string target = Base3.recalcdiscountsfilter.Current.RecalcTarget;
-                bool flag = target.Equals("ALL");
-                if (flag)
+                if (target.Equals("ALL"))
                 {
                     // When recalculating the whole document, all product lines of the quote are
                     // handed through a slot so the pricing call can price them in one request.
@@ -53,30 +51,25 @@ namespace PX.Objects.CR
                     });
                     PXContext.SetSlot<object>("RPMFullDocument", searchResult);
                 }
-                int? pricingMode = rpmConfiguration.PricingModeID;
-                int customer = 2;
                 // Pricing mode 2 asks through the panel how to handle the customer price class
                 // before recalculating.
-                bool flag2 = pricingMode.GetValueOrDefault() == customer & pricingMode != null;
-                if (flag2)
+                if (rpmConfiguration.PricingModeID == RPMPricingMode.Hybrid)
                 {
                     WebDialogResult webDialogResult = RPMHybridPromptPanel.AskExt();
-                    bool flag3 = webDialogResult == WebDialogResult.OK;
-                    if (flag3)
+                    if (webDialogResult == WebDialogResult.OK)
                     {
-                        bool flag4 = target.Equals("LNE");
-                        if (flag4)
+                        if (target.Equals("LNE"))
                         {
-                            CROpportunityProducts row2 = Base.Products.Current;
+                            CROpportunityProducts line = Base.Products.Current;
                             // Choosing OK clears the price class, either on the current line only
                             // ("LNE") or on every line.
-                            Base.Products.Cache.SetValueExt<RPMCROpportunityProductsExtensions.usrRPMCustomerPriceClassID>(row2, null);
+                            Base.Products.Cache.SetValueExt<RPMCROpportunityProductsExtensions.usrRPMCustomerPriceClassID>(line, null);
                         }
                         else
                         {
-                            foreach (CROpportunityProducts item in Base.Products.Select())
+                            foreach (CROpportunityProducts line in Base.Products.Select())
                             {
-                                Base.Products.Cache.SetValueExt<RPMCROpportunityProductsExtensions.usrRPMCustomerPriceClassID>(item, null);
+                                Base.Products.Cache.SetValueExt<RPMCROpportunityProductsExtensions.usrRPMCustomerPriceClassID>(line, null);
                             }
                         }
                     }
@@ -84,27 +77,23 @@ namespace PX.Objects.CR
                     {
                         // Choosing Ignore keeps the existing classes but flags lines that have
                         // none. Other dialog results change nothing here.
-                        bool flag5 = webDialogResult == WebDialogResult.Ignore;
-                        if (flag5)
+                        if (webDialogResult == WebDialogResult.Ignore)
                         {
-                            bool flag6 = target.Equals("LNE");
-                            if (flag6)
+                            if (target.Equals("LNE"))
                             {
-                                CROpportunityProducts row = Base.Products.Current;
-                                bool flag7 = row.GetExtension<RPMCROpportunityProductsExtensions>().UsrRPMCustomerPriceClassID == null;
-                                if (flag7)
+                                CROpportunityProducts line = Base.Products.Current;
+                                if (line.GetExtension<RPMCROpportunityProductsExtensions>().UsrRPMCustomerPriceClassID == null)
                                 {
-                                    PXUIFieldAttribute.SetError<RPMCROpportunityProductsExtensions.usrRPMCustomerPriceClassID>(Base.Products.Cache, row, "When using Static pricing with RPM, a Customer Price Class is required.");
+                                    PXUIFieldAttribute.SetError<RPMCROpportunityProductsExtensions.usrRPMCustomerPriceClassID>(Base.Products.Cache, line, "When using Static pricing with RPM, a Customer Price Class is required.");
                                 }
                             }
                             else
                             {
-                                foreach (CROpportunityProducts item2 in Base.Products.Select())
+                                foreach (CROpportunityProducts line in Base.Products.Select())
                                 {
-                                    bool flag8 = item2.GetExtension<RPMCROpportunityProductsExtensions>().UsrRPMCustomerPriceClassID == null;
-                                    if (flag8)
+                                    if (line.GetExtension<RPMCROpportunityProductsExtensions>().UsrRPMCustomerPriceClassID == null)
                                     {
-                                        PXUIFieldAttribute.SetError<RPMCROpportunityProductsExtensions.usrRPMCustomerPriceClassID>(Base.Products.Cache, item2, "When using Static pricing with RPM, a Customer Price Class is required.");
+                                        PXUIFieldAttribute.SetError<RPMCROpportunityProductsExtensions.usrRPMCustomerPriceClassID>(Base.Products.Cache, line, "When using Static pricing with RPM, a Customer Price Class is required.");
                                     }
                                 }
                             }
@@ -114,11 +103,11 @@ namespace PX.Objects.CR
             }
             // The base recalculation runs inside the slots set above. The slots are cleared
             // afterwards so they do not leak into later requests.
-            IEnumerable enumerable = baseMethod.Invoke(adapter);
+            IEnumerable baseResult = baseMethod.Invoke(adapter);
             PXContext.ClearSlot("RPMFullDocument");
             PXContext.ClearSlot("RPMFullResponse");
             PXContext.ClearSlot("RPMRecalcWithMultiLine");
-            return enumerable;
+            return baseResult;
 		}
 
         [PXOverride]
