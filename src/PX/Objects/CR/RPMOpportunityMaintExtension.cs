@@ -115,8 +115,8 @@ namespace PX.Objects.CR
         {
             // An existing slot value wins, so an outer caller that already set the flag is not
             // overridden. The slot is cleared after the base call either way.
-            bool? val = PXContext.GetSlot<bool?>("RPMRecalculatePrice");
-            if (!val.HasValue)
+            bool? recalculatePrice = PXContext.GetSlot<bool?>("RPMRecalculatePrice");
+            if (!recalculatePrice.HasValue)
             {
                 PXContext.SetSlot<bool>("RPMRecalculatePrice", filter.RecalculatePrices.Value);
             }
@@ -133,20 +133,19 @@ namespace PX.Objects.CR
             {
                 graph.RowInserting.AddHandler<ARTran>(delegate (PXCache cache, PXRowInsertingEventArgs args)
                 {
-                    bool? val = PXContext.GetSlot<bool?>("RPMRecalculatePrice");
-                    bool flag;
+                    bool? recalculatePrice = PXContext.GetSlot<bool?>("RPMRecalculatePrice");
+                    bool keepPrices;
                     // When no slot is set, lines keep their normal pricing. Only an explicit "do
                     // not recalculate" keeps the opportunity prices.
-                    if (val != null)
+                    if (recalculatePrice != null)
                     {
-                        flag = !val.Value;
+                        keepPrices = !recalculatePrice.Value;
                     }
                     else
                     {
-                        flag = false;
+                        keepPrices = false;
                     }
-                    bool flag2 = flag;
-                    if (flag2)
+                    if (keepPrices)
                     {
                         ARTran newARTran = (ARTran)args.Row;
                         // The line is marked manual so the invoice keeps the carried-over price
@@ -168,8 +167,8 @@ namespace PX.Objects.CR
         {
             // Same rule as for invoices: an existing slot value wins, and the flag is cleared
             // after the base call.
-            bool? val = PXContext.GetSlot<bool?>("RPMRecalculatePrice");
-            if (!val.HasValue)
+            bool? recalculatePrice = PXContext.GetSlot<bool?>("RPMRecalculatePrice");
+            if (!recalculatePrice.HasValue)
             {
                 PXContext.SetSlot<bool>("RPMRecalculatePrice", filter.RecalculatePrices.Value);
             }
@@ -186,18 +185,17 @@ namespace PX.Objects.CR
             {
                 graph.RowInserting.AddHandler<SOLine>(delegate (PXCache cache, PXRowInsertingEventArgs args)
                 {
-                    bool? val = PXContext.GetSlot<bool?>("RPMRecalculatePrice");
-                    bool flag;
-                    if (val != null)
+                    bool? recalculatePrice = PXContext.GetSlot<bool?>("RPMRecalculatePrice");
+                    bool keepPrices;
+                    if (recalculatePrice != null)
                     {
-                        flag = !val.Value;
+                        keepPrices = !recalculatePrice.Value;
                     }
                     else
                     {
-                        flag = false;
+                        keepPrices = false;
                     }
-                    bool flag2 = flag;
-                    if (flag2)
+                    if (keepPrices)
                     {
                         SOLine newSOLine = (SOLine)args.Row;
                         cache.SetValue<SOLine.manualPrice>(newSOLine, true);
@@ -214,8 +212,8 @@ namespace PX.Objects.CR
         {
             // Same rule as for orders and invoices: an existing slot value wins, and the flag is
             // cleared after the base call.
-            bool? val = PXContext.GetSlot<bool?>("RPMRecalculatePrice");
-            if (!val.HasValue)
+            bool? recalculatePrice = PXContext.GetSlot<bool?>("RPMRecalculatePrice");
+            if (!recalculatePrice.HasValue)
             {
                 PXContext.SetSlot<bool>("RPMRecalculatePrice", param.RecalculatePrices.Value);
             }
@@ -232,18 +230,17 @@ namespace PX.Objects.CR
             {
                 graph.RowInserting.AddHandler<CROpportunityProducts>(delegate (PXCache cache, PXRowInsertingEventArgs args)
                 {
-                    bool? val = PXContext.GetSlot<bool?>("RPMRecalculatePrice");
-                    bool flag;
-                    if (val != null)
+                    bool? recalculatePrice = PXContext.GetSlot<bool?>("RPMRecalculatePrice");
+                    bool keepPrices;
+                    if (recalculatePrice != null)
                     {
-                        flag = !val.Value;
+                        keepPrices = !recalculatePrice.Value;
                     }
                     else
                     {
-                        flag = false;
+                        keepPrices = false;
                     }
-                    bool flag2 = flag;
-                    if (flag2)
+                    if (keepPrices)
                     {
                         CROpportunityProducts newQuoteLine = (CROpportunityProducts)args.Row;
                         cache.SetValue<CROpportunityProducts.manualPrice>(newQuoteLine, true);
