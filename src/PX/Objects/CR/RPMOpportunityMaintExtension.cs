@@ -258,15 +258,13 @@ namespace PX.Objects.CR
         public virtual IEnumerable rPMViewDiagnostics(PXAdapter adapter)
         {
             RPMSetting rpmConfiguration = PXSelect<RPMSetting, Where<RPMSetting.branchID, Equal<Current<AccessInfo.branchID>>>>.Select(Base);
-            bool shouldVerifyRPMPricing = rpmConfiguration.VerifyRPMPricing();
-            if (shouldVerifyRPMPricing)
+            if (rpmConfiguration.VerifyRPMPricing())
             {
                 CROpportunityProducts currentLine = Base.Products.Current;
                 int? diagnosticsId = currentLine?.GetExtension<RPMCROpportunityProductsExtensions>()?.UsrRPMDiagnosticsID;
                 // viewDiagnostics returns false when no diagnostics are available for the line. A
                 // missing line or extension passes a null ID.
-                bool flag = !RPMFormHelper.viewDiagnostics(rpmConfiguration, diagnosticsId);
-                if (flag)
+                if (!RPMFormHelper.viewDiagnostics(rpmConfiguration, diagnosticsId))
                 {
                     Base.Opportunity.Ask("Warning", "Diagnostics are not available for the line selected.", MessageButtons.OK, MessageIcon.Warning, true);
                 }
@@ -279,8 +277,7 @@ namespace PX.Objects.CR
         public virtual IEnumerable rPMRevertLinePrice(PXAdapter adapter)
         {
             RPMSetting rpmConfiguration = PXSelect<RPMSetting, Where<RPMSetting.branchID, Equal<Current<AccessInfo.branchID>>>>.Select(Base);
-            bool shouldVerifyRPMPricing = rpmConfiguration.VerifyRPMPricing();
-            if (shouldVerifyRPMPricing)
+            if (rpmConfiguration.VerifyRPMPricing())
             {
                 CROpportunityProducts currentLine = Base.Products.Current;
                 DefaultLinePricesToOriginal(currentLine);
@@ -294,8 +291,7 @@ namespace PX.Objects.CR
         {
             RPMSetting rpmConfiguration = PXSelect<RPMSetting, Where<RPMSetting.branchID, Equal<Current<AccessInfo.branchID>>>>.Select(Base);
             CROpportunityProducts currentLine = Base.Products.Current;
-            bool shouldVerifyRPMPricing = rpmConfiguration.VerifyRPMPricing();
-            if (!shouldVerifyRPMPricing || currentLine == null)
+            if (!rpmConfiguration.VerifyRPMPricing() || currentLine == null)
             {
                 return adapter.Get();
             }
@@ -307,8 +303,7 @@ namespace PX.Objects.CR
             string CuryID = Base.Opportunity.Current.CuryID;
             // Price option 1 sends the line with friendly names. Any other value, including null,
             // uses the plain line format.
-            bool flag = rpmConfiguration.UsrGetPriceOption.GetValueOrDefault() == 1;
-            if (flag)
+            if (rpmConfiguration.UsrGetPriceOption == 1)
             {
                 PricingHelper.AddDocumentLineFriendlyNames(graphInstance, rpmConfiguration, currentLine, "PRICEPREVIEW", currentLine.CustomerID, currentLine.InventoryID, currentLine.SiteID, CuryID, currentLine.Qty, currentLine.UOM, currentLine.CuryUnitPrice.GetValueOrDefault(), ref xmlDocument);
             }
@@ -331,45 +326,38 @@ namespace PX.Objects.CR
         private void UpdateMarginAndUnitPrice(PXCache soLineCache, RPMLineAdjustment currentAdjustment, decimal newAdjustmentAmount)
         {
             CROpportunityProducts currentLine = Base.Products.Current;
-            decimal? adjustmentAmount = currentAdjustment?.AdjustmentAmount;
-            decimal originalAdjustment = adjustmentAmount.GetValueOrDefault();
+            decimal currentAmount = currentAdjustment?.AdjustmentAmount ?? 0m;
             decimal difference = 0m;
-            bool flag = originalAdjustment != newAdjustmentAmount;
-            if (flag)
+            if (currentAmount != newAdjustmentAmount)
             {
                 // Only the change against the stored adjustment is applied. Going from 5 to 8 adds
                 // 3 to the unit price; an unchanged amount leaves difference at 0 and the price as
                 // it is.
-                difference = newAdjustmentAmount - originalAdjustment;
+                difference = newAdjustmentAmount - currentAmount;
             }
-            adjustmentAmount = currentLine.CuryUnitPrice;
-            decimal workingAmount = adjustmentAmount.GetValueOrDefault();
+            decimal unitPrice = currentLine.CuryUnitPrice ?? 0m;
             // A null AffectsMargin counts as false, so only the unit price moves.
             // currentAdjustment is dereferenced here without a null check, so callers must pass a
             // row.
-            bool flag2 = currentAdjustment.AffectsMargin.GetValueOrDefault();
-            if (flag2)
+            if (currentAdjustment.AffectsMargin.GetValueOrDefault())
             {
-                adjustmentAmount = currentLine.GetExtension<RPMCROpportunityProductsExtensions>().UsrRPMItemCost;
-                decimal itemCost = adjustmentAmount.GetValueOrDefault();
-                adjustmentAmount = currentLine.GetExtension<RPMCROpportunityProductsExtensions>().UsrRPMUnitPriceMarginCalculation;
+                decimal itemCost = currentLine.GetExtension<RPMCROpportunityProductsExtensions>().UsrRPMItemCost ?? 0m;
                 // The base for the margin is the stored margin-calculation price shifted by the
                 // same difference that is applied to the unit price below, so both move together.
-                decimal initialMargin = adjustmentAmount.GetValueOrDefault() + difference;
-                bool flag3 = initialMargin != 0m;
-                if (flag3)
+                decimal newMarginUnitPrice = (currentLine.GetExtension<RPMCROpportunityProductsExtensions>().UsrRPMUnitPriceMarginCalculation ?? 0m) + difference;
+                if (newMarginUnitPrice != 0m)
                 {
                     // Margin is the share of the adjusted price above item cost: price 100 and
                     // cost 60 give (100 - 60) / 100 = 0.4. The zero check above avoids a
                     // divide-by-zero when the adjusted price is 0.
-                    decimal newMargin = (initialMargin - itemCost) / initialMargin;
-                    soLineCache.SetValueExt<RPMCROpportunityProductsExtensions.usrRPMUnitPriceMarginCalculation>(currentLine, initialMargin);
+                    decimal newMargin = (newMarginUnitPrice - itemCost) / newMarginUnitPrice;
+                    soLineCache.SetValueExt<RPMCROpportunityProductsExtensions.usrRPMUnitPriceMarginCalculation>(currentLine, newMarginUnitPrice);
                     soLineCache.SetValueExt<RPMCROpportunityProductsExtensions.usrRPMMarginPercent>(currentLine, newMargin);
                 }
             }
-            workingAmount += difference;
-            soLineCache.SetValueExt<CROpportunityProducts.curyUnitPrice>(currentLine, workingAmount);
-            soLineCache.SetValueExt<RPMCROpportunityProductsExtensions.usrRPMModifiedUnitPrice>(currentLine, workingAmount);
+            unitPrice += difference;
+            soLineCache.SetValueExt<CROpportunityProducts.curyUnitPrice>(currentLine, unitPrice);
+            soLineCache.SetValueExt<RPMCROpportunityProductsExtensions.usrRPMModifiedUnitPrice>(currentLine, unitPrice);
             soLineCache.IsDirty = true;
         }
 
@@ -379,8 +367,7 @@ namespace PX.Objects.CR
         /// </summary>
         private void DefaultLinePricesToOriginal(CROpportunityProducts currentLine)
         {
-            bool flag = currentLine.GetExtension<RPMCROpportunityProductsExtensions>().UsrRPMDiagnosticsID != null;
-            if (flag)
+            if (currentLine.GetExtension<RPMCROpportunityProductsExtensions>().UsrRPMDiagnosticsID != null)
             {
                 PXCache soLineCache = Base.Products.Cache;
                 // Adjustments are keyed by opportunity ID as RefNbr plus the line number.
@@ -388,16 +375,15 @@ namespace PX.Objects.CR
                     Base.Opportunity.Current.OpportunityID,
                     currentLine.LineNbr
                 });
-                foreach (RPMLineAdjustment item in searchResult)
+                foreach (RPMLineAdjustment adjustment in searchResult)
                 {
-                    RPMLineAdjustment rpmLineAdjustmentRow = (RPMLineAdjustment)item;
                     // The price is moved back before the row's amount is reset.
                     // UpdateMarginAndUnitPrice measures the difference against the row's current
                     // AdjustmentAmount, so resetting first would make the difference zero.
-                    UpdateMarginAndUnitPrice(soLineCache, rpmLineAdjustmentRow, rpmLineAdjustmentRow.OriginalAdjustmentAmount.GetValueOrDefault());
+                    UpdateMarginAndUnitPrice(soLineCache, adjustment, adjustment.OriginalAdjustmentAmount.GetValueOrDefault());
 
-                    rpmLineAdjustmentRow.AdjustmentAmount = rpmLineAdjustmentRow.OriginalAdjustmentAmount;
-                    RPMLineAdjustments.Update(rpmLineAdjustmentRow);
+                    adjustment.AdjustmentAmount = adjustment.OriginalAdjustmentAmount;
+                    RPMLineAdjustments.Update(adjustment);
                 }
                 soLineCache.Update(currentLine);
             }
@@ -421,23 +407,23 @@ namespace PX.Objects.CR
 
             // Each value is set only when absent, so a caller that already supplied it keeps its
             // own. All four slots are cleared after the base handler, even ones set by a caller.
-            IBqlTable rpmLine = PXContext.GetSlot<IBqlTable>("RPMDocumentLine");
+            IBqlTable documentLine = PXContext.GetSlot<IBqlTable>("RPMDocumentLine");
 
-            if (rpmLine == null)
+            if (documentLine == null)
             {
                 PXContext.SetSlot<IBqlTable>("RPMDocumentLine", row);
             }
 
-            object slot_data = PXContext.GetSlot<object>("RPMLineAdjustmentsDataView");
+            object dataView = PXContext.GetSlot<object>("RPMLineAdjustmentsDataView");
 
-            if (slot_data == null)
+            if (dataView == null)
             {
                 PXContext.SetSlot("RPMLineAdjustmentsDataView", this.RPMLineAdjustments);
             }
 
-            PXGraph CurrentGraph = PXContext.GetSlot<PXGraph>("RPMCurrentGraph");
+            PXGraph currentGraph = PXContext.GetSlot<PXGraph>("RPMCurrentGraph");
 
-            if (CurrentGraph == null)
+            if (currentGraph == null)
             {
                 PXContext.SetSlot("RPMCurrentGraph", Base);
             }
@@ -472,17 +458,13 @@ namespace PX.Objects.CR
                 InvokeBaseHandler(cache, e);
             var currentLine = (CROpportunityProducts)e.Row;
             RPMSetting rpmConfiguration = PXSelect<RPMSetting, Where<RPMSetting.branchID, Equal<Current<AccessInfo.branchID>>>>.Select(Base);
-            bool shouldVerifyRPMPricing = rpmConfiguration.VerifyRPMPricing();
-            if (shouldVerifyRPMPricing)
+            if (rpmConfiguration.VerifyRPMPricing())
             {
-                bool flag = rpmConfiguration.PricingModeID == 1;
-
-                if (flag)
+                if (rpmConfiguration.PricingModeID == PricingModeIDAttribute.CustomerPriceClass)
                 {
                     int? customerId = Base.Opportunity.Current.BAccountID;
                     int? locationId = Base.Opportunity.Current.LocationID;
-                    bool flag2 = customerId != null && locationId != null;
-                    if (flag2)
+                    if (customerId != null && locationId != null)
                     {
                         LocationExtAddress dfltLocation =
                                 PXSelect<
@@ -508,19 +490,16 @@ namespace PX.Objects.CR
     PXFieldUpdating InvokeBaseHandler)
         {
             RPMSetting rpmConfiguration = PXSelect<RPMSetting, Where<RPMSetting.branchID, Equal<Current<AccessInfo.branchID>>>>.Select(Base);
-            bool shouldVerifyRPMPricing = rpmConfiguration.VerifyRPMPricing();
-            if (shouldVerifyRPMPricing)
+            if (rpmConfiguration.VerifyRPMPricing())
             {
                 var currentAdjustment = e.Row as RPMLineAdjustment;
                 decimal? currentAmount = currentAdjustment?.AdjustmentAmount,
                     newAmount = (decimal?)e.NewValue;
 
-                bool flag = newAmount != currentAmount;
-                if (flag)
+                if (newAmount != currentAmount)
                 {
                     // Clearing an existing amount is refused, and the old value is kept.
-                    bool flag2 = !newAmount.HasValue && currentAmount.HasValue;
-                    if (flag2)
+                    if (!newAmount.HasValue && currentAmount.HasValue)
                     {
                         e.NewValue = currentAmount;
                         e.Cancel = true;
@@ -531,8 +510,7 @@ namespace PX.Objects.CR
                                                                         "Also, Diagnostics will not reflect any changes you make here." +
                                                                         "Do you want to continue?",
                                         MessageButtons.YesNo, MessageIcon.Warning, true);
-                        bool flag3 = result == WebDialogResult.Yes;
-                        if (flag3)
+                        if (result == WebDialogResult.Yes)
                         {
                             // After confirmation the line is marked manual before the price
                             // changes, so the new price is not recalculated away.
@@ -546,8 +524,7 @@ namespace PX.Objects.CR
                         }
                         else
                         {
-                            bool flag4 = result == WebDialogResult.No;
-                            if (flag4)
+                            if (result == WebDialogResult.No)
                             {
                                 // Declining keeps the old amount. Any result other than Yes or No
                                 // leaves the new value uncanceled.
@@ -589,8 +566,8 @@ namespace PX.Objects.CR
     });
             foreach (PXResult<RPMLineAdjustment> item in lineAdjustments)
             {
-                RPMLineAdjustment adjutmentLine = (RPMLineAdjustment)item;
-                CopyAdjustmentLinesInvoice(cache, adjutmentLine, newARTran);
+                RPMLineAdjustment adjustmentLine = (RPMLineAdjustment)item;
+                CopyAdjustmentLinesInvoice(cache, adjustmentLine, newARTran);
             }
 
 
@@ -622,8 +599,8 @@ Where<RPMLineAdjustment.refNbr, Equal<Required<CRQuote.quoteNbr>>,
 });
             foreach (PXResult<RPMLineAdjustment> item in lineAdjustments)
             {
-                RPMLineAdjustment adjutmentLine = (RPMLineAdjustment)item;
-                CopyAdjustmentLinesSalesOrder(cache, adjutmentLine, newSOLine);
+                RPMLineAdjustment adjustmentLine = (RPMLineAdjustment)item;
+                CopyAdjustmentLinesSalesOrder(cache, adjustmentLine, newSOLine);
             }
         }
 
