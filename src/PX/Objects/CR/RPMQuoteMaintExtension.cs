@@ -142,7 +142,7 @@ namespace PX.Objects.CR
                 }
 
                 //Pop-up Hybrid Prompt
-                if (rpmSetting.PricingModeID == 2)
+                if (rpmSetting.PricingModeID == RPMPricingMode.Hybrid)
                 {
                     // Pricing mode 2 asks the user each time. OK means dynamic pricing, which
                     // clears the customer price class. Ignore means static pricing, which requires
@@ -198,7 +198,7 @@ namespace PX.Objects.CR
 
             // The base recalculation always runs, whether or not pricing is verified and whatever
             // the prompt returned. The slots set above must stay in place until it returns.
-            IEnumerable result2 = baseMethod.Invoke(adapter);
+            IEnumerable baseResult = baseMethod.Invoke(adapter);
 
             // Clear the document-wide slots so a later single-line price default does not reuse
             // this recalculation's data.
@@ -206,7 +206,7 @@ namespace PX.Objects.CR
             PXContext.ClearSlot("RPMFullResponse");
             PXContext.ClearSlot("RPMRecalcWithMultiLine");
 
-            return result2;
+            return baseResult;
         }
 
         #endregion
@@ -229,7 +229,7 @@ namespace PX.Objects.CR
             if (RPMSettingExtensions.VerifyRPMPricing(rpmSetting))
             {
                 //Save Customer Price Class on Document Line if using Static Pricing
-                if (rpmSetting.PricingModeID == 1)
+                if (rpmSetting.PricingModeID == PricingModeIDAttribute.CustomerPriceClass)
                 {
                     int? accountId = Base.Quote.Current.BAccountID;
                     int? locationId = Base.Quote.Current.LocationID;
@@ -238,7 +238,7 @@ namespace PX.Objects.CR
                     // price class stays as it is.
                     if (accountId != null && locationId != null)
                     {
-                        LocationExtAddress location = (LocationExtAddress)PXSelect<LocationExtAddress,
+                        LocationExtAddress location = PXSelect<LocationExtAddress,
                             Where<LocationExtAddress.locationBAccountID, Equal<Required<Customer.bAccountID>>,
                             And<Where<LocationExtAddress.locationID, Equal<Required<Location.locationID>>>>>>
                             .Select(Base, accountId, locationId);
@@ -264,8 +264,8 @@ namespace PX.Objects.CR
 
             if (RPMSettingExtensions.VerifyRPMPricing(rpmSetting))
             {
-                RPMLineAdjustment currentRow = e.Row as RPMLineAdjustment;
-                decimal? adjustmentAmount = currentRow?.AdjustmentAmount;
+                RPMLineAdjustment currentAdjustment = e.Row as RPMLineAdjustment;
+                decimal? adjustmentAmount = currentAdjustment?.AdjustmentAmount;
                 decimal? newValue = (decimal?)e.NewValue;
 
                 if (newValue != adjustmentAmount)
@@ -298,7 +298,7 @@ namespace PX.Objects.CR
 
                             // Uses the amount still stored on the row as the old value. The unit
                             // price therefore moves by the difference only.
-                            UpdateMarginAndUnitPrice(soLineCache, currentRow, newValue.Value);
+                            UpdateMarginAndUnitPrice(soLineCache, currentAdjustment, newValue.Value);
 
                             soLineCache.Update(soLine);
                         }
@@ -333,7 +333,7 @@ namespace PX.Objects.CR
                 // example a line with no diagnostics ID.
                 if (!RPMFormHelper.viewDiagnostics(rpmSetting, diagnosticId))
                 {
-                    WebDialogResult result = Base.Quote.Ask("Warning", "Diagnostics are not available for the line selected.", MessageButtons.OK, MessageIcon.Warning, true);
+                    Base.Quote.Ask("Warning", "Diagnostics are not available for the line selected.", MessageButtons.OK, MessageIcon.Warning, true);
                 }
             }
 
@@ -477,9 +477,8 @@ namespace PX.Objects.CR
                                                                 Where<RPMLineAdjustment.refNbr, Equal<Required<CRQuote.quoteNbr>>,
                                                                     And<RPMLineAdjustment.lineNbr, Equal<Required<CROpportunityProducts.lineNbr>>>>>
                                                                     .Select(Base, Base.Quote.Current.QuoteNbr, currentLine.LineNbr);
-                foreach (RPMLineAdjustment result in results)
+                foreach (RPMLineAdjustment adjustment in results)
                 {
-                    RPMLineAdjustment adjustment = result;
                     // The margin and price are updated before AdjustmentAmount is overwritten,
                     // because the difference is taken from the current amount.
                     UpdateMarginAndUnitPrice(soLineCache, adjustment, adjustment.OriginalAdjustmentAmount ?? 0);
@@ -532,9 +531,8 @@ namespace PX.Objects.CR
                                                                 And<RPMLineAdjustment.lineNbr, Equal<Required<CROpportunityProducts.lineNbr>>>>>
                                                             .Select(Base, lineNumber);
 
-                foreach (RPMLineAdjustment result in results)
+                foreach (RPMLineAdjustment adjustment in results)
                 {
-                    RPMLineAdjustment adjustment = result;
                     RPMLineAdjustments.Delete(adjustment);
                 }
             }
