@@ -31,7 +31,7 @@ namespace PX.Objects.FS
         /// </summary>
         protected virtual void FSAppointmentDet_CuryUnitPrice_FieldDefaulting(PXCache sender, PXFieldDefaultingEventArgs e, PXFieldDefaulting InvokeBaseHandler)
         {
-            FSAppointmentDet document = e.Row as FSAppointmentDet;
+            FSAppointmentDet line = e.Row as FSAppointmentDet;
 
             // The first line to be defaulted in a nested or repeated call stays in the slot until
             // this handler clears it.
@@ -39,12 +39,12 @@ namespace PX.Objects.FS
 
             if (docLine == null)
             {
-                PXContext.SetSlot<IBqlTable>("RPMDocumentLine", document);
+                PXContext.SetSlot<IBqlTable>("RPMDocumentLine", line);
             }
 
-            object slot = PXContext.GetSlot<object>("RPMLineAdjustmentsDataView");
+            object dataView = PXContext.GetSlot<object>("RPMLineAdjustmentsDataView");
 
-            if (slot == null)
+            if (dataView == null)
             {
                 PXContext.SetSlot<object>("RPMLineAdjustmentsDataView", RPMLineAdjustments);
             }
@@ -60,9 +60,9 @@ namespace PX.Objects.FS
 
             if (currency == null)
             {
-                // AppointmentRecords.Current must not be null here, or this cast and access throws
+                // AppointmentRecords.Current must not be null here, or this access throws
                 // before the base handler runs.
-                PXContext.SetSlot<string>("RPMCurrencyCode", (string)this.Base.AppointmentRecords.Current.CuryID);
+                PXContext.SetSlot<string>("RPMCurrencyCode", this.Base.AppointmentRecords.Current.CuryID);
             }
 
             // The base handler runs only after all four slots are populated, because it reads
@@ -144,7 +144,7 @@ namespace PX.Objects.FS
 
                 if (!responseFound)
                 {
-                    WebDialogResult result = this.Base.AppointmentRecords.Ask("Warning", "Diagnostics are not available for the line selected.",
+                    this.Base.AppointmentRecords.Ask("Warning", "Diagnostics are not available for the line selected.",
                         MessageButtons.OK, MessageIcon.Warning);
                 }
             }
@@ -237,11 +237,9 @@ namespace PX.Objects.FS
 
             if (rpmSetting.VerifyRPMPricing())
             {
-                int? pricingModeID = rpmSetting.PricingModeID;
-
                 // The price class is stored only in pricing mode 1; a null mode counts as 0 and
                 // stores nothing.
-                if (pricingModeID.GetValueOrDefault() == 1)
+                if (rpmSetting.PricingModeID == PricingModeIDAttribute.CustomerPriceClass)
                 {
                     int? customerAccount = this.Base.AppointmentRecords.Current.CustomerID;
                     int? customerLocation = this.Base.ServiceOrderRelated.Current.LocationID;
@@ -296,9 +294,9 @@ namespace PX.Objects.FS
                 }
 
                 // The original amount is read from the adjustment being edited.
-                RPMLineAdjustment line = e.Row as RPMLineAdjustment;
+                RPMLineAdjustment currentAdjustment = e.Row as RPMLineAdjustment;
 
-                decimal? originalAdjustAmount = line?.AdjustmentAmount;
+                decimal? originalAdjustAmount = currentAdjustment?.AdjustmentAmount;
 
                 decimal? newAdjustAmount = (decimal?)e.NewValue;
 
@@ -311,12 +309,12 @@ namespace PX.Objects.FS
                     }
                     else
                     {
-                        WebDialogResult isEdit = this.Base.AppointmentRecords.Ask("Warning", "Editing a Price Adjustment will NOT recalculate other adjustment amounts that are dependent on this one." +
+                        WebDialogResult editResult = this.Base.AppointmentRecords.Ask("Warning", "Editing a Price Adjustment will NOT recalculate other adjustment amounts that are dependent on this one." +
                             "Also, Diagnostics will not reflect any changes you make here." +
                             "Do you want to continue?",
                             MessageButtons.YesNo, MessageIcon.Warning);
 
-                        if (isEdit == WebDialogResult.Yes)
+                        if (editResult == WebDialogResult.Yes)
                         {
                             var currentLine = this.Base.AppointmentDetails.Current;
                             PXCache detailCache = this.Base.AppointmentDetails.Cache;
@@ -325,11 +323,11 @@ namespace PX.Objects.FS
                             // re-defaulting does not overwrite the edited price.
                             detailCache.SetValueExt<FSAppointmentDet.manualPrice>(currentLine, true);
 
-                            UpdateMarginAndUnitPrice(detailCache, line, newAdjustAmount.Value);
+                            UpdateMarginAndUnitPrice(detailCache, currentAdjustment, newAdjustAmount.Value);
 
                             detailCache.Update(currentLine);
                         }
-                        else if (isEdit == WebDialogResult.No)
+                        else if (editResult == WebDialogResult.No)
                         {
                             e.NewValue = originalAdjustAmount;
                             e.Cancel = true;
@@ -353,16 +351,15 @@ namespace PX.Objects.FS
         {
             FSAppointmentDet currentLine = this.Base.AppointmentDetails.Current;
 
-            var originalAmount = (decimal)(currentAdjustment?.AdjustmentAmount ?? 0.0m);
+            var currentAmount = currentAdjustment?.AdjustmentAmount ?? 0.0m;
             decimal adjustmentIncrement = 0.0m;
 
-            if (originalAmount != newAdjustmentAmount)
+            if (currentAmount != newAdjustmentAmount)
             {
-                adjustmentIncrement = newAdjustmentAmount - originalAmount;
+                adjustmentIncrement = newAdjustmentAmount - currentAmount;
             }
 
-            var unitPrice = currentLine.CuryUnitPrice ?? 0.0m;
-            var modifiedUnitPrice = unitPrice;
+            var modifiedUnitPrice = currentLine.CuryUnitPrice ?? 0.0m;
 
             // currentAdjustment is dereferenced here, so although a null adjustment is read as
             // amount 0 above, it still throws at this line.
@@ -398,9 +395,7 @@ namespace PX.Objects.FS
         /// </summary>
         private void DefaultLinePricesToOriginal(FSAppointmentDet currentLine)
         {
-            var diagId = currentLine.GetExtension<RPMFSAppointmentDetExtension>().UsrRPMDiagnosticsID;
-
-            if (diagId != null)
+            if (currentLine.GetExtension<RPMFSAppointmentDetExtension>().UsrRPMDiagnosticsID != null)
             {
                 PXCache<FSAppointmentDet> FSAppointmentDetCache = (PXCache<FSAppointmentDet>)this.Base.AppointmentDetails.Cache;
 
@@ -408,17 +403,15 @@ namespace PX.Objects.FS
                                                                                     And<RPMLineAdjustment.lineNbr, Equal<Required<FSAppointmentDet.lineNbr>>>>>
                                                             .Select(this.Base, currentLine.RefNbr, currentLine.LineNbr);
 
-                foreach (PXResult<RPMLineAdjustment> item in selLineAdj)
+                foreach (RPMLineAdjustment adjustment in selLineAdj)
                 {
-                    RPMLineAdjustment appLineToUpdate = (RPMLineAdjustment)item;
-
                     // The price is moved before AdjustmentAmount is overwritten, since the
                     // increment is computed from the amount still stored.
-                    UpdateMarginAndUnitPrice(FSAppointmentDetCache, appLineToUpdate, appLineToUpdate.OriginalAdjustmentAmount.GetValueOrDefault());
+                    UpdateMarginAndUnitPrice(FSAppointmentDetCache, adjustment, adjustment.OriginalAdjustmentAmount.GetValueOrDefault());
 
-                    appLineToUpdate.AdjustmentAmount = appLineToUpdate.OriginalAdjustmentAmount;
+                    adjustment.AdjustmentAmount = adjustment.OriginalAdjustmentAmount;
 
-                    RPMLineAdjustments.Update(appLineToUpdate);
+                    RPMLineAdjustments.Update(adjustment);
                 }
 
                 FSAppointmentDetCache.Update(currentLine);
@@ -455,9 +448,9 @@ namespace PX.Objects.FS
 
             foreach (PXResult<RPMLineAdjustment> item in selLineAdj)
             {
-                RPMLineAdjustment line = (RPMLineAdjustment)item;
+                RPMLineAdjustment adjustmentLine = (RPMLineAdjustment)item;
 
-                CopyAdjustmentLines(row, line);
+                CopyAdjustmentLines(row, adjustmentLine);
             }
         }
 
