@@ -40,8 +40,8 @@ namespace PX.Objects.FS
             // adjustments view, the graph and the currency from these context slots. A slot is
             // only filled when empty, so a caller that set it first, such as the recalculation
             // action, keeps its own value.
-            IBqlTable rpmSlot = PXContext.GetSlot<IBqlTable>("RPMDocumentLine");
-            if (rpmSlot == null) {
+            IBqlTable documentLine = PXContext.GetSlot<IBqlTable>("RPMDocumentLine");
+            if (documentLine == null) {
                 PXContext.SetSlot<IBqlTable>("RPMDocumentLine", line);
             }
             var rpmLineAdjustmentsSlot = PXContext.GetSlot<object>("RPMLineAdjustmentsDataView");
@@ -80,11 +80,11 @@ namespace PX.Objects.FS
             PXResultset<FSSODet> resultSet = PXSelect<FSSODet, Where<FSSODet.srvOrdType, Equal<Required<FSServiceOrder.srvOrdType>>, And<FSSODet.refNbr, Equal<Required<FSServiceOrder.refNbr>>>>,
                 OrderBy<Asc<FSSODet.lineNbr>>>.Select(Base, order.SrvOrdType, order.RefNbr);
             PXContext.SetSlot<object>("RPMFullDocument", resultSet);
-            foreach (FSSODet line2 in resultSet)
+            foreach (FSSODet line in resultSet)
             {
                 // The field named comes from FSAppointmentDet, not FSSODet, yet the default is
                 // applied to service order lines.
-                cache.SetDefaultExt<FSAppointmentDet.curyUnitPrice>(line2);
+                cache.SetDefaultExt<FSAppointmentDet.curyUnitPrice>(line);
             }
             PXContext.ClearSlot("RPMFullDocument");
             PXContext.ClearSlot("RPMRecalcWithMultiLine");
@@ -103,8 +103,7 @@ namespace PX.Objects.FS
             }
             FSSODet line = (FSSODet)e.Row;
             RPMSetting setup = PXSelect<RPMSetting, Where<RPMSetting.branchID, Equal<Current<AccessInfo.branchID>>>>.Select(this.Base);
-            bool shouldRun = setup.VerifyRPMPricing();
-            if (shouldRun == true && setup.PricingModeID == 1)
+            if (setup.VerifyRPMPricing() && setup.PricingModeID == PricingModeIDAttribute.CustomerPriceClass)
             {
                 // This reads the order's CustomerID and LocationID with .Value, so both must be
                 // set before lines are inserted.
@@ -135,8 +134,7 @@ namespace PX.Objects.FS
         protected void RPMLineAdjustment_AdjustmentAmount_FieldUpdating(PXCache cache, PXFieldUpdatingEventArgs e, PXFieldUpdating InvokeBaseHandler)
         {
             RPMSetting setup = PXSelect<RPMSetting, Where<RPMSetting.branchID, Equal<Current<AccessInfo.branchID>>>>.Select(this.Base);
-            bool shouldRun = setup.VerifyRPMPricing();
-            if(shouldRun == true)
+            if(setup.VerifyRPMPricing())
             {
                 InvokeBaseHandler?.Invoke(cache, e);
                 // The old amount comes from the adjustment being edited.
@@ -180,15 +178,14 @@ namespace PX.Objects.FS
         public virtual IEnumerable rPMViewDiagnostics(PXAdapter adapter)
         {
             RPMSetting setup = PXSelect<RPMSetting, Where<RPMSetting.branchID, Equal<Current<AccessInfo.branchID>>>>.Select(this.Base);
-            bool shouldRun = setup.VerifyRPMPricing();
-            if (shouldRun == true)
+            if (setup.VerifyRPMPricing())
             {
                 FSSODet line = Base.ServiceOrderDetails.Current;
                 int? diagnosticsID = line?.GetExtension<RPMFSSODetExtension>()?.UsrRPMDiagnosticsID;
                 // The warning is shown when the helper returns false, for example when the line
                 // has no diagnostics ID.
                 if (!RPMFormHelper.viewDiagnostics(setup, diagnosticsID)) {
-                    var dialogResult = Base.CurrentServiceOrder.Ask("Warning", "Diagnostics are not available for the line selected.", MessageButtons.OK, MessageIcon.Warning);
+                    Base.CurrentServiceOrder.Ask("Warning", "Diagnostics are not available for the line selected.", MessageButtons.OK, MessageIcon.Warning);
                 }
             }
             return adapter.Get();
@@ -199,8 +196,7 @@ namespace PX.Objects.FS
         public virtual IEnumerable rPMRevertLinePrice(PXAdapter adapter)
         {
             RPMSetting setup = PXSelect<RPMSetting, Where<RPMSetting.branchID, Equal<Current<AccessInfo.branchID>>>>.Select(this.Base);
-            bool shouldRun = setup.VerifyRPMPricing();
-            if (shouldRun == true)
+            if (setup.VerifyRPMPricing())
             {
                 FSSODet currentLine = Base.ServiceOrderDetails.Current;
                 DefaultLinePricesToOriginal(currentLine);
@@ -213,8 +209,7 @@ namespace PX.Objects.FS
         {
             RPMSetting setup = PXSelect<RPMSetting, Where<RPMSetting.branchID, Equal<Current<AccessInfo.branchID>>>>.Select(this.Base);
             FSSODet currentLine = Base.ServiceOrderDetails.Current;
-            bool shouldRun = setup.VerifyRPMPricing();
-            if (shouldRun != true || currentLine == null)
+            if (!setup.VerifyRPMPricing() || currentLine == null)
             {
                 return adapter.Get();
             }
