@@ -140,9 +140,7 @@ namespace PX.Objects.FS
                 // no response and the warning is shown.
                 int? diagnosticsId = this.Base.AppointmentDetails.Current?.GetExtension<RPMFSAppointmentDetExtension>()?.UsrRPMDiagnosticsID;
 
-                bool responseFound = RPMFormHelper.viewDiagnostics(rpmSetting, diagnosticsId);
-
-                if (!responseFound)
+                if (!RPMFormHelper.viewDiagnostics(rpmSetting, diagnosticsId))
                 {
                     this.Base.AppointmentRecords.Ask("Warning", "Diagnostics are not available for the line selected.",
                         MessageButtons.OK, MessageIcon.Warning);
