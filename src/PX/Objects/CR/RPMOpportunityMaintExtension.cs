@@ -323,7 +323,7 @@ namespace PX.Objects.CR
         /// same value is written to the modified-price field, and the margin fields are recomputed
         /// when the adjustment affects margin.
         /// </summary>
-        private void UpdateMarginAndUnitPrice(PXCache soLineCache, RPMLineAdjustment currentAdjustment, decimal newAdjustmentAmount)
+        private void UpdateMarginAndUnitPrice(PXCache productCache, RPMLineAdjustment currentAdjustment, decimal newAdjustmentAmount)
         {
             CROpportunityProducts currentLine = Base.Products.Current;
             decimal currentAmount = currentAdjustment?.AdjustmentAmount ?? 0m;
@@ -351,14 +351,14 @@ namespace PX.Objects.CR
                     // cost 60 give (100 - 60) / 100 = 0.4. The zero check above avoids a
                     // divide-by-zero when the adjusted price is 0.
                     decimal newMargin = (newMarginUnitPrice - itemCost) / newMarginUnitPrice;
-                    soLineCache.SetValueExt<RPMCROpportunityProductsExtensions.usrRPMUnitPriceMarginCalculation>(currentLine, newMarginUnitPrice);
-                    soLineCache.SetValueExt<RPMCROpportunityProductsExtensions.usrRPMMarginPercent>(currentLine, newMargin);
+                    productCache.SetValueExt<RPMCROpportunityProductsExtensions.usrRPMUnitPriceMarginCalculation>(currentLine, newMarginUnitPrice);
+                    productCache.SetValueExt<RPMCROpportunityProductsExtensions.usrRPMMarginPercent>(currentLine, newMargin);
                 }
             }
             unitPrice += difference;
-            soLineCache.SetValueExt<CROpportunityProducts.curyUnitPrice>(currentLine, unitPrice);
-            soLineCache.SetValueExt<RPMCROpportunityProductsExtensions.usrRPMModifiedUnitPrice>(currentLine, unitPrice);
-            soLineCache.IsDirty = true;
+            productCache.SetValueExt<CROpportunityProducts.curyUnitPrice>(currentLine, unitPrice);
+            productCache.SetValueExt<RPMCROpportunityProductsExtensions.usrRPMModifiedUnitPrice>(currentLine, unitPrice);
+            productCache.IsDirty = true;
         }
 
         /// <summary>
@@ -369,7 +369,7 @@ namespace PX.Objects.CR
         {
             if (currentLine.GetExtension<RPMCROpportunityProductsExtensions>().UsrRPMDiagnosticsID != null)
             {
-                PXCache soLineCache = Base.Products.Cache;
+                PXCache productCache = Base.Products.Cache;
                 // Adjustments are keyed by opportunity ID as RefNbr plus the line number.
                 PXResultset<RPMLineAdjustment> searchResult = PXSelect<RPMLineAdjustment, Where<RPMLineAdjustment.refNbr, Equal<Required<CROpportunity.opportunityID>>, And<RPMLineAdjustment.lineNbr, Equal<Required<CROpportunityProducts.lineNbr>>>>>.Select(Base, new object[] {
                     Base.Opportunity.Current.OpportunityID,
@@ -380,12 +380,12 @@ namespace PX.Objects.CR
                     // The price is moved back before the row's amount is reset.
                     // UpdateMarginAndUnitPrice measures the difference against the row's current
                     // AdjustmentAmount, so resetting first would make the difference zero.
-                    UpdateMarginAndUnitPrice(soLineCache, adjustment, adjustment.OriginalAdjustmentAmount.GetValueOrDefault());
+                    UpdateMarginAndUnitPrice(productCache, adjustment, adjustment.OriginalAdjustmentAmount.GetValueOrDefault());
 
                     adjustment.AdjustmentAmount = adjustment.OriginalAdjustmentAmount;
                     RPMLineAdjustments.Update(adjustment);
                 }
-                soLineCache.Update(currentLine);
+                productCache.Update(currentLine);
             }
         }
         #endregion
@@ -517,10 +517,10 @@ namespace PX.Objects.CR
                             InvokeBaseHandler?.Invoke(cache, e);
 
                             CROpportunityProducts currentLine = Base.Products.Current;
-                            PXCache soLineCache = Base.Products.Cache;
-                            soLineCache.SetValueExt<CROpportunityProducts.manualPrice>(currentLine, true);
-                            UpdateMarginAndUnitPrice(soLineCache, currentAdjustment, newAmount.Value);
-                            soLineCache.Update(currentLine);
+                            PXCache productCache = Base.Products.Cache;
+                            productCache.SetValueExt<CROpportunityProducts.manualPrice>(currentLine, true);
+                            UpdateMarginAndUnitPrice(productCache, currentAdjustment, newAmount.Value);
+                            productCache.Update(currentLine);
                         }
                         else
                         {
@@ -544,16 +544,16 @@ namespace PX.Objects.CR
 
         private void CopyRPMFieldsInvoice(PXCache cache, ARTran newARTran, CROpportunityProducts originalLine)
         {
-            RPMCROpportunityProductsExtensions soLineExt = originalLine.GetExtension<RPMCROpportunityProductsExtensions>();
+            RPMCROpportunityProductsExtensions productExt = originalLine.GetExtension<RPMCROpportunityProductsExtensions>();
             // Copies the pricing fields of the opportunity line onto the new invoice line, then
             // copies its adjustments.
-            cache.SetValueExt<RPMARTranExtension.usrRPMModifiedUnitPrice>(newARTran, soLineExt.UsrRPMModifiedUnitPrice);
-            cache.SetValueExt<RPMARTranExtension.usrRPMCustomerPriceClassID>(newARTran, soLineExt.UsrRPMCustomerPriceClassID);
-            cache.SetValueExt<RPMARTranExtension.usrRPMDiagnosticsID>(newARTran, soLineExt.UsrRPMDiagnosticsID);
-            cache.SetValueExt<RPMARTranExtension.usrRPMIsPriceFound>(newARTran, soLineExt.UsrRPMIsPriceFound);
-            cache.SetValueExt<RPMARTranExtension.usrRPMUnitPriceMarginCalculation>(newARTran, soLineExt.UsrRPMUnitPriceMarginCalculation);
-            cache.SetValueExt<RPMARTranExtension.usrRPMMarginPercent>(newARTran, soLineExt.UsrRPMMarginPercent);
-            cache.SetValueExt<RPMARTranExtension.usrRPMItemCost>(newARTran, soLineExt.UsrRPMItemCost);
+            cache.SetValueExt<RPMARTranExtension.usrRPMModifiedUnitPrice>(newARTran, productExt.UsrRPMModifiedUnitPrice);
+            cache.SetValueExt<RPMARTranExtension.usrRPMCustomerPriceClassID>(newARTran, productExt.UsrRPMCustomerPriceClassID);
+            cache.SetValueExt<RPMARTranExtension.usrRPMDiagnosticsID>(newARTran, productExt.UsrRPMDiagnosticsID);
+            cache.SetValueExt<RPMARTranExtension.usrRPMIsPriceFound>(newARTran, productExt.UsrRPMIsPriceFound);
+            cache.SetValueExt<RPMARTranExtension.usrRPMUnitPriceMarginCalculation>(newARTran, productExt.UsrRPMUnitPriceMarginCalculation);
+            cache.SetValueExt<RPMARTranExtension.usrRPMMarginPercent>(newARTran, productExt.UsrRPMMarginPercent);
+            cache.SetValueExt<RPMARTranExtension.usrRPMItemCost>(newARTran, productExt.UsrRPMItemCost);
             cache.IsDirty = true;
 
             // Adjustments are looked up by opportunity ID and the source line number.
@@ -579,14 +579,14 @@ namespace PX.Objects.CR
 
         private void CopyRPMFieldsSalesOrder(PXCache cache, SOLine newSOLine, CROpportunityProducts originalLine)
         {
-            RPMCROpportunityProductsExtensions soLineExt = originalLine.GetExtension<RPMCROpportunityProductsExtensions>();
-            cache.SetValueExt<RPMSOLineExtension.usrRPMModifiedUnitPrice>(newSOLine, soLineExt.UsrRPMModifiedUnitPrice);
-            cache.SetValueExt<RPMSOLineExtension.usrRPMCustomerPriceClassID>(newSOLine, soLineExt.UsrRPMCustomerPriceClassID);
-            cache.SetValueExt<RPMSOLineExtension.usrRPMDiagnosticsID>(newSOLine, soLineExt.UsrRPMDiagnosticsID);
-            cache.SetValueExt<RPMSOLineExtension.usrRPMIsPriceFound>(newSOLine, soLineExt.UsrRPMIsPriceFound);
-            cache.SetValueExt<RPMSOLineExtension.usrRPMUnitPriceMarginCalculation>(newSOLine, soLineExt.UsrRPMUnitPriceMarginCalculation);
-            cache.SetValueExt<RPMSOLineExtension.usrRPMMarginPercent>(newSOLine, soLineExt.UsrRPMMarginPercent);
-            cache.SetValueExt<RPMSOLineExtension.usrRPMItemCost>(newSOLine, soLineExt.UsrRPMItemCost);
+            RPMCROpportunityProductsExtensions productExt = originalLine.GetExtension<RPMCROpportunityProductsExtensions>();
+            cache.SetValueExt<RPMSOLineExtension.usrRPMModifiedUnitPrice>(newSOLine, productExt.UsrRPMModifiedUnitPrice);
+            cache.SetValueExt<RPMSOLineExtension.usrRPMCustomerPriceClassID>(newSOLine, productExt.UsrRPMCustomerPriceClassID);
+            cache.SetValueExt<RPMSOLineExtension.usrRPMDiagnosticsID>(newSOLine, productExt.UsrRPMDiagnosticsID);
+            cache.SetValueExt<RPMSOLineExtension.usrRPMIsPriceFound>(newSOLine, productExt.UsrRPMIsPriceFound);
+            cache.SetValueExt<RPMSOLineExtension.usrRPMUnitPriceMarginCalculation>(newSOLine, productExt.UsrRPMUnitPriceMarginCalculation);
+            cache.SetValueExt<RPMSOLineExtension.usrRPMMarginPercent>(newSOLine, productExt.UsrRPMMarginPercent);
+            cache.SetValueExt<RPMSOLineExtension.usrRPMItemCost>(newSOLine, productExt.UsrRPMItemCost);
 
             cache.IsDirty = true;
 

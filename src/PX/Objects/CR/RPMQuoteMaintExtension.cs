@@ -289,18 +289,18 @@ namespace PX.Objects.CR
                         {
                             InvokeBaseHandler?.Invoke(cache, e);
 
-                            CROpportunityProducts soLine = Base.Products.Current;
-                            PXCache soLineCache = Base.Products.Cache;
+                            CROpportunityProducts product = Base.Products.Current;
+                            PXCache productCache = Base.Products.Cache;
 
                             // The line is marked as manual price, so standard price defaulting
                             // does not overwrite the edited unit price.
-                            soLineCache.SetValueExt<CROpportunityProducts.manualPrice>(soLine, true);
+                            productCache.SetValueExt<CROpportunityProducts.manualPrice>(product, true);
 
                             // Uses the amount still stored on the row as the old value. The unit
                             // price therefore moves by the difference only.
-                            UpdateMarginAndUnitPrice(soLineCache, currentAdjustment, newValue.Value);
+                            UpdateMarginAndUnitPrice(productCache, currentAdjustment, newValue.Value);
 
-                            soLineCache.Update(soLine);
+                            productCache.Update(product);
                         }
                         else if (result == WebDialogResult.No)
                         {
@@ -421,9 +421,9 @@ namespace PX.Objects.CR
         /// becomes 103. With a margin price of 100 and a cost of 80, the margin price becomes 103
         /// and the margin is (103 - 80) / 103 ≈ 0.2233.
         /// </summary>
-        private void UpdateMarginAndUnitPrice(PXCache soLineCache, RPMLineAdjustment currentAdjustment, decimal newAdjustmentAmount)
+        private void UpdateMarginAndUnitPrice(PXCache productCache, RPMLineAdjustment currentAdjustment, decimal newAdjustmentAmount)
         {
-            CROpportunityProducts soLine = Base.Products.Current;
+            CROpportunityProducts product = Base.Products.Current;
 
             // A null current amount counts as 0, so the full new amount is added.
             decimal currentAmount = currentAdjustment?.AdjustmentAmount ?? 0;
@@ -434,12 +434,12 @@ namespace PX.Objects.CR
                 difference = newAdjustmentAmount - currentAmount;
             }
 
-            decimal unitPrice = soLine.CuryUnitPrice ?? 0;
+            decimal unitPrice = product.CuryUnitPrice ?? 0;
 
             if (currentAdjustment.AffectsMargin ?? false)
             {
-                decimal itemCost = soLine.GetExtension<RPMCROpportunityProductsExtensions>().UsrRPMItemCost ?? 0;
-                decimal unitPriceMargin = soLine.GetExtension<RPMCROpportunityProductsExtensions>().UsrRPMUnitPriceMarginCalculation ?? 0;
+                decimal itemCost = product.GetExtension<RPMCROpportunityProductsExtensions>().UsrRPMItemCost ?? 0;
+                decimal unitPriceMargin = product.GetExtension<RPMCROpportunityProductsExtensions>().UsrRPMUnitPriceMarginCalculation ?? 0;
                 decimal newMarginUnitPrice = unitPriceMargin + difference;
                 // A zero margin price would divide by zero. In that case the margin fields are
                 // left unchanged, but the unit price is still adjusted.
@@ -447,18 +447,18 @@ namespace PX.Objects.CR
                 {
                     decimal newMarginPercent = (newMarginUnitPrice - itemCost) / newMarginUnitPrice;
 
-                    soLineCache.SetValueExt<RPMCROpportunityProductsExtensions.usrRPMUnitPriceMarginCalculation>(soLine, newMarginUnitPrice);
-                    soLineCache.SetValueExt<RPMCROpportunityProductsExtensions.usrRPMMarginPercent>(soLine, newMarginPercent);
+                    productCache.SetValueExt<RPMCROpportunityProductsExtensions.usrRPMUnitPriceMarginCalculation>(product, newMarginUnitPrice);
+                    productCache.SetValueExt<RPMCROpportunityProductsExtensions.usrRPMMarginPercent>(product, newMarginPercent);
                 }
             }
 
             unitPrice += difference;
 
-            soLineCache.SetValueExt<CROpportunityProducts.curyUnitPrice>(soLine, unitPrice);
+            productCache.SetValueExt<CROpportunityProducts.curyUnitPrice>(product, unitPrice);
             // The modified unit price records the price after the manual edit, alongside the
             // standard unit price.
-            soLineCache.SetValueExt<RPMCROpportunityProductsExtensions.usrRPMModifiedUnitPrice>(soLine, unitPrice);
-            soLineCache.IsDirty = true;
+            productCache.SetValueExt<RPMCROpportunityProductsExtensions.usrRPMModifiedUnitPrice>(product, unitPrice);
+            productCache.IsDirty = true;
         }
 
         /// <summary>
@@ -470,7 +470,7 @@ namespace PX.Objects.CR
         {
             if (currentLine.GetExtension<RPMCROpportunityProductsExtensions>().UsrRPMDiagnosticsID != null)
             {
-                PXCache soLineCache = Base.Products.Cache;
+                PXCache productCache = Base.Products.Cache;
 
                 //Revert Adjustments
                 PXResultset<RPMLineAdjustment> results = PXSelect<RPMLineAdjustment,
@@ -481,12 +481,12 @@ namespace PX.Objects.CR
                 {
                     // The margin and price are updated before AdjustmentAmount is overwritten,
                     // because the difference is taken from the current amount.
-                    UpdateMarginAndUnitPrice(soLineCache, adjustment, adjustment.OriginalAdjustmentAmount ?? 0);
+                    UpdateMarginAndUnitPrice(productCache, adjustment, adjustment.OriginalAdjustmentAmount ?? 0);
                     adjustment.AdjustmentAmount = adjustment.OriginalAdjustmentAmount;
                     RPMLineAdjustments.Update(adjustment);
                 }
 
-                soLineCache.Update(currentLine);
+                productCache.Update(currentLine);
             }
         }
 
